@@ -1,0 +1,35 @@
+using UnityEngine;
+
+// Stores information about a target for use by the targeting system
+[System.Serializable]
+public struct TargetInfo
+{
+    public Transform transform;
+    public Vector3 position;
+    public TakeDamage td;
+    public TargetAcquire ta;
+    public KillCount kc;
+    public float time;
+    public float distance;
+    public float hated;
+    public float angle;
+    public float velocity;
+    public float health;
+    public float healthPct;
+    public float smart;
+
+    /// <summary>
+    /// Chaining to this() zeroes every field first, so the position and all score fields start at
+    /// zero and the struct can be fully assigned in the constructor.
+    /// </summary>
+    public TargetInfo(Transform thisTransform,
+                      TakeDamage thisTD,
+                      TargetAcquire thisTA,
+                      KillCount thisKC) : this()
+    {
+        transform = thisTransform;
+        td = thisTD;
+        ta = thisTA;
+        kc = thisKC;
+    }
+}
