@@ -21,7 +21,7 @@ public class Armor : MonoBehaviour
     /// materials 0 and 1, blue when it has none. The renderer must have these material slots for
     /// either item type.
     /// </summary>
-    public override void  Awake()
+    public virtual void  Awake()
     {
         item = GetComponent<Item>();
         previousDurability = item.durability;
@@ -51,7 +51,7 @@ public class Armor : MonoBehaviour
         Zigfrak.Sub(ZigEvent.UnequippedItem, gameObject);
     }
 
-    public override void  OnEvent(RegistrarEvent @event)
+    public virtual void  OnEvent(RegistrarEvent @event)
     {
         if (!item.ownerInventory || @event.obj1 != gameObject)
             return;
@@ -118,7 +118,7 @@ public class Armor : MonoBehaviour
         }
     }
     
-    public override void  Update()
+    public virtual void  Update()
     {
         if (!item.ownerInventory)
             return;
@@ -205,7 +205,7 @@ public class Armor : MonoBehaviour
         previousDurability = item.durability;
     }
 
-    public override void ApplyEffect(Item effect)
+    public virtual void ApplyEffect(Item effect)
     {
         ApplyEffect(item, effect);
     }

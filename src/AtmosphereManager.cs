@@ -7,7 +7,7 @@ public class AtmosphereManager : MonoBehaviour
     public Transform atmospherePrefab;
     Transform atmosphere;
 
-    public override void  Update()
+    public virtual void  Update()
     {
         if (!Zigfrak.game || !Zigfrak.player) return;
         var positionManager = Zigfrak.game.positionManager;

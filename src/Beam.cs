@@ -9,14 +9,14 @@ public class Beam : MonoBehaviour
     private float origVolume;
     private Transform _transform;
 
-    public override void Awake()
+    public virtual void Awake()
     {
         _transform = transform;
         if (audio)
             origVolume = audio.volume;
     }
 
-    public override void LateUpdate()
+    public virtual void LateUpdate()
     {
         if (!lineRenderer)
             lineRenderer = GetComponent<LineRenderer>();

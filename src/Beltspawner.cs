@@ -16,7 +16,7 @@ public class BeltSpawner : MonoBehaviour
     public float nextSpawn;
     public bool doCollide = true;
 
-    public override void Update()
+    public virtual void Update()
     {
         // Disables itself after count spawns or one full turn, whichever comes first. Rejected
         // spots still advance the angle, so a belt can end with fewer than count pieces.

@@ -1,3 +1,261 @@
+public enum AltAxisLabel{
+	None,
+	Primary,
+	Secondary
+}
+public enum AmmoType{
+	None,
+	Ballistic,
+	Pulse,
+	Rail,
+	Rocket,
+	Drone,
+	Mine
+}
+public enum AutoUseCase{
+	Health,
+	Shield,
+	HealthAndShield,
+	InCombat,
+	OutOfCombat,
+	Docking,
+	Random
+}
+public enum AutopilotBehavior{
+	None,
+	Docking,
+	Berserk
+}
+public enum Axis{
+	None,
+	ForwardVector,
+	SideVector,
+	TwistAxis,
+	HorizontalAxis,
+	VerticalAxis
+}
+public enum Benchmark{
+	Name,
+	Percent,
+	Average,
+	Count,
+	Total
+}
+public enum BlackjackCard{
+	Ace,
+	Two,
+	Three,
+	Four,
+	Five,
+	Six,
+	Seven,
+	Eight,
+	Nine,
+	Ten,
+	Jack,
+	Queen,
+	King
+}
+public enum BlackjackPlayer{
+	None,
+	Player,
+	Dealer
+}
+public enum CameraMode{
+	Player,
+	Cinema,
+	Attract
+}
+public enum Cameras{
+	Player,
+	System,
+	Galaxy,
+	Transition
+}
+public enum CaptureUnitState{
+	None,
+	AlreadyHave,
+	Success,
+	ShipyardFull
+}
+public enum CommandType{
+	None
+}
+public enum CoreType{
+	None,
+	Solid,
+	Fusion,
+	Ion,
+	Fission,
+	Exotic
+}
+public enum CurrencyType{
+	None,
+	Trade,
+	Federated,
+	Insignia,
+	Relic,
+	Artifact,
+	Icosphere,
+	DarkMatter
+}
+public enum DamageScope{
+	Health,
+	Shield,
+	HealthAndShield
+}
+public enum DamageType{
+	None,
+	Kinetic,
+	Thermal,
+	Electro,
+	Nuclear,
+	Strange
+}
+public enum DefaultUseAction{
+	None
+}
+public enum DefinedKeys{
+	None,
+	Keys,
+	AltKeys,
+	NegativeKeys,
+	AltNegativeKeys,
+	ToolbarKeys,
+	CommandKeys,
+	AltCommandKeys
+}
+public enum DestroyMethod{
+	Destroy,
+	RecycleObject,
+	RecycleUnit,
+	RecycleItem,
+	Cleanup,
+	Unit,
+	Despawn,
+	Set
+}
+public enum Difficulty{
+	Easy,
+	Normal,
+	Hard
+}
+public enum DockingContext{
+	None,
+	Vendor,
+	Missions
+}
+public enum DockingState{
+	None,
+	Initiating,
+	Docking,
+	Docked,
+	Confirming,
+	Undocking,
+	Symbiosis
+}
+public enum DockingTargetType{
+	Target,
+	CombatTarget
+}
+public enum EquippedContext{
+	None,
+	Weapons,
+	Engines,
+	Systems
+}
+/// <summary>
+/// Values index TargetAcquire.factionTable (rows 0 to 8), PositionManager.factionColors and
+/// SkirmishSpawner.spawnerPrefabs, and are saved as int, so they must not be renumbered. The
+/// values left out (4, 6 and 7) have table rows but no named faction.
+/// </summary>
+public enum Faction{
+	None = 0,
+	Freerunner = 1,
+	Xenoid = 2,
+	Enforcer = 3,
+	Symbioid = 5,
+	Guardian = 8
+}
+public enum FlockingFunction{
+	MoveWithFlock,
+	AvoidTarget,
+	InterceptTarget,
+	AvoidLeader,
+	InterceptLeader
+}
+public enum FuelType{
+	None,
+	Ion,
+	Fusion,
+	Fission,
+	Exotic
+}
+public enum GalaxyName{
+	None,
+	Nautilus,
+	Reflux
+}
+public enum GrabBagSet{
+	None,
+	Standard,
+	Superior,
+	Epic
+}
+public enum GunnerState{
+	Player,
+	Single,
+	Siege
+}
+public enum InterceptFunction{
+	None,
+	Intercept,
+	TooClose,
+	MatchVelocity
+}
+public enum InventoryPresentation{
+	None
+}
+/// <summary>
+/// Values index the eight-entry quality tables in Item, from Trash (0) to Nightmare (7). Value 1
+/// has a table entry but no name.
+/// </summary>
+public enum ItemQuality{
+	Trash = 0,
+	Standard = 2,
+	Superior = 3,
+	Epic = 4,
+	Legendary = 5,
+	Opulent = 6,
+	Nightmare = 7
+}
+public enum ItemType{
+	None,
+	Ammo,
+	Armor,
+	Cargo,
+	Cloak,
+	Command,
+	Component,
+	Container,
+	Currency,
+	Document,
+	Effect,
+	Engine,
+	Fuel,
+	Hyperdrive,
+	Mission,
+	Modifier,
+	Overshield,
+	Payload,
+	Powerup,
+	Resource,
+	Shield,
+	Ship,
+	Template,
+	Toy,
+	Weapon
+}
 public enum LaserState{
 	None,
 	Engaging,
@@ -146,7 +404,8 @@ public enum StarFinderPlayer{
 public enum StarFinderState{
 	None,
 	Fail,
-	Success
+	Success,
+	Continue
 }
 public enum StationGridPlayer{
 	None,

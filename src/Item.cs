@@ -159,7 +159,7 @@ using UnityScript.Lang;
 		// ItemType reorders every key built afterwards.
 		if (sortedTypes == null) {
 			var typeNames = Enum.GetNames(typeof(ItemType));
-			Array.Sort(typeNames);
+			System.Array.Sort(typeNames);
 			sortedTypes = new List<ItemType>();
 			foreach (var typeName in typeNames) {
 				sortedTypes.Add((ItemType) Enum.Parse(typeof(ItemType), typeName, true));

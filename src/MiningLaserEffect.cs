@@ -103,7 +103,7 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 			TakeDamage td = @event.obj1.GetComponent<TakeDamage>();
 			if ((bool)this.dot && (bool)td && td.mineable && this.dot.damageScope != DamageScope.Shield)
 			{
-				Zigfrak.ThrowDelayed(ZigEvent.UsedItem, this.gameObject, (Transform)null);
+				Zigfrak.ThrowDelayed(ZigEvent.UsedItem, this.gameObject, (GameObject)null);
 			}
 		}
 		else if (resetOnDestroy && (bool)this.lastTarget && @event.eventName == ZigEvent.DestroyedTarget && @event.obj1 == this.item.owner.gameObject && @event.obj2 == this.lastTarget.gameObject)

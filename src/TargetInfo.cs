@@ -2,7 +2,7 @@ using UnityEngine;
 
 // Stores information about a target for use by the targeting system
 [System.Serializable]
-public struct TargetInfo
+public class TargetInfo
 {
     public Transform transform;
     public Vector3 position;
@@ -17,6 +17,8 @@ public struct TargetInfo
     public float health;
     public float healthPct;
     public float smart;
+
+    public TargetInfo() { }
 
     /// <summary>
     /// Chaining to this() zeroes every field first, so the position and all score fields start at
