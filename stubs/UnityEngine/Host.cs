@@ -115,6 +115,7 @@ namespace UnityEngine
             suppress = prefabMode = 0;
             quitPending = quitCancelled = QuitRequested = false;
             Time.Reset();
+            Input.Reset(); GUIHost.Reset(); Physics.ResetState(); PlayerPrefs.Reload();
         }
 
         internal static void QueueLoad(object key, bool additive, AsyncOperation op) => pendingLoads.Add((key, additive, op));
