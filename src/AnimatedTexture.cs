@@ -40,7 +40,7 @@ public class AnimatedTexture : MonoBehaviour
         index = (int)(index % totalCells);
         if (reverse)
         {
-            index = (int)(totalCells - index);
+            index = (int)(totalCells - 1 - index);
         }
         var size = new Vector2(1f / colCount, 1f / rowCount);
         var uIndex = (int)(index % colCount);

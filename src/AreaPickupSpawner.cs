@@ -57,6 +57,7 @@ public class AreaPickupSpawner : MonoBehaviour
             Zigfrak.Sub(ZigEvent.AcceptedMission, base.gameObject);
             Zigfrak.Sub(ZigEvent.CompletedMissionObjectives, base.gameObject);
             Zigfrak.Sub(ZigEvent.AbortedMission, base.gameObject);
+            Zigfrak.Sub(ZigEvent.FailedMission, base.gameObject);
             Zigfrak.Sub(ZigEvent.HandedInMission, base.gameObject);
             onMission = Inventory.IsPlayerOnMission(isLootForMission);
         }

@@ -48,6 +48,7 @@ public class AreaPrefabSpawner : MonoBehaviour {
 			Zigfrak.Sub(ZigEvent.AcceptedMission, gameObject);
 			if (despawnOnMissionComplete) Zigfrak.Sub(ZigEvent.CompletedMissionObjectives, gameObject);
 			Zigfrak.Sub(ZigEvent.AbortedMission, gameObject);
+			Zigfrak.Sub(ZigEvent.FailedMission, gameObject);
 			Zigfrak.Sub(ZigEvent.HandedInMission, gameObject);
 		}
 		// Explicit requireAreas win; the mission's areas are only a fallback when none are set.

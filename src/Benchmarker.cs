@@ -101,6 +101,7 @@ public class Benchmarker : MonoBehaviour
         if (!Debug.isDebugBuild)
             yield break;
 
+        lastSlowUpdate = Now();
         while (true) {
             // Stats are recomputed every half second instead of every frame, so the numbers shown
             // stay readable.
@@ -114,8 +115,6 @@ public class Benchmarker : MonoBehaviour
             return;
 
         double now = Now();
-        // lastSlowUpdate is zero before the first Compute, so the first dt spans the whole
-        // Unix-epoch offset and the first rates come out near zero.
         double dt = now - lastSlowUpdate;
         List<string> names = new List<string>();
         foreach (var mark in totals.Keys) {

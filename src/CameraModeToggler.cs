@@ -68,7 +68,7 @@ if(Zigfrak.playerTA == null || this.controller.target != null && this.controller
 			pm.fader.color = Color.white;
 		}
 		else
-		if(newEvent.eventName == ZigEvent.EnteredArea)
+		if(newEvent.eventName == ZigEvent.EnteredSystem)
 			SetToPlayer();
 	}
 	void Update()

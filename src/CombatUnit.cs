@@ -1825,8 +1825,8 @@ public class CombatUnit : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Puts saved weapons, engines, ammo and fuel back into empty ports. A weapon only goes into a
-	/// port whose class matches its requirePortClass.
+	/// Puts saved weapons, engines, ammo and fuel back into empty ports. A weapon with a
+	/// requirePortClass only goes into a port of that class.
 	/// </summary>
 	virtual public void RestoreEquippedItems(EquippedItemProfile equippedItems)
 	{
@@ -1840,7 +1840,7 @@ public class CombatUnit : MonoBehaviour
 			Item ammo = (Item)equippedItems.equippedAmmo[i];
 			for(int pi = 0; pi < this.inventory.weaponPorts.Length; ++pi)
 			{
-				if((UnityEngine.Object)((WeaponPort)this.inventory.weaponPorts[pi]).item != (UnityEngine.Object)null || ((WeaponPort)this.inventory.weaponPorts[pi]).portClass != weapon.requirePortClass)
+				if((UnityEngine.Object)((WeaponPort)this.inventory.weaponPorts[pi]).item != (UnityEngine.Object)null || weapon.requirePortClass != WeaponPortClass.None && ((WeaponPort)this.inventory.weaponPorts[pi]).portClass != weapon.requirePortClass)
 				{
 					continue;
 				};

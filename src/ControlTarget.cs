@@ -52,15 +52,15 @@ public class ControlTarget : MonoBehaviour
 		guidance.yInput = Mathf.Lerp(guidance.yInput, inp, Time.deltaTime * speed);
 
 		inp = Time.time >= TargetAcquire.drawTargetOrderTimer ? InputManager.GetAxis(Axis.VerticalAxis) * sensitivity : 0;
-		guidance.pInput = Mathf.Lerp(guidance.pInput, inp, Time.deltaTime * speed);
-		// Pitch is negated after smoothing, so it flips sign every frame.
 		if (invertY)
-			guidance.pInput *= -1;
+			inp *= -1;
+		guidance.pInput = Mathf.Lerp(guidance.pInput, inp, Time.deltaTime * speed);
 
 		guidance.rInput = Mathf.Lerp(guidance.rInput, InputManager.GetAxis(Axis.TwistAxis) * -1 * sensitivity, Time.deltaTime * speed);
 
 		// Manual thrust disengages the autopilot; without manual thrust, thrusters stop only when
 		// the autopilot is not flying.
+		applyThrust = InputManager.GetAxis(Axis.ForwardVector) != 0 || Input.GetAxis(mouseThrustAxis) != 0;
 		if (thrust)
 			if (applyThrust) {
 				autopilot.engaged = false;

@@ -52,6 +52,7 @@ public class Counter : MonoBehaviour {
     //soon
     private IEnumerator AddCounter() {
         // The registration runs on the next frame, and is skipped if destruction began in between.
+        yield return null;
         if(isDestroying) yield break;
         AddCounter(label, transform);
     }

@@ -143,7 +143,8 @@ public enum Difficulty{
 public enum DockingContext{
 	None,
 	Vendor,
-	Missions
+	Missions,
+	Bank
 }
 public enum DockingState{
 	None,

@@ -84,7 +84,7 @@ public class EventItemSpawner : MonoBehaviour {
 			{
 				KillCount playerKc = Zigfrak.playerKC;
 				// Non-repeatable missions already in the kill history are not offered again.
-				if (playerKc && playerKc.missionHistory[item_mission.name])
+				if (playerKc && playerKc.missionHistory.ContainsKey(item_mission.name))
 					return;
 			}
 			

@@ -42,7 +42,7 @@ public class FriendlyKnock : MonoBehaviour
 		if (!item.owner || !item.owner.gameObject.active) return;
 		if (!@event.obj1) return;
 		GameObject dockedObject = @event.obj1;
-		if(dockedObject != gameObject) return;
+		if(dockedObject != item.owner.gameObject) return;
 		CombatUnit cu = item.owner.GetComponent(typeof(CombatUnit)) as CombatUnit;
 		if (!cu) return;
 		// Only a dock with the player counts; docks of the owner with other ships keep it

@@ -23,13 +23,13 @@ GetFolderPath(Environment.SpecialFolder.MyDocuments)+"/Zigfrak.plist"
 LoadPlistFromText(UnitySucksAtXML(asset),SaveGame.importedPrefs
 )){StatusConsole.Write("Successful import from: "+asset.name,
 Color.green);}else{StatusConsole.Write("Failed import from: "
-+asset.name,Color.red);yield break;}}else{if(File.Exists(filename))
++asset.name,Color.red);Fail();yield break;}}else{if(File.Exists(filename))
 {if(PropertyListSerializer.LoadPlistFromFile(filename,SaveGame.importedPrefs
 )){StatusConsole.Write("Successful import from: "+filename,Color.
 green);}else{StatusConsole.Write("Failed import from: "+filename,
-Color.red);yield break;}}else{StatusConsole.Write("Import failed."
+Color.red);Fail();yield break;}}else{StatusConsole.Write("Import failed."
 ,Color.red);StatusConsole.Write("File does not exist: "+filename
-,Color.red);yield break;}}int slot=Zigfrak.currentSlot;if(Zigfrak.playerKC
+,Color.red);Fail();yield break;}}int slot=Zigfrak.currentSlot;if(Zigfrak.playerKC
 ){Zigfrak.playerKC.missionHistory.Clear();}string version=PlayerPrefs
 .GetString(MasterMenu.versionKey);string majorVersion=PlayerPrefs.
 GetString(MasterMenu.majorVersionKey);PlayerPrefs.DeleteAll();
@@ -56,7 +56,10 @@ nameKey,SaveGame.GetString(nameKey));string galaxyKey="player."
 +slot+".galaxy";PlayerPrefs.SetInt(galaxyKey,SaveGame.GetInt(galaxyKey
 ));SaveGame.importing=false;CommandToolbar.current.Save();SaveGame.
 importedPrefs.Clear();SaveGame.importedPrefs=null;AsyncOperation
-async=Application.LoadLevelAsync(1);yield return async;}public
+async=Application.LoadLevelAsync(1);yield return async;}
+// A failed import leaves the saves as they were: importing is switched off again, or every later
+// read would go to the empty import table, and the game comes back from the loading screen.
+static void Fail(){SaveGame.importing=false;PlaceboLoadingBar.Hide();Zigfrak.ResumeGame();}public
 static string UnitySucksAtXML(TextAsset asset){MemoryStream
 stream=new MemoryStream(asset.bytes);StreamReader reader=new
 StreamReader(stream,true);string xml=reader.ReadToEnd();reader.Close();

@@ -1986,8 +1986,9 @@ public class Inventory : MonoBehaviour
 			Debug.LogError("BUG: Tried to deduct " + amount + " " + currencyType + " credits from a non-player inventory.");
 			return false;
 		}
-		if (Zigfrak.playerKC.DeductCurrency(currencyType, amount) && drawGUI)
+		if (Zigfrak.playerKC.DeductCurrency(currencyType, amount))
 		{
+			if (!drawGUI) return true;
 			string text = Item.LabelForCurrencyType(currencyType);
 			if (amount == 1 && currencyType != CurrencyType.DarkMatter)
 			{
@@ -2745,7 +2746,7 @@ public class Inventory : MonoBehaviour
 		// At the level cap, XP is shown as Trade Credits.
 		if (kc.GetMetric(Metric.Level) >= KillCount.levelCap)
 		{
-			int credits = KillCount.TradeCreditsForXP(amount);
+			int credits = KillCount.TradeCreditsForXP(xp);
 			if (amount == 1)
 			{
 				StatusConsole.Write("+" + amount + " " + resourceLabel + " (+" + string.Format(InventoryUI.numberFormat, credits) + " Trade Credits)", Zigfrak.game.green);
@@ -2832,7 +2833,7 @@ public class Inventory : MonoBehaviour
 		string text = Regex.Replace(metric + string.Empty, "(\\B[A-Z])", " $1");
 		if (kc.GetMetric(Metric.Level) >= KillCount.levelCap)
 		{
-			int credits = KillCount.TradeCreditsForXP(amount);
+			int credits = KillCount.TradeCreditsForXP(xp);
 			StatusConsole.WriteBuffered("+{0:N0} " + text + " (+{1:N0} Trade Credits)", amount, credits, null, Zigfrak.game.green);
 		}
 		else

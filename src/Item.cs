@@ -912,6 +912,9 @@ using UnityScript.Lang;
 					inventory.pendingItem = this;
 				}
 				break;
+			case ItemType.Modifier:
+				inventory.modifyItem = this;
+				break;
 			case ItemType.Weapon:
 				if (this.inUseByPort) {
 					foreach (WeaponPort port in inventory.weaponPorts) {

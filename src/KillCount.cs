@@ -112,9 +112,10 @@ public class KillCount : MonoBehaviour
 				{
 					var leftover = exp - xpForLevel;
 					ResetMetric(Metric.Experience);
-					// Level rises before the leftover is re-added, so the leftover is measured
-					// against the new level's threshold only after UpdateHealth recomputes it.
+					// Level rises and its threshold is recomputed before the leftover is re-added,
+					// so the leftover is measured against the new level's threshold.
 					AddMetric(Metric.Level, 1);
+					xpForLevel = XPForLevel();
 					squelchConsole = true;
 					AddMetric(Metric.Experience, leftover);
 					UpdateHealth();

@@ -72,9 +72,8 @@ public class LocationText :MonoBehaviour{
 		Color c = GUI.color;
 		if(Time.time < endTime)
 		{
-			// Fade-in reaches full at endTime, starting at 1 - fadeTime (-0.5 for 1.5), so nothing
-			// shows for the first half-second.
-			float p=1 - (endTime - Time.time);
+			// Fade-in rises from 0 at startTime to full at endTime, over fadeTime.
+			float p=1 - (endTime - Time.time)/fadeTime;
 			c.a= p;
 		}
 		else

@@ -685,6 +685,8 @@ public class MasterMenu : MonoBehaviour {
 		&&	PlayerPrefs.GetString(versionKey) != "1.01"
 		&&	!PlayerPrefs.HasKey(thankYouKey)
 		&&	!PlayerPrefs.HasKey(releaseKey)) mandatoryReset = true;
+		serial = PlayerPrefs.GetString(sKey);
+		hash = PlayerPrefs.GetString(hKey);
 		
 		if(PlayerPrefs.HasKey(Zigfrak.fullscreenModeKey) && PlayerPrefs.GetInt(Zigfrak.fullscreenModeKey) == 1) Zigfrak.SetFullscreenMode();
 		else Zigfrak.SetWindowedMode();

@@ -343,7 +343,7 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 					}
 					// Negative damage heals; at full health and shield the beam stops with no
 					// effect applied.
-					if (damage < 0)
+					if (damage < 0 && health.health == health.maxHealth && health.shield == health.maxShield)
 					{
 						if (this.item.owner == Zigfrak.player)
 						{
@@ -351,10 +351,7 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 							this.item.ClearLastUsedTime();
 						}
 						this.state = LaserState.None;
-						if (health.health == health.maxHealth && health.shield == health.maxShield)
-						{
-							return;
-						}
+						return;
 					}
 					float timeToLive = this.item.timeToLive;
 					// Mineable targets take 20 times the damage over 2.5 times the duration, e.g.

@@ -165,6 +165,9 @@ public class Mission : MonoBehaviour
 	{
 		if ( isScenario )
 			Zigfrak.Sub( ZigEvent.AcceptedMission, gameObject );
+		Zigfrak.Sub( ZigEvent.AddedItemToInventory, gameObject );
+		Zigfrak.Sub( ZigEvent.EquippedItem, gameObject );
+		Zigfrak.Sub( ZigEvent.ChangedGalaxy, gameObject );
 		// Missions that name areas but no waypoints reuse the area names as waypoint names.
 		if ( requireAreas != null && requireAreas.Length != 0 )
 			if ( waypointNames == null || waypointNames.Length == 0 )

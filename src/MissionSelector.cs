@@ -197,6 +197,7 @@ public class MissionSelector : MonoBehaviour
 			// the next interval.
 			if (!((bool) Mission.scenario && Mission.scenario.name == mission.name))
 			{
+				lastMission = mission;
 				if (autoAccept)
 				{
 					missionInstance = (Mission) Instantiate(mission);

@@ -69,7 +69,7 @@ public class NPCAutoloot : MonoBehaviour
 			owner = ownerObject.GetComponent<CombatUnit>();
 			if (!owner) return;
 		}
-		if(owner == Zigfrak.player) return;
+		if(owner.transform == Zigfrak.player) return;
 		if (!owner.dock) return;
 		// A dock that is a slave doesn't start looting on its own.
 		if (owner.dock.isSlave) return;

@@ -477,6 +477,10 @@ public class Options : MonoBehaviour
 		{
 			Options.fullScreenFlash = PlayerPrefs.GetInt(Options.fullScreenFlashKey) == 1;
 		}
+		Zigfrak.fullscreenRes.width = PlayerPrefs.GetInt(Zigfrak.fullscreenWidthKey);
+		Zigfrak.fullscreenRes.height = PlayerPrefs.GetInt(Zigfrak.fullscreenHeightKey);
+		Zigfrak.windowedRes.width = PlayerPrefs.GetInt(Zigfrak.windowedWidthKey);
+		Zigfrak.windowedRes.height = PlayerPrefs.GetInt(Zigfrak.windowedHeightKey);
 	}
 
 	/// <summary>
@@ -1072,10 +1076,9 @@ public class Options : MonoBehaviour
 			// raw value is kept separately so the slider does not jump while it is dragged.
 			Options.targetFrameRate = Options.rawTargetFrameRate - Options.rawTargetFrameRate % 10;
 			// The frame rate is turned back into a time step in 1e-5 second units; 60 FPS gives
-			// 1666 (0.01666 s), which the label shows as "1.67 ms" because it scales by 0.001
-			// rather than 0.01.
+			// 1666 (0.01666 s), which the label shows as "16.66 ms".
 			int newTimeStep = (int)(1f / Options.targetFrameRate * 100000);
-			GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Options.targetFrameRate, " FPS ("), string.Format("{0:0.00}", newTimeStep * 0.001f)), " ms)"), valueStyle, GUILayout.Width(Options.valueWidth + 25), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Options.targetFrameRate, " FPS ("), string.Format("{0:0.00}", newTimeStep * 0.01f)), " ms)"), valueStyle, GUILayout.Width(Options.valueWidth + 25), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			// Physics and rendering rates are tied together here, so moving the frame-rate slider
 			// also rewrites timeStep, which Commit later assigns to Time.fixedDeltaTime.

@@ -637,6 +637,8 @@ public class PositionManager : MonoBehaviour
 		}
 		
 		if(!controller) controller = Zigfrak.game.cameraController;
+		// The local position the sector bounds and the system camera follow is the camera rig's.
+		pos = controller.transform.position;
 				
 		if(showMap) {
 			SetMapPosition();

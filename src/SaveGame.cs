@@ -618,10 +618,6 @@ public class SaveGame : MonoBehaviour
 				item.stackIndex = GetInt(key+".index");
 				if (item.stackIndex > item.stackSize)
 					item.stackIndex = item.stackSize;
-				// Dark matter stacks are scaled down on every load: a saved index of 250 becomes
-				// 2, and anything under 100 becomes 0. This applies after the clamp to stackSize.
-				if (item.type == ItemType.Currency && item.currencyType == CurrencyType.DarkMatter)
-					item.stackIndex = (int)(item.stackIndex * 0.01f);
 
 				item.durability = GetFloat(key+".durability");
 				if (item.durability > item.maxDurability)

@@ -136,6 +136,8 @@ public class SplatUnitSpawner : MonoBehaviour {
 		if (maxActive > 4) maxActive = 4;
 
 		allSpawners.Add(this);
+		// Only spawners other than the defensive ones (PositionManager.FactionForArea) announce waves.
+		offensive = !name.StartsWith("__Defensive Unit Spawner");
 
 		units = new List<CombatUnit>();
 

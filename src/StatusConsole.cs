@@ -109,6 +109,7 @@ public class StatusConsole : MonoBehaviour
                 // steady so it does not expire unseen.
                 if (Zigfrak.hideGUI || LocationText.current || CutScene.current != null && CutScene.current.gameObject.active)
                     sm.time += Time.deltaTime;
+                messages[i] = sm;
                 m.Add(sm);
             }
         }

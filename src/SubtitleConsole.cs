@@ -75,6 +75,7 @@ public class SubtitleConsole : MonoBehaviour
                 // forward each frame so the message waits instead of expiring unseen.
                 if (Zigfrak.hideGUI || LocationText.current || Time.realtimeSinceStartup < TargetAcquire.drawTargetOrderTimer || CutScene.current != null && CutScene.current.gameObject.active)
                     mes.time = mes.time + Time.deltaTime;
+                messages[i] = mes;
                 m.Add(mes);
             }
         }

@@ -112,11 +112,10 @@ public class SymbioidVirus : MonoBehaviour {
                 unit.renderer.materials = unit.dock.targetDock.renderer.materials;
                 var myPulsate = unit.GetComponent<Pulsate>();
                 if (myPulsate) {
-                    // This looks up the same unit a second time, so the color is copied from
-                    // itself.
-                    var theirPulsate = unit.GetComponent<Pulsate>();
+                    // The pulse color is copied from the dock master along with its materials.
+                    var theirPulsate = unit.dock.targetDock.GetComponent<Pulsate>();
                     if (theirPulsate)
-                        theirPulsate.originalColor = myPulsate.originalColor;
+                        myPulsate.originalColor = theirPulsate.originalColor;
                 }
             } else {
                 StatusConsole.Write(unit.name + " becomes infected by", color, item);
@@ -172,7 +171,7 @@ public class SymbioidVirus : MonoBehaviour {
             if (t == null || !t.gameObject.active || !t.targetable) {
                 continue;
             }
-            if (t == Zigfrak.player)
+            if (t.transform == Zigfrak.player)
                 continue;
             if (t.faction == faction)
                 continue;

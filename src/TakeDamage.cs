@@ -97,6 +97,7 @@ public class TakeDamage : MonoBehaviour {
 	//Last chance mechanic is used when the player's health is at zero
 	bool lastChance;
 	float lastChanceTimer;
+	float lastChanceWindow;
 	public static float maxLastChanceDuration=20;
 	public static float resetLastChanceDuration=10;
 	float lastChanceDuration=maxLastChanceDuration;
@@ -273,9 +274,8 @@ public class TakeDamage : MonoBehaviour {
 				// Deplete fuel while actively using
 				lastChanceDuration=Mathf.Clamp(lastChanceDuration-1,0,maxLastChanceDuration);
 				FadeInOut fadeScript=Zigfrak.game.mainCamera.GetComponent<FadeInOut>();
-				// The fade tint is computed from Time.time minus the deadline, which is negative
-				// during the window. The red-to-black Lerp clamps it to red.
-				fadeScript.color=Color.Lerp(Color.red,Color.black,(Time.time-lastChanceTimer)/maxLastChanceDuration);
+				// The fade tint goes from red to black with the elapsed fraction of the window.
+				fadeScript.color=Color.Lerp(Color.red,Color.black,1-(lastChanceTimer-Time.time)/lastChanceWindow);
 				fadeScript.alpha=0.75F;
 			}
 		}
@@ -319,6 +319,7 @@ public class TakeDamage : MonoBehaviour {
 				// while active and refills by 0.5 per second afterwards, never below
 				// resetLastChanceDuration.
 				lastChanceTimer=Time.time+lastChanceDuration;
+				lastChanceWindow=lastChanceDuration;
 				SubtitleConsole.Clear();
 				SubtitleConsole.isAlert=true;
 				SubtitleConsole.Write("LAST CHANCE!",Color.white);
@@ -692,10 +693,10 @@ public class TakeDamage : MonoBehaviour {
 			}
 			if(wreck.rigidbody && myRigidbody){
 				wreck.rigidbody.mass=myRigidbody.mass;
-				// Both forces use VelocityChange, so mass is irrelevant. Relative forces apply the
-				// world-space velocity along the wreck's local axes.
-				wreck.rigidbody.AddRelativeForce(myRigidbody.velocity,ForceMode.VelocityChange);
-				wreck.rigidbody.AddRelativeTorque(myRigidbody.angularVelocity,ForceMode.VelocityChange);
+				// Both forces use VelocityChange, so mass is irrelevant; the wreck takes on the
+				// ship's world-space velocity and spin.
+				wreck.rigidbody.AddForce(myRigidbody.velocity,ForceMode.VelocityChange);
+				wreck.rigidbody.AddTorque(myRigidbody.angularVelocity,ForceMode.VelocityChange);
 			}
 			if(Gunner.projectiles)
 				wreck.parent=Gunner.projectiles;

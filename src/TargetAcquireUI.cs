@@ -749,7 +749,7 @@ public class TargetAcquireUI : MonoBehaviour {
 		// toward red below.
 		Vector3 otherVector = Zigfrak.player.position-thisTransform.position+otherRelVel;
 		float distVel = otherRelVel.magnitude;
-		if (!(otherVector.magnitude < dist))
+		if (otherVector.magnitude < dist)
 			distVel *= -1;
 		string velocityLabel = ShortNumber(distVel) + "/sec";
 		

@@ -40,9 +40,8 @@ public class TargetToggler : MonoBehaviour {
 		ta.autoAcquire = true;
 		ta.useDealerTarget = true;
 		foreach (Gunner g in GetComponentsInChildren(typeof(Gunner))) {
-			// Unlike the other modes this tests the port's own class against None, so guns on None
-			// ports are always switched.
-			if (g.port.portClass != WeaponPortClass.None && g.port.portClass != portClass) {
+			// None selects every port class.
+			if (portClass != WeaponPortClass.None && g.port.portClass != portClass) {
 				continue;
 			}
 			g.parentTA = ta;

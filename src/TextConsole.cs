@@ -89,6 +89,7 @@ public class TextConsole : MonoBehaviour
                 // While the GUI is hidden or location text shows, age is held back each frame so
                 // messages are not missed.
                 if (Zigfrak.hideGUI || LocationText.current) mes.time = mes.time + Time.deltaTime;
+                messages[i] = mes;
                 m.Add(mes);
             }
         }

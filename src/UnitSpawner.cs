@@ -363,9 +363,7 @@ public class UnitSpawner : UnityEngine.MonoBehaviour {
         // An automatic mutator is only tried when none is passed in, rolled against the profile's
         // mutationChance.
         if (m == null && profile.mutators != null && profile.mutators.Length != 0 && !(UnityEngine.Random.value >= profile.mutationChance)) {
-            bool isXenoid = profile.defaultFaction == Faction.Xenoid;
-            // Here the third argument takes the Xenoid flag instead of withItems.
-            unit = CombatUnit.Spawn(unitName, level, isXenoid);
+            unit = CombatUnit.Spawn(unitName, level, withItems);
             appliedMutator = profile.mutators[UnityEngine.Random.Range(0, profile.mutators.Length)];
         }
         if (unit == null) {

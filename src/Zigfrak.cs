@@ -250,10 +250,7 @@ public class Zigfrak : MonoBehaviour
 		// Process event queue to Throw the actual events...
 		if (subQueue.Count > 0)
 		{
-			// Each pass removes index 0 while i counts up, so only about half the queued
-			// subscriptions (rounded up) are sent per frame; 4 queued means 2 sent now and 2 on
-			// the next frame.
-			for (int i = 0; i < subQueue.Count; i++)
+			for (int i = 0, count = subQueue.Count; i < count; i++)
 			{
 				RegistrarSubscription sub;
 				sub = subQueue[0];
@@ -264,10 +261,9 @@ public class Zigfrak : MonoBehaviour
 		{
 			if (throwQueue.Count > 0)
 			{
-				// Same front-removal pattern as the subscription loop, so only about half the
-				// queued events are thrown per frame. Events wait while any subscription is still
-				// queued, so subscribers are registered before events reach them.
-				for (int j = 0; j < throwQueue.Count; j++)
+				// Events wait while any subscription is still queued, so subscribers are
+				// registered before events reach them.
+				for (int j = 0, count = throwQueue.Count; j < count; j++)
 				{
 					RegistrarEvent e;
 					e = throwQueue[0];

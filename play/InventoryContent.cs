@@ -1,0 +1,90 @@
+// What the inventory screens need beyond the starting ship's gear: a weapon to buy, a material, a
+// template that builds the weapon from it, a mission that asks for the material, and the station
+// that sells them, banks, offers the mission and takes it back. Names are the content's own.
+using System.Linq;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	public const string StationName = "Beta Station";
+
+	// Registers the items ("items/<name>") and the station's profile ("UnitProfile/Beta Station");
+	// call after the ship's gear (ShipPrefabs) is registered. Returns the station's profile, for a
+	// station nameplate's spawnStation.
+	public static UnitProfile InventoryContent()
+	{
+		if (Resources.Load("UnitProfile/" + StationName, typeof(UnitProfile)) is UnitProfile built) return built;
+		ShipPrefabs();
+		Item Gear(string name) => (Item)Resources.Load("items/" + name, typeof(Item));
+		Host.BeginPrefab();
+
+		var cannon = ContentItem("Laser Cannon", ItemType.Weapon);
+		cannon.quality = ItemQuality.Superior;
+		cannon.ammoType = AmmoType.Pulse;
+		cannon.baseCost = 200;
+		var turret = Make("Laser Cannon Turret", typeof(Gunner));
+		turret.GetComponent<Gunner>().defaultAmmoItem = Gear("Pulse Charge");
+		cannon.prefab = turret.transform;
+
+		var scrap = ContentItem("Scrap Metal", ItemType.Component);
+		scrap.quality = ItemQuality.Trash;
+		scrap.stackSize = 100; scrap.stackIndex = 10;
+		scrap.baseCost = 50;
+
+		var template = ContentItem("Laser Cannon Template", ItemType.Template, typeof(Template));
+		template.subItem = cannon;
+		template.cooldown = 2f;
+		var recipe = template.GetComponent<Template>();
+		recipe.requireItems = new[] { scrap };
+		recipe.requireItemCounts = new[] { 20 };
+
+		var salvage = ContentItem("Salvage Run", ItemType.Mission, typeof(Mission));
+		salvage.techType = TechType.None;
+		salvage.itemLimit = 1;
+		salvage.description = "Bring 20 Scrap Metal to Beta Station.";
+		var mission = salvage.GetComponent<Mission>();
+		mission.flavorText = "The yard needs plating. Haul in scrap and we'll pay.";
+		mission.requireItems = new[] { scrap };
+		mission.requireItemCounts = new[] { 20 };
+		mission.rewardCurrencyType = CurrencyType.Trade;
+		mission.rewardCurrencyAmount = 500;
+		mission.requiresTechType = TechType.None;
+
+		var station = Make(StationName, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(TextureSet), typeof(MissionEndpoint), typeof(UnitProfile)).GetComponent<UnitProfile>();
+		station.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = StationName };
+		station.renderer.sharedMaterials = new[] { new Material { name = "Hull" } };
+		station.GetComponent<BoxCollider>().size = new Vector3(400, 200, 400);
+		station.GetComponent<TextureSet>().textures = new[] { Blank(StationName) };
+		station.GetComponent<MissionEndpoint>().missions = new[] { mission };
+		station.textureSet = station.GetComponent<TextureSet>();
+		station.localScale = station.modelScale = Vector3.one;
+		station.type = UnitType.Station;
+		station.techType = TechType.Human;
+		station.defaultFaction = station.overrideFaction = Faction.Freerunner;
+		station.isVendor = station.isBank = station.hasMissions = true;
+		station.thumbnail = Blank(StationName);
+		station.inventoryItemSets = new[] { ContentSet("Beta Station Stock", cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, template, salvage) };
+		Host.RegisterResource("UnitProfile/" + StationName, station.gameObject);
+
+		Host.EndPrefab();
+		return station;
+	}
+
+	static Item ContentItem(string name, ItemType type, params System.Type[] behaviours)
+	{
+		var item = Make(name, new[] { typeof(Item) }.Concat(behaviours).ToArray()).GetComponent<Item>();
+		item.type = type;
+		item.quality = ItemQuality.Standard;
+		item.techType = TechType.Human;
+		item.image = Blank(name);
+		Host.RegisterResource("items/" + name, item.gameObject);
+		return item;
+	}
+
+	static ItemSet ContentSet(string name, params Item[] items)
+	{
+		var set = Make(name, typeof(ItemSet)).GetComponent<ItemSet>();
+		set.items = items;
+		return set;
+	}
+}
