@@ -33,15 +33,11 @@ public static partial class Scenes
 		GalaxyResources();
 		Host.RegisterScene(3, "_Empty", () => { });
 		Host.RegisterScene(4, "_Galaxy", BuildGalaxy);
-		for (int i = 0; i < Systems.Length; i++)
-		{
-			string star = Systems[i].star;
-			Host.RegisterScene(5 + i, star, () => BuildSystem(star));
-		}
+		for (int i = 0; i < Systems.Length; i++) Host.RegisterScene(5 + i, Systems[i].star, BuildSystem);
 	}
 
 	// A star system's scene: the "System" root the position manager shows and hides, and its sun.
-	static void BuildSystem(string star)
+	static void BuildSystem()
 	{
 		var system = new GameObject("System") { layer = SystemLayer };
 		var sun = Make("Directional Light", typeof(Light));
@@ -91,7 +87,6 @@ public static partial class Scenes
 		pm.mySkin = Skin();
 		pm.discoveryUnmask = Blank("Discovery Unmask");
 		pm.reflectionCubemap = new Cubemap { name = "Reflection" };
-		pm.gameObject.layer = 0;
 
 		var game = Make("Game", typeof(Zigfrak)).GetComponent<Zigfrak>();
 		game.mainCamera = main.camera;
@@ -143,13 +138,11 @@ public static partial class Scenes
 
 		// Last, the galaxy itself: the loader puts the galaxy prefab under this object.
 		Make("Galaxy", typeof(GalaxyLoader));
+		AddEffectContent();
+		AddFlightContent(main);
 	}
 
-	static GameObject MakeCamera(string name, params Type[] components)
-	{
-		var go = Make(name, new[] { typeof(Camera) }.Concat(components).ToArray());
-		return go;
-	}
+	static GameObject MakeCamera(string name, params Type[] components) => Make(name, new[] { typeof(Camera) }.Concat(components).ToArray());
 
 	static Inventory NewInventory(string name, Transform parent)
 	{

@@ -18,10 +18,23 @@ public static partial class Scenes
 		Item Gear(string name) => (Item)Resources.Load("items/" + name, typeof(Item));
 		Host.BeginPrefab();
 
+		// What a jettisoned item floats away in.
+		var crate = Make("Cargo Container", typeof(BoxCollider), typeof(Rigidbody), typeof(Pickup));
+		crate.GetComponent<BoxCollider>().size = new Vector3(100, 100, 100);
+
+		// The template catalog's command, beside the title's commands (registered first, as the
+		// title would when it finds none).
+		if (!Resources.LoadAll("items", typeof(Item)).Cast<Item>().Any(i => i.type == ItemType.Command)) CommandItems();
+		var catalog = ContentItem("Templates", ItemType.Command, typeof(ShowInventory));
+		catalog.GetComponent<ShowInventory>().showInventoryType = ShowInventoryType.Templates;
+		catalog.id = "command.Templates";
+		catalog.key = KeyCode.U;
+
 		var cannon = ContentItem("Laser Cannon", ItemType.Weapon);
 		cannon.quality = ItemQuality.Superior;
 		cannon.ammoType = AmmoType.Pulse;
 		cannon.baseCost = 200;
+		cannon.canDiscomb = true;
 		var turret = Make("Laser Cannon Turret", typeof(Gunner));
 		turret.GetComponent<Gunner>().defaultAmmoItem = Gear("Pulse Charge");
 		cannon.prefab = turret.transform;
@@ -29,7 +42,11 @@ public static partial class Scenes
 		var scrap = ContentItem("Scrap Metal", ItemType.Component);
 		scrap.quality = ItemQuality.Trash;
 		scrap.stackSize = 100; scrap.stackIndex = 10;
-		scrap.baseCost = 50;
+		scrap.baseCost = 100;
+
+		var drone = ContentItem("Repair Drone", ItemType.Payload);
+		drone.stackSize = 3; drone.stackIndex = 3;
+		drone.subItem = Gear("Effect");
 
 		var template = ContentItem("Laser Cannon Template", ItemType.Template, typeof(Template));
 		template.subItem = cannon;
@@ -50,6 +67,14 @@ public static partial class Scenes
 		mission.rewardCurrencyAmount = 500;
 		mission.requiresTechType = TechType.None;
 
+		// What the station sells is priced in Trade Credits and floats away in a container when
+		// jettisoned.
+		foreach (var item in new[] { cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, drone, template })
+		{
+			item.currencyType = CurrencyType.Trade;
+			item.pickupContainer = crate.transform;
+		}
+
 		var station = Make(StationName, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(TextureSet), typeof(MissionEndpoint), typeof(UnitProfile)).GetComponent<UnitProfile>();
 		station.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = StationName };
 		station.renderer.sharedMaterials = new[] { new Material { name = "Hull" } };
@@ -63,8 +88,24 @@ public static partial class Scenes
 		station.defaultFaction = station.overrideFaction = Faction.Freerunner;
 		station.isVendor = station.isBank = station.hasMissions = true;
 		station.thumbnail = Blank(StationName);
-		station.inventoryItemSets = new[] { ContentSet("Beta Station Stock", cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, template, salvage) };
+		station.inventoryItemSets = new[] { ContentSet("Beta Station Stock", cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, drone, template, salvage) };
 		Host.RegisterResource("UnitProfile/" + StationName, station.gameObject);
+
+		// The discombobulator, under the galaxy's root: its loot table turns a Superior item into
+		// Scrap Metal.
+		if (Resources.Load("_Galaxy Prefabs/" + GalaxyName.Nautilus, typeof(GameObject)) is GameObject galaxy)
+		{
+			var loot = Make("Salvage", typeof(ItemSet), typeof(LootTableSet));
+			loot.GetComponent<ItemSet>().items = new[] { scrap };
+			loot.GetComponent<LootTableSet>().itemSet = loot.GetComponent<ItemSet>();
+			loot.GetComponent<LootTableSet>().rewardAll = true;
+			var discomb = Make("Discombobulator", typeof(Discomb)).GetComponent<Discomb>();
+			discomb.transform.parent = galaxy.transform;
+			discomb.qualityLevels = new[] { ItemQuality.Superior };
+			discomb.consumables = new[] { false };
+			discomb.coreTypes = new[] { CoreType.None };
+			discomb.lootSets = new[] { loot.GetComponent<LootTableSet>() };
+		}
 
 		Host.EndPrefab();
 		return station;

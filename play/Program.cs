@@ -54,6 +54,10 @@ public static class Program
 			var parts = rest.Split(' ');
 			Input.SetAxis(string.Join(" ", parts, 0, parts.Length - 1), Number(parts[parts.Length - 1]));
 			break;
+		case "slider":
+			var slider = rest.Split(' ');
+			GUIHost.SetSlider(int.Parse(slider[0]), Number(slider[1]));
+			break;
 		case "mouse":
 			var xy = rest.Split(' ');
 			Input.SetMousePosition(new Vector3(Number(xy[0]), Number(xy[1]), 0));

@@ -9,11 +9,17 @@ public static partial class Scenes
 		RegisterTitle();
 		RegisterShipyard();
 		RegisterGalaxy();
+		RegisterFlight();
+		RegisterMissions();
+		RegisterEffects();
 	}
 
 	static partial void RegisterTitle();
 	static partial void RegisterShipyard();
 	static partial void RegisterGalaxy();
+	static partial void RegisterFlight();
+	static partial void RegisterMissions();
+	static partial void RegisterEffects();
 
 	public static GUISkin Skin() => new GUISkin { name = "Blank Skin" };
 

@@ -98,7 +98,7 @@ public static partial class Scenes
 			var go = Make(c.name, typeof(Item), c.behaviour);
 			var item = go.GetComponent<Item>();
 			item.type = ItemType.Command;
-			item.id = "command." + c.name;
+			item.id = c.name;
 			item.key = c.key;
 			item.altKey = c.alt;
 			item.holdKey = c.hold;

@@ -238,7 +238,10 @@ public partial class InventoryUI: MonoBehaviour{
 		return clicked;
 	}
 
-	// Carried items; a mission item opens its details, any other item the inspect window.
+	/// <summary>
+	/// Carried items, each with the actions it allows; its name opens the inspect window, or a
+	/// mission item's details.
+	/// </summary>
 	void DrawInventory(int id) {
 		Inventory inventory = Zigfrak.playerInventory;
 		DrawCurrencies();
@@ -251,6 +254,16 @@ public partial class InventoryUI: MonoBehaviour{
 				else
 					Inventory.inspectItem = item;
 			}
+			GUILayout.BeginHorizontal();
+			if (IsEquippable(item) && GUILayout.Button("Equip " + item.name))
+				EquipItem(item, inventory);
+			if (IsUsable(item) && GUILayout.Button((item.type == ItemType.Payload ? item.payloadUseVerb : "Use") + " " + item.name))
+				UseItem(item, inventory);
+			if (item.canDiscomb && GUILayout.Button("Discombobulate " + item.name))
+				ProductionPipeline.Add(item);
+			if (item.type != ItemType.Mission && GUILayout.Button("Jettison " + item.name))
+				inventory.JettisonItem(item);
+			GUILayout.EndHorizontal();
 		}
 		if (inventory.IsFull())
 			GUILayout.Label("Inventory is full");
@@ -261,7 +274,7 @@ public partial class InventoryUI: MonoBehaviour{
 	static bool IsUsable(Item item) {
 		switch (item.type) {
 		case ItemType.Payload: case ItemType.Toy: case ItemType.Template: case ItemType.Command:
-		case ItemType.Container: case ItemType.Document: case ItemType.Modifier: case ItemType.Mission:
+		case ItemType.Container: case ItemType.Document: case ItemType.Modifier:
 			return true;
 		case ItemType.Hyperdrive: case ItemType.Cloak:
 			return item.inUseByPort;
@@ -282,9 +295,6 @@ public partial class InventoryUI: MonoBehaviour{
 		switch (item.type) {
 		case ItemType.Container: case ItemType.Document:
 			inventory.useItem = item;
-			break;
-		case ItemType.Mission:
-			SetInspectMission(item.MissionReference());
 			break;
 		default:
 			item.ConsumeFromInventory(inventory);
@@ -321,7 +331,6 @@ public partial class InventoryUI: MonoBehaviour{
 	}
 
 	void DrawInspectItem(int id) {
-		Inventory inventory = Zigfrak.playerInventory;
 		Item item = Inventory.inspectItem;
 		GUI.color = item.GUIColor();
 		GUILayout.Label(ItemLabel(item), "Header");
@@ -334,18 +343,6 @@ public partial class InventoryUI: MonoBehaviour{
 			GUILayout.Label("Durability: " + item.Durability() + "%");
 		if (item.SellPrice() > 0 && item.currencyType != CurrencyType.None)
 			GUILayout.Label("Sells for " + PriceLabel(item.SellPrice(), item.currencyType));
-		if (item.ownerInventory == inventory) {
-			if (item.inUseByPort && GUILayout.Button("Unequip"))
-				UnequipItem(item, inventory);
-			if (IsEquippable(item) && GUILayout.Button("Equip"))
-				EquipItem(item, inventory);
-			if (IsUsable(item) && GUILayout.Button(item.type == ItemType.Payload ? item.payloadUseVerb : "Use"))
-				UseItem(item, inventory);
-			if (item.canDiscomb && !item.inUseByPort && GUILayout.Button("Discombobulate"))
-				ProductionPipeline.Add(item);
-			if (!item.inUseByPort && GUILayout.Button("Jettison") && inventory.JettisonItem(item))
-				Inventory.inspectItem = null;
-		}
 		if (GUILayout.Button("Close"))
 			Inventory.inspectItem = null;
 	}
@@ -535,7 +532,8 @@ public partial class InventoryUI: MonoBehaviour{
 		foreach (Mission mission in inventory.missions) {
 			if (!mission)
 				continue;
-			GUILayout.Label(mission.displayName + " (" + mission.missionState + ")");
+			if (GUILayout.Button(mission.displayName + " (" + mission.missionState + ")"))
+				SetInspectMission(mission);
 			if (mission.progressString != string.Empty)
 				GUILayout.Label(mission.progressString, "Document");
 			MissionTimer timer = mission.GetComponent<MissionTimer>();
@@ -582,7 +580,8 @@ public partial class InventoryUI: MonoBehaviour{
 		GUILayout.EndHorizontal();
 	}
 
-	// Completed missions are handed in remotely or docked at an endpoint that lists them.
+	// Missions are handed in remotely or docked at an endpoint that lists them; HandinMission
+	// checks that they are complete.
 	static bool CanHandIn(Mission mission) {
 		if (mission.remoteHandin)
 			return true;
@@ -607,9 +606,9 @@ public partial class InventoryUI: MonoBehaviour{
 			GUILayout.Label(mission.progressString);
 		DrawRewards(mission);
 		GUILayout.BeginHorizontal();
-		if (mission.missionState == MissionState.Completed && !mission.autocomplete && CanHandIn(mission) && GUILayout.Button("Hand In")) {
+		if (!mission.autocomplete && CanHandIn(mission) && GUILayout.Button("Hand In")) {
 			MissionEndpoint.HandinMission(mission);
-			if (GetInspectMission() == mission)
+			if (GetInspectMission() == mission && !Zigfrak.playerInventory.missions.Contains(mission))
 				SetInspectMission(null);
 		}
 		if (mission.isAbortable && item && item.owner == Zigfrak.player && GUILayout.Button("Abort")) {
@@ -625,7 +624,7 @@ public partial class InventoryUI: MonoBehaviour{
 	void DrawTemplates(int id) {
 		Inventory templates = Zigfrak.game.playerTemplates;
 		foreach (Item item in templates.Slots())
-			if (item && ItemButton(item.name, item))
+			if (item && ItemButton("Plan " + item.name, item))
 				item.ConsumeFromInventory(templates);
 		if (GUILayout.Button("Hide Templates"))
 			Zigfrak.playerInventory.drawTemplates = false;
@@ -665,7 +664,7 @@ public partial class InventoryUI: MonoBehaviour{
 		foreach (KeyValuePair<CurrencyType, int> currency in pendingTemplateCurrency)
 			GUILayout.Label("Uses: " + PriceLabel(currency.Value, currency.Key));
 		foreach (KeyValuePair<Item, int> missing in missingTemplateItems)
-			GUILayout.Label("Missing: " + missing.Value + " " + missing.Key.name);
+			GUILayout.Label("Missing: " + missing.Value + (missing.Key.stackSize > 1 ? " stacks of " : " ") + missing.Key.name);
 		foreach (KeyValuePair<Metric, int> metric in missingMetrics)
 			GUILayout.Label("Missing: " + metric.Value + " " + metric.Key);
 		foreach (KeyValuePair<CurrencyType, int> currency in missingCurrency)

@@ -252,10 +252,11 @@ public class PositionManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The Sector component is read from the area's parent. Discovery happens once per sector.
+	/// The Sector is the area's nameplate's: the star's own, or its parent star's. Discovery happens
+	/// once per sector.
 	/// </summary>
 	public virtual void UnmaskArea(Transform area) {
-		Sector areaSector = area.parent.GetComponent<Sector>();
+		Sector areaSector = area.GetComponent<Nameplate>().sector;
 		if(areaSector.discovered) return;
 		
 		areaSector.discovered = true;

@@ -362,6 +362,7 @@ public class TargetAcquireUI : MonoBehaviour {
 			ComputeOverlay(thisInteract.transform, null, thisInteract, null);
 		}
 
+		if (ta.hateOrder != null)
 		foreach (TargetInfo hateInfo in ta.hateOrder) {
 			if (hateInfo.transform == null || !hateInfo.transform.gameObject.active)
 				continue;

@@ -13,8 +13,40 @@ public class Session
 	public Session(bool start = true)
 	{
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", PrefsFile);
-		Host.Quiet = true;
+		Host.Quiet = Environment.GetEnvironmentVariable("DEBUGLOG") == null;
+		Host.Reset();
+		FreshStatics();
 		if (start) Program.Start();
+	}
+
+	// Each game starts as a new process would: the game's static fields back to their first values.
+	static System.Collections.Generic.List<(System.Reflection.FieldInfo field, object value, object[] items)> firstStatics;
+
+	static void FreshStatics()
+	{
+		if (firstStatics == null)
+		{
+			firstStatics = new();
+			foreach (var type in typeof(Zigfrak).Assembly.GetTypes())
+			{
+				if (type.ContainsGenericParameters) continue;
+				foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+				{
+					if (field.IsLiteral) continue;
+					var value = field.GetValue(null);
+					object[] items = value is System.Collections.IDictionary d ? new System.Collections.ArrayList(d).ToArray()
+						: value is System.Collections.IList l ? new System.Collections.ArrayList(l).ToArray() : null;
+					firstStatics.Add((field, value, items));
+				}
+			}
+			return;
+		}
+		foreach (var (field, value, items) in firstStatics)
+		{
+			if (value is System.Collections.IDictionary d && !d.IsReadOnly) { d.Clear(); foreach (System.Collections.DictionaryEntry e in items) d[e.Key] = e.Value; }
+			else if (value is System.Collections.IList l && !l.IsFixedSize) { l.Clear(); foreach (var item in items) l.Add(item); }
+			if (!field.IsInitOnly) field.SetValue(null, value);
+		}
 	}
 
 	// Runs the commands, one a line, and returns what they printed.

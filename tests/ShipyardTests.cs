@@ -14,6 +14,7 @@ public class ShipyardTests
 		PlayerPrefs.SetString("player.0.shipyard.0", Scenes.StarterShip);
 		PlayerPrefs.SetString("player.0.shipyard.1", Scenes.SecondShip);
 		PlayerPrefs.SetInt("player.0.metric.Level", 3);
+		PlayerPrefs.SetString("player.0.location", CharacterMenu.defaultJumpTarget);
 		PlayerPrefs.Save();
 		Program.Start();
 		session.Do("wait 3", "click Play");

@@ -117,7 +117,7 @@ namespace UnityEngine
         static string typed = "";
         static bool recording;
         static string click, typing, typeTarget;
-        static int clickTier, fieldIndex, sliderIndex;
+        static int clickTier, fieldIndex, sliderIndex, blanks;
         static float nudge = 1f;
         internal static string nextName, focusName;
 
@@ -224,7 +224,7 @@ namespace UnityEngine
             lines = new List<string>();
             clickables = new List<string>();
             fields = new List<string>();
-            fieldIndex = sliderIndex = 0;
+            fieldIndex = sliderIndex = blanks = 0;
         }
 
         static bool Matches(string text, string wanted, int tier) =>
@@ -272,6 +272,8 @@ namespace UnityEngine
         {
             nextName = null;
             string text = content.Describe();
+            // A blank button (no text, tooltip or image) is named by its order among the pass's blank buttons.
+            if (text == "(image)" && content.image == null) text = "(blank " + blanks++ + ")";
             Record("button", text);
             bool hit = TakeClick(text);
             if (hit && content.tooltip != "") GUI.tooltip = content.tooltip;
