@@ -14,6 +14,7 @@ public class Session
 	{
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", PrefsFile);
 		Host.Quiet = Environment.GetEnvironmentVariable("DEBUGLOG") == null;
+		Host.OnLog = null;
 		Host.Reset();
 		FreshStatics();
 		if (start) Program.Start();
@@ -34,7 +35,7 @@ public class Session
 				{
 					if (field.IsLiteral) continue;
 					var value = field.GetValue(null);
-					object[] items = value is System.Collections.IDictionary d ? new System.Collections.ArrayList(d).ToArray()
+					object[] items = value is System.Collections.IDictionary d ? Entries(d)
 						: value is System.Collections.IList l ? new System.Collections.ArrayList(l).ToArray() : null;
 					firstStatics.Add((field, value, items));
 				}
@@ -44,9 +45,17 @@ public class Session
 		foreach (var (field, value, items) in firstStatics)
 		{
 			if (value is System.Collections.IDictionary d && !d.IsReadOnly) { d.Clear(); foreach (System.Collections.DictionaryEntry e in items) d[e.Key] = e.Value; }
-			else if (value is System.Collections.IList l && !l.IsFixedSize) { l.Clear(); foreach (var item in items) l.Add(item); }
+			else if (value is System.Collections.IList l && l.IsFixedSize) for (int i = 0; i < items.Length; i++) l[i] = items[i];
+			else if (value is System.Collections.IList list) { list.Clear(); foreach (var item in items) list.Add(item); }
 			if (!field.IsInitOnly) field.SetValue(null, value);
 		}
+	}
+
+	static object[] Entries(System.Collections.IDictionary d)
+	{
+		var entries = new System.Collections.ArrayList();
+		for (var e = d.GetEnumerator(); e.MoveNext();) entries.Add(e.Entry);
+		return entries.ToArray();
 	}
 
 	// Runs the commands, one a line, and returns what they printed.
