@@ -33,9 +33,12 @@ public static partial class Scenes
 		var raider = (UnitProfile)Object.Instantiate(scout);
 		raider.name = Raider;
 		raider.defaultFaction = Faction.Xenoid;
-		raider.baseHealth = 1500;
-		raider.baseShield = 300;
-		raider.targetPref = TargetPref.Smart;
+		raider.baseHealth = 12000;
+		raider.baseShield = 4000;
+		// It waits for the player to open fire (and then fights back), so nothing else done at the
+		// start area is disturbed; without engines it holds where it arrived.
+		raider.autoAcquire = false;
+		raider.thrusterItemSet = null;
 		raider.explosionPrefab = Make("Raider Explosion").transform;
 		var wreck = Make("Raider Wreck", typeof(BoxCollider), typeof(Rigidbody), typeof(Interactable));
 		wreck.GetComponent<Interactable>().verb = "Search";
@@ -45,12 +48,18 @@ public static partial class Scenes
 		return raider;
 	}
 
-	// In the hub (called by BuildGalaxy): the raider spawner, its spawn point ahead of the main camera.
+	// In the hub (called by BuildGalaxy): the main camera turned to look back along its rig (the
+	// rig, like every ship, points its forward away from what it faces: CameraController turns it
+	// with LookRotation(camera - target)) at a zoom step, and the raider spawner, its spawn point
+	// ahead of the camera (past the 6000 the AI keeps away from its target).
 	public static void AddFlightContent(GameObject mainCamera)
 	{
+		mainCamera.transform.localRotation = Quaternion.Euler(0, 180, 0);
+		// One of the distances the zoom commands step through (8, 4, 2, 0).
+		mainCamera.transform.parent.GetComponent<CameraController>().sizeFactor = 2;
 		var point = new GameObject("Raider Spawn Point");
 		point.transform.parent = mainCamera.transform;
-		point.transform.localPosition = new Vector3(0, 0, 600);
+		point.transform.localPosition = new Vector3(0, 0, 10000);
 		var spawner = Make("Raider Spawner", typeof(UnitSpawner)).GetComponent<UnitSpawner>();
 		spawner.unitNames = new[] { RaiderProfile().name };
 		spawner.requireAreas = new[] { "Deep Forward A" };

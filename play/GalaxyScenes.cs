@@ -70,6 +70,7 @@ public static partial class Scenes
 		var galaxyMapPivot = new GameObject("Galaxy Map Pivot");
 		var galaxyMap = MakeCamera("Galaxy Map Camera");
 		galaxyMap.transform.parent = galaxyMapPivot.transform;
+		galaxyMap.transform.localRotation = Quaternion.Euler(90, 0, 0); // looks down on the galaxy, so every plate is in front of it
 		galaxyMap.camera.cullingMask = 1 << GalaxyLayer;
 		var galaxyMapBg = MakeCamera("Galaxy Map Background Camera");
 		var transition = MakeCamera("Transition Camera");

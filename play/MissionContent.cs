@@ -60,7 +60,7 @@ public static partial class Scenes
 		selector.minLevel = 1;
 		selector.greenSet = new[] { mission };
 		var beacon = Child(galaxy, "Survey Beacon", typeof(EventItemSpawner)).GetComponent<EventItemSpawner>();
-		beacon.eventName = ZigEvent.EnteredArea;
+		beacon.eventName = ZigEvent.DiscoveredArea;
 		beacon.requireTargetName = SurveyArea;
 		beacon.mission = mission;
 		beacon.spawnItem = data;

@@ -765,7 +765,7 @@ public class Inventory : MonoBehaviour
 			{
 				return true;
 			}
-			if (InventoryUI.pendingTemplate && item && item.owner == Zigfrak.player)
+			if (InventoryUI.pendingTemplate && item && transform == Zigfrak.player)
 			{
 				InventoryUI.pendingTemplate.SetPending();
 			}

@@ -168,7 +168,6 @@ public partial class InventoryUI: MonoBehaviour{
 		}
 		if (drawCommands)
 			GUI.Window(12, WindowRect(1, 360, 480), DrawCommands, "Commands");
-		drewPanels = inventory.drawInventory || inventory.drawEquipped;
 		if (Zigfrak.hideGUI && !inventory.drawInventory)
 			return;
 		if (inventory.drawObjectives)
@@ -561,7 +560,7 @@ public partial class InventoryUI: MonoBehaviour{
 	/// </summary>
 	void DrawPendingMission(int id) {
 		Mission mission = GetPendingMission();
-		GUILayout.Label(mission.displayName, "Header");
+		GUILayout.Label(mission.displayName != string.Empty ? mission.displayName : mission.name, "Header");
 		if (!string.IsNullOrEmpty(mission.flavorText))
 			GUILayout.Label(mission.flavorText, "Document");
 		if (mission.timeLimit != 0)

@@ -217,7 +217,6 @@ public class Mission : MonoBehaviour
 	public virtual void OnEvent( RegistrarEvent @event )
 	{
 		Mission @as = this;
-		UnityEngine.Debug.LogWarning("DBG " + name + " " + @event.eventName + " " + @event.obj1 + " " + @event.obj2 + " owner=" + myItem.owner + " app=" + IsShipAppropriate(Zigfrak.playerUnit));
 
 		// Events are handled only while this mission's item belongs to the player.
 		if ( !myItem.owner || myItem.owner != Zigfrak.player )
@@ -240,7 +239,6 @@ public class Mission : MonoBehaviour
 			if ( !o1 )
 				return;
 			Item gObj = o1.GetComponent<Item>();
-			UnityEngine.Debug.LogWarning("DBG item " + gObj + " inv " + gObj.involvesMission + " " + (bool)@event.obj2);
 			if ( !gObj ) {
 				Debug.LogError( "BUG: Mission " + name + " has no item attached", transform );
 				return;
@@ -300,14 +298,12 @@ public class Mission : MonoBehaviour
 						break;
 					}
 				}
-				UnityEngine.Debug.LogWarning("DBG idx " + itemIdx + " inv=" + inv);
 				if ( itemIdx == -1 )
 					return;
 				// Captured before IsComplete so the hint is written only on the transition into
 				// Completed, not on every later item event.
 				MissionState prevState = missionState;
 				bool allSatisfied = IsComplete( inv );
-				UnityEngine.Debug.LogWarning("DBG done " + allSatisfied + " " + missionState + " " + haveItemCounts[itemIdx] + " area " + InRequiredArea());
 				int j1 = haveItemCounts[itemIdx];
 				int j2 = requireItemCounts[itemIdx];
 				string label = null;
