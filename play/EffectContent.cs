@@ -1,18 +1,17 @@
-// Cut scenes and music: see CutSceneItems.
-// The benchmarker: its overlay is in the hub, drawn in a debug build (DEBUG_BUILD=1).
-// Galaxy generation: GalaxyMaker and SplatObjectNamer have no caller in the game (the editor ran
-// them to build the galaxy prefabs); GenerateGalaxy runs them on small painted maps.
-// The mini-games: each is a minigame mission (the game's component on a mission item), opened by
-// using its cartridge (a toy whose sub item is the mission) from the inventory or the toolbar; a
-// win gives the prize. The arcade in the hub hands a cartridge of each to a player who enters
-// Deep Forward A.
+// Content for the mini-games, the cut scene and music, the benchmarker, galaxy generation and the
+// item effects. A new pilot's starter ship carries toys used from the inventory: the mini-game
+// cartridges (each brings a minigame mission carrying the game; a win gives the prize), the holo
+// recording (its transmission plays a cut scene) and the field kit (effects, powerups and items
+// with their own behaviour). The hub holds the benchmarker's overlay (drawn in a debug build:
+// DEBUG_BUILD=1), the galaxy's music box and the music credits. GalaxyMaker and SplatObjectNamer
+// have no caller in the game (the editor ran them to build the galaxy prefabs): GenerateGalaxy
+// runs them on small painted maps.
 using System;
 using System.Linq;
 using UnityEngine;
 
 public static partial class Scenes
 {
-	public const string ArcadeArea = "Deep Forward A";
 	public const string Prize = "Prize Ticket";
 	public static readonly string[] MiniGames = { "Blackjack", "Roshambo", "Musical Memory", "StarFinder" };
 
@@ -20,18 +19,22 @@ public static partial class Scenes
 	{
 		// A debug build (Debug.isDebugBuild) when DEBUG_BUILD=1: the hub's benchmarker draws its table.
 		if (Environment.GetEnvironmentVariable("DEBUG_BUILD") == "1") Host.DebugBuild = true;
-		ShipPrefabs();
+		var starter = ShipPrefabs();
+		starter.ambientSound = Silent(EngineHum);
 		// The inventory command shows the player's inventory (its type is None unless set).
 		foreach (ShowInventory show in Resources.LoadAll("items", typeof(ShowInventory)).Cast<ShowInventory>().Where(s => s.showInventoryType == ShowInventoryType.None))
 			show.showInventoryType = ShowInventoryType.Player;
-		ShipPrefabs().ambientSound = Silent(EngineHum);
 		Host.BeginPrefab();
 		MiniGameItems();
 		CutSceneItems();
+		EffectItems();
+		// A new pilot's starter ship carries the cartridges, the recording and the field kit
+		// (added after the other hulls were copied from it).
+		starter.inventoryItemSets = starter.inventoryItemSets.Append(Set("Arcade and Field Kit", MiniGames.Select(game => game + " Cartridge").Append(HoloRecording).Concat(FieldKit).Select(ItemPrefab).ToArray())).ToArray();
 		Host.EndPrefab();
 	}
 
-	// In the hub scene: the benchmarker's overlay and the arcade's gifts.
+	// In the hub scene: the benchmarker's overlay, the music box and the music credits.
 	public static void AddEffectContent()
 	{
 		Make("Benchmarker", typeof(Benchmarker)).GetComponent<Benchmarker>().mySkin = Skin();
@@ -42,18 +45,11 @@ public static partial class Scenes
 		music.clips = new[] { GalaxyTheme };
 		music.continuous = true;
 		music.fadeEvent = ZigEvent.UsedJumpDrive;
-		var arcade = new GameObject("Arcade");
-		foreach (string name in MiniGames.Select(game => game + " Cartridge").Append(HoloRecording))
-		{
-			var gift = arcade.AddComponent<EventItemSpawner>();
-			gift.eventName = ZigEvent.EnteredArea;
-			gift.requireTargetName = ArcadeArea;
-			gift.spawnItem = ItemPrefab(name);
-		}
 	}
 
-	// Cut scenes and music: the hub's music box and credits; a holo recording (a toy) plays the
-	// holo message, an item carrying a cut scene with its own, higher-priority music. The ship hums.
+	// Cut scenes and music: the hub's music box and credits. Using the holo recording (a toy) offers
+	// the transmission, a mission whose accepting brings the holo message: a cut scene with its own,
+	// higher-priority music. The ship hums.
 	public const string EngineHum = "Engine Hum", HoloRecording = "Holo Recording";
 	static readonly AudioClip GalaxyTheme = new AudioClip("Nebula Drift", 120f), BriefingTheme = new AudioClip("Briefing Theme", 60f);
 
@@ -66,9 +62,184 @@ public static partial class Scenes
 		scene.text = "Pilot, the far reach has gone quiet. Find out why.";
 		scene.music = BriefingTheme;
 		Placeholders(scene);
-		var recording = NewItem(HoloRecording, ItemType.Toy);
+		var transmission = NewItem("Transmission", ItemType.Mission, typeof(Mission));
+		transmission.techType = TechType.None;
+		var mission = transmission.GetComponent<Mission>();
+		mission.flavorText = "A recorded message waits in the holo recording.";
+		mission.spawnItems = new[] { message };
+		mission.isRepeatable = true;
+		mission.requiresTechType = TechType.None;
+		var recording = NewItem(HoloRecording, ItemType.Toy, typeof(EventItemSpawner));
 		recording.techType = TechType.None;
-		recording.subItem = message;
+		recording.stackSize = recording.stackIndex = 0;
+		var offer = recording.GetComponent<EventItemSpawner>();
+		offer.eventName = ZigEvent.UsedItem;
+		offer.requireExactTarget = offer.queuePendingMission = true;
+		offer.spawnItem = transmission;
+	}
+
+	// Item effects: the field kit, toys used from the inventory that apply an effect or a powerup or
+	// bring an item with its own behaviour; and the plasma burn, a weapon's damage-over-time debuff.
+	public static readonly string[] FieldKit = { "Repair Nanites", "Overcharge Cell", "Nanite Canister", "Flashlight", "Oracle Orb", "Distress Buoy", "Holo Projector", "Signal Flare", "EMP Charge", "Kill Switch", "Mirror Projector", "Medic Drone Kit", "Remote Charge", "Detonator", "Mining Laser", "Tractor Beam", "Spore Canister" };
+
+	static void EffectItems()
+	{
+		var burn = NewItem("Plasma Burn", ItemType.Effect, typeof(DamageOverTime), typeof(DamageHitInfo));
+		burn.isDebuff = true;
+		burn.timeToLive = 10;
+		burn.cooldown = 1;
+		burn.persistent = false;
+
+		var repair = NewItem("Nanite Repair", ItemType.Effect, typeof(HealOverTime));
+		repair.timeToLive = 10;
+		repair.cooldown = 1;
+		repair.persistent = false;
+		Kit("Repair Nanites", repair);
+
+		var overcharge = NewItem("Overcharge", ItemType.Powerup, typeof(WeaponPowerup));
+		overcharge.GetComponent<WeaponPowerup>().multiplier = 2;
+		overcharge.timeToLive = 10;
+		Kit("Overcharge Cell", overcharge);
+
+		var burst = NewItem("Nanite Burst", ItemType.Powerup, typeof(EffectPowerup));
+		burst.GetComponent<EffectPowerup>().effect = repair;
+		Kit("Nanite Canister", burst);
+
+		var flashlight = Kit("Flashlight", null, typeof(Light), typeof(Flashlight));
+		var beam = Make("Beam", typeof(LineRenderer));
+		beam.transform.parent = flashlight.transform;
+		flashlight.GetComponent<Flashlight>().child = beam.transform;
+		Placeholders(flashlight.GetComponent<Flashlight>());
+		flashlight.GetComponent<Light>().enabled = beam.GetComponent<LineRenderer>().enabled = false;
+
+		var orb = NewItem("Magic Orb", ItemType.Component, typeof(MagicOrb)).GetComponent<MagicOrb>();
+		orb.awakeString = "The orb clouds over...";
+		orb.revealString = "A voice speaks:";
+		orb.strings = new[] { "The far reach remembers." };
+		Kit("Oracle Orb", orb.GetComponent<Item>());
+
+		var buoy = NewItem("Message Buoy", ItemType.Component, typeof(MessageBuoy)).GetComponent<MessageBuoy>();
+		buoy.interval = 5;
+		buoy.message = "Mayday from <%PLAYERNAME%>'s buoy!";
+		Kit("Distress Buoy", buoy.GetComponent<Item>());
+
+		// The holo beacon launches holoships (the starter hull, copied) from its owner.
+		var holoship = (UnitProfile)UnityEngine.Object.Instantiate(ShipPrefabs());
+		holoship.name = "Holoship";
+		holoship.autoAcquire = false;
+		holoship.thrusterItemSet = null;
+		Host.RegisterResource("UnitProfile/" + holoship.name, holoship.gameObject);
+		var beacon = NewItem("Holo Beacon", ItemType.Component, typeof(HoloBeacon)).GetComponent<HoloBeacon>();
+		beacon.beaconCount = 2;
+		beacon.unitName = holoship.name;
+		beacon.ttl = 20;
+		Kit("Holo Projector", beacon.GetComponent<Item>());
+
+		// The mirror beacon launches a doppelganger, a hull whose clone matrix makes it the player's
+		// twin.
+		var doppelganger = (UnitProfile)UnityEngine.Object.Instantiate(holoship);
+		doppelganger.name = "Doppelganger";
+		var matrix = NewItem("Clone Matrix", ItemType.Component, typeof(PlayerCloner));
+		matrix.GetComponent<PlayerCloner>().prefix = "Evil";
+		doppelganger.inventoryItemSets = new[] { Set("Doppelganger Cargo", matrix) };
+		Host.RegisterResource("UnitProfile/" + doppelganger.name, doppelganger.gameObject);
+		var mirror = NewItem("Mirror Beacon", ItemType.Component, typeof(HoloBeacon)).GetComponent<HoloBeacon>();
+		mirror.beaconCount = 1;
+		mirror.unitName = doppelganger.name;
+		Kit("Mirror Projector", mirror.GetComponent<Item>());
+
+		// The medic drone uses itself (its nanites) once the hull is below 90%.
+		var drone = NewItem("Medic Drone", ItemType.Toy, typeof(AutoUseItem));
+		drone.techType = TechType.None;
+		drone.subItem = repair;
+		drone.GetComponent<AutoUseItem>().useCase = AutoUseCase.Health;
+		drone.GetComponent<AutoUseItem>().threshold = 0.9f;
+		Kit("Medic Drone Kit", drone);
+
+		// A remote charge waits, unarmed, for a detonator's signal in range; then it counts down and
+		// blows up whatever is around it.
+		var charge = NewItem("Remote Charge", ItemType.Component, typeof(Timebomb)).GetComponent<Timebomb>();
+		charge.GetComponent<Item>().techType = TechType.None;
+		charge.isArmed = false;
+		charge.filterName = "Remote";
+		charge.delay = 5;
+		charge.amount = 2000;
+		var signal = NewItem("Detonator Signal", ItemType.Component, typeof(RemoteDetonator)).GetComponent<RemoteDetonator>();
+		signal.filterName = "Remote";
+		Kit("Detonator", signal.GetComponent<Item>());
+
+		// The last signal flare used leaves its casing (a counter reaching zero).
+		var casing = NewItem("Flare Casing", ItemType.Component);
+		var flare = NewItem("Signal Flare", ItemType.Toy, typeof(Counter));
+		flare.techType = TechType.None;
+		flare.itemLimit = 1;
+		flare.GetComponent<Counter>().label = "Signal Flares";
+		flare.GetComponent<Counter>().spawnItemAtZero = casing;
+
+		// The EMP pulse disables every ship around it, its owner too.
+		Kit("EMP Charge", NewItem("EMP Pulse", ItemType.Component, typeof(EMP)));
+
+		// A kill switch plays dead (untargetable, disabled) for a while or until the ship collides.
+		var playDead = NewItem("Playing Dead", ItemType.Effect, typeof(KillSwitchEffect));
+		playDead.timeToLive = 5;
+		playDead.persistent = false;
+		Kit("Kill Switch", playDead);
+
+		// The mining laser burns the combat target (or a targeted rock) with plasma, on its beam.
+		var laser = Kit("Mining Laser", null, typeof(MiningLaserEffect)).GetComponent<MiningLaserEffect>();
+		laser.item = laser.GetComponent<Item>();
+		laser.item.cooldown = 5;
+		laser.damageEffect = burn;
+		laser.damageAmount = 1000;
+		laser.beamPrefab = Make("Laser Beam", typeof(LineRenderer), typeof(Beam)).GetComponent<Beam>();
+
+		// The tractor beam pulls the hostile combat target in ahead of the ship.
+		var tractor = Kit("Tractor Beam", null, typeof(TractorEffect)).GetComponent<TractorEffect>();
+		tractor.item = tractor.GetComponent<Item>();
+		tractor.tractorTarget = TractorTarget.Hostile;
+		tractor.beamPrefab = laser.beamPrefab;
+
+		// The spore canister's mass infection gives every Xenoid unit the symbioid virus, which turns
+		// it Symbioid.
+		var virus = NewItem("Symbioid Virus", ItemType.Component, typeof(SymbioidVirus));
+		virus.GetComponent<SymbioidVirus>().color = Color.green;
+		var infection = NewItem("Mass Infection", ItemType.Component, typeof(MassInfection)).GetComponent<MassInfection>();
+		infection.faction = Faction.Xenoid;
+		infection.setTargetable = true;
+		infection.spawnItem = virus;
+		Kit("Spore Canister", infection.GetComponent<Item>());
+
+		// A stealth field (a cloak, for the cloak port) hides the ship while used; a bump ends it.
+		var stealth = NewItem("Stealth Field", ItemType.Cloak, typeof(StealthEffect));
+		stealth.cooldown = 0;
+		stealth.GetComponent<StealthEffect>().playerOnly = true;
+		stealth.GetComponent<StealthEffect>().cloakingMaterial = new[] { new Material { name = "Cloak" } };
+
+		// A weapon's hit debuffs (applied with the hit's amount, dealer and target).
+		var stasis = NewItem("Stasis Charge", ItemType.Effect, typeof(ChanceToDisable), typeof(DamageHitInfo));
+		stasis.timeToLive = 5;
+		var impact = NewItem("Impact Charge", ItemType.Effect, typeof(Knockback), typeof(DamageHitInfo));
+		impact.GetComponent<Knockback>().force = 100;
+		var cascade = NewItem("Plasma Cascade", ItemType.Effect, typeof(AreaOfEffectEffect), typeof(DamageHitInfo));
+		cascade.GetComponent<AreaOfEffectEffect>().effect = burn;
+		var splash = NewItem("Plasma Splash", ItemType.Effect, typeof(SplashDamage));
+		splash.timeToLive = 2;
+		foreach (var debuff in new[] { stasis, impact, cascade, splash })
+		{
+			debuff.isDebuff = true;
+			debuff.persistent = false;
+		}
+	}
+
+	// A toy of the field kit (kept when used, so it can be used again), bringing the given item.
+	static Item Kit(string name, Item brings, params Type[] behaviours)
+	{
+		var kit = NewItem(name, ItemType.Toy, behaviours);
+		kit.techType = TechType.None;
+		kit.itemLimit = 1;
+		kit.stackSize = kit.stackIndex = 0;
+		kit.subItem = brings;
+		return kit;
 	}
 
 	static void MiniGameItems()

@@ -1,29 +1,55 @@
-// Flight and combat: a hostile raider, armed and carrying cargo, that a spawner in the hub brings in
-// ahead of the camera shortly after the player arrives, with its explosion and a wreck that can be
-// searched.
+// Flight and combat: the starter gun made to hit and reach, and a hostile raider (armed, carrying
+// cargo, without engines) that a spawner in the hub brings in ahead of the camera shortly after the
+// player arrives; it fights back once fired on, and leaves loot and a wreck to search. At Deep Forward
+// B a freighter and Xenoid pickets that pick their own targets; the Siege Mode command, and a large
+// hull with a gun that regenerates its ammo.
 using UnityEngine;
 
 public static partial class Scenes
 {
-	public const string Raider = "Raider";
+	public const string Raider = "Raider", Gunship = "Gunship", Repeater = "Repeater";
 
 	static partial void RegisterFlight()
 	{
 		ShipPrefabs();
 		Host.BeginPrefab();
 		// The starter gun's bolt does damage, is a streak long enough not to pass through a hull
-		// between two frames, and reaches past the stand-off range the AI keeps (6000).
+		// between two frames, and flies fast and long enough (force 100 on a 0.01 mass, for 2.5 s) to
+		// reach past the stand-off range the AI keeps (6000); the turret turns all the way round, so
+		// a ship that turns away to keep its distance still fights.
 		var charge = ItemPrefab("Pulse Charge");
 		charge.timeToLive = 2.5f;
 		if (!charge.prefab.GetComponent<TakeDamage>()) charge.prefab.gameObject.AddComponent<TakeDamage>();
 		((BoxCollider)charge.prefab.collider).size = new Vector3(10, 10, 300);
 		ItemPrefab("Pulse Cannon").prefab.GetComponent<Gunner>().force = 100;
+		ItemPrefab("Pulse Cannon").prefab.GetComponent<Gunner>().maxAngle = 180;
+		// The repeater: the starter gun that makes a charge each time it loads and, while it fires,
+		// every 5 s (up to its charges' item limit, 4 stacks).
+		var repeater = NewItem(Repeater, ItemType.Weapon);
+		repeater.ammoType = AmmoType.Pulse;
+		repeater.prefab = ItemPrefab("Pulse Cannon").prefab;
+		repeater.subItem = charge;
+		repeater.ammoRegenRate = 5;
+		repeater.ammoRegenAmount = 1;
+		// Siege Mode (X): the command that hands a large ship's guns to their own aim and back.
+		var siege = Make("Siege Mode", typeof(Item), typeof(WeaponsToggler)).GetComponent<Item>();
+		siege.type = ItemType.Command;
+		siege.id = siege.name;
+		siege.key = KeyCode.X;
+		siege.image = Blank(siege.name);
+		Host.RegisterResource("items/Commands/" + siege.name, siege.gameObject);
 		Host.EndPrefab();
 		RaiderProfile();
+		// A large hull with the starter gear but a repeater, for siege mode.
+		var gunship = Hull(Gunship, Faction.Freerunner, ShipPrefabs());
+		gunship.type = UnitType.Large;
+		Host.BeginPrefab();
+		gunship.weaponItemSet = Set("Gunship Weapons", ItemPrefab(Repeater));
+		Host.EndPrefab();
 	}
 
-	// "UnitProfile/Raider": the starter hull under a hostile faction, lighter, with its gear and cargo
-	// (the cargo drops as loot), an explosion and a wreck.
+	// "UnitProfile/Raider": the starter hull under a hostile faction, with its gun and cargo (a share
+	// of the cargo drops as loot), an explosion and a wreck.
 	public static UnitProfile RaiderProfile()
 	{
 		if (Resources.Load("UnitProfile/" + Raider, typeof(UnitProfile)) is UnitProfile built) return built;
@@ -39,9 +65,23 @@ public static partial class Scenes
 		// start area is disturbed; without engines it holds where it arrived.
 		raider.autoAcquire = false;
 		raider.thrusterItemSet = null;
+		// Besides a share of its cargo, it always drops a fuel cell. Loot containers are slowed by
+		// drag, so one pulled in by a ship settles on it rather than swinging past.
+		ItemPrefab("Ion Cell").pickupContainer.rigidbody.drag = 1;
+		var loot = Make("Raider Loot", typeof(LazyLootTable)).GetComponent<LazyLootTable>();
+		loot.itemSets = new[] { Set("Raider Fuel", ItemPrefab("Ion Cell")) };
+		loot.maxDrops = 1;
+		loot.exactLootCount = true;
+		raider.lazyLootTables = new[] { loot };
 		raider.explosionPrefab = Make("Raider Explosion").transform;
 		var wreck = Make("Raider Wreck", typeof(BoxCollider), typeof(Rigidbody), typeof(Interactable));
-		wreck.GetComponent<Interactable>().verb = "Search";
+		// The wreck holds salvage, searched from close by.
+		var search = wreck.GetComponent<Interactable>();
+		search.verb = "Search";
+		search.onUseString = "Searching...";
+		search.allowRemote = false;
+		search.maxDistance = 3500;
+		search.dispenserItems = new[] { ItemPrefab("Scrap Metal") };
 		raider.wreckPrefab = wreck.transform;
 		Host.RegisterResource("UnitProfile/" + Raider, raider.gameObject);
 		Host.EndPrefab();
@@ -51,7 +91,8 @@ public static partial class Scenes
 	// In the hub (called by BuildGalaxy): the main camera turned to look back along its rig (the
 	// rig, like every ship, points its forward away from what it faces: CameraController turns it
 	// with LookRotation(camera - target)) at a zoom step, and the raider spawner, its spawn point
-	// ahead of the camera (past the 6000 the AI keeps away from its target).
+	// ahead of the camera, about 4000 from where an arriving ship comes to rest and a little above
+	// the line on which the start system's buoy and gate lie, so a click on it picks the raider.
 	public static void AddFlightContent(GameObject mainCamera)
 	{
 		mainCamera.transform.localRotation = Quaternion.Euler(0, 180, 0);
@@ -59,7 +100,7 @@ public static partial class Scenes
 		mainCamera.transform.parent.GetComponent<CameraController>().sizeFactor = 2;
 		var point = new GameObject("Raider Spawn Point");
 		point.transform.parent = mainCamera.transform;
-		point.transform.localPosition = new Vector3(0, 0, 10000);
+		point.transform.localPosition = new Vector3(0, 800, 7000);
 		var spawner = Make("Raider Spawner", typeof(UnitSpawner)).GetComponent<UnitSpawner>();
 		spawner.unitNames = new[] { RaiderProfile().name };
 		spawner.requireAreas = new[] { "Deep Forward A" };
@@ -71,5 +112,54 @@ public static partial class Scenes
 		spawner.spawnJumpEffect = false;
 		spawner.spawnPoint = point.transform;
 		spawner.waveMessage = "Raider inbound!";
+
+		// At Deep Forward B, ahead of the camera as the raider: an unarmed freighter,
+		// and three Xenoid pickets beside it that pick their targets by themselves, the nearest
+		// first: the freighter, until someone else gives them cause.
+		var pickets = new (string unit, Faction faction, Vector3 at)[]
+		{
+			(Hull("Freighter", Faction.Freerunner).name, Faction.Freerunner, new Vector3(0, 0, 6000)),
+			(Hull("Xenoid Picket", Faction.Xenoid).name, Faction.Xenoid, new Vector3(-600, 0, 7000)),
+			(Hull("Xenoid Picket", Faction.Xenoid).name, Faction.Xenoid, new Vector3(600, 0, 7000)),
+			(Hull("Xenoid Picket", Faction.Xenoid).name, Faction.Xenoid, new Vector3(0, 600, 7000)),
+		};
+		foreach (var p in pickets)
+		{
+			var at = new GameObject(p.unit + " Spawn Point");
+			at.transform.parent = mainCamera.transform;
+			at.transform.localPosition = p.at;
+			// Each its own spawner, so each its own container ("<spawner> Escorts").
+			var picket = Make(at.name + " " + p.at.x, typeof(UnitSpawner)).GetComponent<UnitSpawner>();
+			picket.unitNames = new[] { p.unit };
+			picket.requireAreas = new[] { "Deep Forward B" };
+			picket.faction = p.faction;
+			picket.defaultLevel = 1;
+			picket.maxActive = 1;
+			picket.waveInterval = 2;
+			picket.spawnTime = 1;
+			picket.spawnWithItems = picket.spawnJumpEffect = false;
+			picket.spawnPoint = at.transform;
+		}
+	}
+
+	// "UnitProfile/<name>": the starter hull under a faction, with the gear of a given profile, or
+	// else unarmed, without engines or cargo, taking the nearest target first.
+	static UnitProfile Hull(string name, Faction faction, UnitProfile gear = null)
+	{
+		if (Resources.Load("UnitProfile/" + name, typeof(UnitProfile)) is UnitProfile built) return built;
+		Host.BeginPrefab();
+		var hull = (UnitProfile)Object.Instantiate(gear ?? ShipPrefabs());
+		hull.name = name;
+		hull.defaultFaction = faction;
+		if (!gear)
+		{
+			hull.baseHealth = 40000;
+			hull.targetPref = TargetPref.Distance;
+			hull.weaponItemSet = hull.thrusterItemSet = null;
+			hull.inventoryItemSets = new ItemSet[0];
+		}
+		Host.RegisterResource("UnitProfile/" + name, hull.gameObject);
+		Host.EndPrefab();
+		return hull;
 	}
 }

@@ -19,6 +19,7 @@ public static partial class Scenes
 		{
 			("Deep Forward A", NameplateType.Planet, new Vector3(2, 0, 1)),
 			("Beta Station", NameplateType.Station, new Vector3(-1.5f, 0, 0.5f)),
+			("Deep Forward B", NameplateType.Planet, new Vector3(2, 0, -1.5f)),
 		}),
 		("Alpha Reach", new Vector3(400, 0, 250), new[]
 		{
@@ -39,7 +40,7 @@ public static partial class Scenes
 	// A star system's scene: the "System" root the position manager shows and hides, and its sun.
 	static void BuildSystem()
 	{
-		var system = new GameObject("System") { layer = SystemLayer };
+		var system = systemRoot = new GameObject("System") { layer = SystemLayer };
 		var sun = Make("Directional Light", typeof(Light));
 		sun.layer = SystemLayer;
 		sun.transform.parent = system.transform;
@@ -117,7 +118,7 @@ public static partial class Scenes
 		game.jumpEffectTrail = Make("Jump Effect Trail").transform;
 		game.jumpOutEffect = Make("Jump Out Effect").transform;
 		game.jumpOutEffectTrail = Make("Jump Out Effect Trail").transform;
-		game.wormholePrefab = Make("Wormhole").transform;
+		game.wormholePrefab = WormholePrefab();
 		Host.EndPrefab();
 
 		// The screens and consoles.

@@ -170,6 +170,8 @@ public partial class InventoryUI: MonoBehaviour{
 			GUI.Window(12, WindowRect(1, 360, 480), DrawCommands, "Commands");
 		if (Zigfrak.hideGUI && !inventory.drawInventory)
 			return;
+		if (!drawingAlternateToolbar && CommandToolbar.current)
+			DrawToolbar();
 		if (inventory.drawObjectives)
 			DrawObjectives(inventory);
 		if (inventory.drawInventory)
@@ -699,6 +701,30 @@ public partial class InventoryUI: MonoBehaviour{
 				ProductionPipeline.Remove(item);
 		if (GUILayout.Button("Hide Pipeline"))
 			drawPipeline = false;
+	}
+
+	/// <summary>
+	/// The command toolbar along the bottom: a slot's button (its key, then its item) or its key
+	/// uses the item as the inventory's Use does; a mini-game draws its own toolbar instead.
+	/// </summary>
+	public virtual void LateUpdate() {
+		if (transform != Zigfrak.player || drawingAlternateToolbar || !CommandToolbar.current)
+			return;
+		for (int i = 0; i < InputManager.toolbarKeys.Count; i++)
+			if (CommandToolbar.current.items[i] && Input.GetKeyDown(InputManager.toolbarKeys[i]))
+				UseItem(CommandToolbar.current.items[i], Zigfrak.playerInventory);
+	}
+
+	static void DrawToolbar() {
+		GUILayout.BeginArea(new Rect(8, Screen.height - 40, Screen.width - 16, 32));
+		GUILayout.BeginHorizontal();
+		for (int i = 0; i < CommandToolbar.current.items.Length; i++) {
+			Item item = CommandToolbar.current.items[i];
+			if (item && GUILayout.Button((InputManager.toolbarKeysAsStrings[i] + " " + item.name).Trim()))
+				UseItem(item, Zigfrak.playerInventory);
+		}
+		GUILayout.EndHorizontal();
+		GUILayout.EndArea();
 	}
 
 	// Each command with its keys, as bound in the options.

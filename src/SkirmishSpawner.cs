@@ -44,15 +44,14 @@ public class SkirmishSpawner:MonoBehaviour {
 		if(!sector.homeFactionOnly) {
 			Dictionary<Transform, bool> already = new Dictionary<Transform, bool>();
 			already[PositionManager.currentSystem] = true;
-			// Sectors are found by colliders within 5000 units on the galaxy camera's layers. Each
-			// collider's parent is expected to carry a Sector.
+			// Sectors are found by the nameplates' colliders within 5000 units on the galaxy
+			// camera's layers: a star's plate holds its own Sector, a planet's its star's.
 			Collider[] cols = Physics.OverlapSphere(PositionManager.currentSystem.position, 5000, Zigfrak.game.galaxyCamera.cullingMask);
 			foreach(Collider col in cols) {
-				Transform other = col.transform;
+				Sector candidate = col.GetComponent<Nameplate>().sector;
 				// A sector whose several colliders are hit is counted only once.
-				if(already.ContainsKey(other.parent)) continue;
-				already[other.parent] = true;
-				Sector candidate = other.parent.GetComponent(typeof(Sector)) as Sector;
+				if(already.ContainsKey(candidate.transform)) continue;
+				already[candidate.transform] = true;
 				if(candidate.faction == Faction.None) continue;
 				if(spawnFactions.Contains(candidate.faction)) continue;
 				// Each distinct nearby faction has an even chance of joining. The list is capped

@@ -156,8 +156,13 @@ public class VectorThrust : MonoBehaviour {
 					// A fuel item with stackSize 0 is never drained.
 					if (fuelItem.stackSize > 0) {
 						fuelItem.stackIndex -= decrementSS;
-						if (fuelItem.stackIndex <= 0)
+						// A spent cell leaves the port, as spent ammo does (Gunner.EjectShell), so
+						// the next step looks for another cell.
+						if (fuelItem.stackIndex <= 0) {
+							port.GetInventory().equippedInventory.RemoveItem(fuelItem);
 							fuelItem.Recycle();
+							port.fuelInstance = null;
+						}
 					}
 					
 					// calculate thrust

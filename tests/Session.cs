@@ -17,6 +17,7 @@ public class Session
 		Host.OnLog = null;
 		Host.Reset();
 		FreshStatics();
+		UnityEngine.Random.SetSeed(1);
 		if (start) Program.Start();
 	}
 
