@@ -21,9 +21,6 @@ public static partial class Scenes
 		if (Environment.GetEnvironmentVariable("DEBUG_BUILD") == "1") Host.DebugBuild = true;
 		var starter = ShipPrefabs();
 		starter.ambientSound = Silent(EngineHum);
-		// The inventory command shows the player's inventory (its type is None unless set).
-		foreach (ShowInventory show in Resources.LoadAll("items", typeof(ShowInventory)).Cast<ShowInventory>().Where(s => s.showInventoryType == ShowInventoryType.None))
-			show.showInventoryType = ShowInventoryType.Player;
 		Host.BeginPrefab();
 		MiniGameItems();
 		CutSceneItems();

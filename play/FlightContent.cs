@@ -1,7 +1,7 @@
 // Flight and combat: the starter gun made to hit and reach, and a hostile raider (armed, carrying
 // cargo, without engines) that a spawner in the hub brings in ahead of the camera shortly after the
 // player arrives; it fights back once fired on, and leaves loot and a wreck to search. At Deep Forward
-// B a freighter and Xenoid pickets that pick their own targets; the Siege Mode command, and a large
+// B a freighter and Xenoid pickets that pick their own targets; a large
 // hull with a gun that regenerates its ammo.
 using UnityEngine;
 
@@ -31,13 +31,6 @@ public static partial class Scenes
 		repeater.subItem = charge;
 		repeater.ammoRegenRate = 5;
 		repeater.ammoRegenAmount = 1;
-		// Siege Mode (X): the command that hands a large ship's guns to their own aim and back.
-		var siege = Make("Siege Mode", typeof(Item), typeof(WeaponsToggler)).GetComponent<Item>();
-		siege.type = ItemType.Command;
-		siege.id = siege.name;
-		siege.key = KeyCode.X;
-		siege.image = Blank(siege.name);
-		Host.RegisterResource("items/Commands/" + siege.name, siege.gameObject);
 		Host.EndPrefab();
 		RaiderProfile();
 		// A large hull with the starter gear but a repeater, for siege mode.

@@ -173,14 +173,7 @@ public static partial class Scenes
 
 	static void GalaxyResources()
 	{
-		// The command items: the title's table, with ids that are their names (the shipyard's
-		// default toolbar holds names where ids go) and keys for export and import.
-		foreach (var command in CommandItems())
-		{
-			command.id = command.name;
-			if (command.GetComponent<Export>()) command.key = KeyCode.End;
-			if (command.GetComponent<Import>()) command.key = KeyCode.Insert;
-		}
+		CommandItems();
 		ShipPrefabs();
 		Host.BeginPrefab();
 		Host.RegisterResource("UIElementSet/Default", UIElementSetPrefab());

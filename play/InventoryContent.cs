@@ -22,13 +22,6 @@ public static partial class Scenes
 		var crate = Make("Cargo Container", typeof(BoxCollider), typeof(Rigidbody), typeof(Pickup));
 		crate.GetComponent<BoxCollider>().size = new Vector3(100, 100, 100);
 
-		// The template catalog's command, beside the title's commands (registered first, as the
-		// title would when it finds none).
-		if (!Resources.LoadAll("items", typeof(Item)).Cast<Item>().Any(i => i.type == ItemType.Command)) CommandItems();
-		var catalog = ContentItem("Templates", ItemType.Command, typeof(ShowInventory));
-		catalog.GetComponent<ShowInventory>().showInventoryType = ShowInventoryType.Templates;
-		catalog.id = "command.Templates";
-		catalog.key = KeyCode.U;
 
 		var cannon = ContentItem("Laser Cannon", ItemType.Weapon);
 		cannon.quality = ItemQuality.Superior;

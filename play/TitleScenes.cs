@@ -61,6 +61,7 @@ public static partial class Scenes
 			("Cancel", typeof(Cancel), KeyCode.Escape, KeyCode.None, false),
 			("About", typeof(ShowAbout), KeyCode.Slash, KeyCode.None, false),
 			("Show Inventory", typeof(ShowInventory), KeyCode.I, KeyCode.None, false),
+			("Templates", typeof(ShowInventory), KeyCode.U, KeyCode.None, false),
 			("Mission List", typeof(ShowMissions), KeyCode.L, KeyCode.None, false),
 			("Production Pipeline", typeof(ShowPipeline), KeyCode.P, KeyCode.None, false),
 			("Map", typeof(Map), KeyCode.M, KeyCode.None, false),
@@ -79,12 +80,13 @@ public static partial class Scenes
 			("Zoom Out", typeof(Zoom), KeyCode.PageDown, KeyCode.KeypadMinus, false),
 			("Hide GUI", typeof(HideGUI), KeyCode.H, KeyCode.None, false),
 			("Cinema Mode", typeof(CinemaMode), KeyCode.O, KeyCode.None, false),
+			("Siege Mode", typeof(WeaponsToggler), KeyCode.X, KeyCode.None, false),
 			("Toggle Fullscreen", typeof(ToggleFullscreen), KeyCode.Home, KeyCode.None, false),
 			("Screenshot", typeof(Screenshot), KeyCode.Print, KeyCode.None, false),
 			("Invert Y", typeof(InvertY), KeyCode.None, KeyCode.None, false),
 			("Save", typeof(Save), KeyCode.None, KeyCode.None, false),
-			("Export", typeof(Export), KeyCode.None, KeyCode.None, false),
-			("Import", typeof(Import), KeyCode.None, KeyCode.None, false),
+			("Export", typeof(Export), KeyCode.End, KeyCode.None, false),
+			("Import", typeof(Import), KeyCode.Insert, KeyCode.None, false),
 			("Exit", typeof(Exit), KeyCode.None, KeyCode.None, false),
 		};
 		var ports = new Dictionary<string, WeaponPortClass>
@@ -104,6 +106,7 @@ public static partial class Scenes
 			item.holdKey = c.hold;
 			item.image = Blank(c.name);
 			if (go.GetComponent<Shoot>() is Shoot shoot && ports.TryGetValue(c.name, out var port)) shoot.portClass = port;
+			if (go.GetComponent<ShowInventory>() is ShowInventory show) show.showInventoryType = c.name == "Templates" ? ShowInventoryType.Templates : ShowInventoryType.Player;
 			if (go.GetComponent<Zoom>() is Zoom zoom) zoom.direction = c.name == "Zoom In" ? ZoomDirection.In : ZoomDirection.Out;
 			Host.RegisterResource("items/Commands/" + c.name, go);
 			items.Add(item);
