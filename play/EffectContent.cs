@@ -76,8 +76,9 @@ public static partial class Scenes
 	}
 
 	// Item effects: the field kit, toys used from the inventory that apply an effect or a powerup or
-	// bring an item with its own behaviour; and the plasma burn, a weapon's damage-over-time debuff.
-	public static readonly string[] FieldKit = { "Repair Nanites", "Overcharge Cell", "Nanite Canister", "Flashlight", "Oracle Orb", "Distress Buoy", "Holo Projector", "Signal Flare", "EMP Charge", "Kill Switch", "Mirror Projector", "Medic Drone Kit", "Remote Charge", "Detonator", "Mining Laser", "Tractor Beam", "Spore Canister" };
+	// bring an item with its own behaviour, and a swarm launcher with its missiles; and the plasma
+	// burn, a weapon's damage-over-time debuff.
+	public static readonly string[] FieldKit = { "Repair Nanites", "Overcharge Cell", "Nanite Canister", "Flashlight", "Oracle Orb", "Distress Buoy", "Holo Projector", "Signal Flare", "EMP Charge", "Kill Switch", "Mirror Projector", "Medic Drone Kit", "Remote Charge", "Detonator", "Mining Laser", "Tractor Beam", "Spore Canister", "Cloak Emitter", "Swarm Launcher", "Swarm Missile" };
 
 	static void EffectItems()
 	{
@@ -211,6 +212,31 @@ public static partial class Scenes
 		stealth.cooldown = 0;
 		stealth.GetComponent<StealthEffect>().playerOnly = true;
 		stealth.GetComponent<StealthEffect>().cloakingMaterial = new[] { new Material { name = "Cloak" } };
+
+		// A cloaking field hides the ship (cloaked, untargetable, dark) for its time or until a contact.
+		var cloak = NewItem("Cloaking Field", ItemType.Effect, typeof(CloakingFieldEffect));
+		cloak.timeToLive = 5;
+		cloak.persistent = false;
+		cloak.GetComponent<CloakingFieldEffect>().cloakingMaterial = stealth.GetComponent<StealthEffect>().cloakingMaterial;
+		Kit("Cloak Emitter", cloak);
+
+		// The swarm launcher (the starter turret) fires a missile that splits, 0.1 s out (1000 away),
+		// into four warheads sharing its damage among the hated targets.
+		var warhead = Make("Swarm Warhead", typeof(BoxCollider), typeof(Rigidbody), typeof(TakeDamage), typeof(TargetAcquire));
+		((BoxCollider)warhead.collider).size = new Vector3(10, 10, 300);
+		var carrier = Make("Swarm Carrier", typeof(BoxCollider), typeof(Rigidbody), typeof(TakeDamage), typeof(TargetAcquire), typeof(MultiMissile));
+		carrier.rigidbody.mass = 0.01f;
+		carrier.GetComponent<MultiMissile>().missilePrefab = warhead.transform;
+		carrier.GetComponent<MultiMissile>().delay = 0.1f;
+		var missile = NewItem("Swarm Missile", ItemType.Ammo);
+		missile.ammoType = AmmoType.Rocket;
+		missile.stackSize = 100;
+		missile.stackIndex = 20;
+		missile.timeToLive = 2.5f;
+		missile.prefab = carrier.transform;
+		var launcher = NewItem("Swarm Launcher", ItemType.Weapon);
+		launcher.ammoType = AmmoType.Rocket;
+		launcher.prefab = ItemPrefab("Pulse Cannon").prefab;
 
 		// A weapon's hit debuffs (applied with the hit's amount, dealer and target).
 		var stasis = NewItem("Stasis Charge", ItemType.Effect, typeof(ChanceToDisable), typeof(DamageHitInfo));

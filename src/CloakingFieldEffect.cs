@@ -25,7 +25,12 @@ public class CloakingFieldEffect : MonoBehaviour // Cloaking effect on owner
 
 	public virtual void Disengage()
 	{
-		this.disengage = true;
+		// An engaged cloak holds its owner disabled itself, so the unit disabler's "Disengage"
+		// broadcast for that disable does not end it; a contact ends it through the disabler.
+		if (!this.engaged)
+		{
+			this.disengage = true;
+		}
 	}
 
 	public virtual void Update()

@@ -26,7 +26,7 @@ public class CloakingFieldEffectDisabler : MonoBehaviour // Ends a cloak or stea
 	{
 		if (!effect) return;
 		CloakingFieldEffect cloak = effect as CloakingFieldEffect;
-		if (cloak) cloak.Disengage();
+		if (cloak) cloak.disengage = true;
 		StealthEffect stealth = effect as StealthEffect;
 		if (stealth && stealth.engaged) stealth.DeactivateStealth();
 	}

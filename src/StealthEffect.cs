@@ -121,11 +121,14 @@ public class StealthEffect : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Disabling restores materials and targetability directly without going through SetEngaged, so
-	/// no fade message, flash or cooldown stamp happens here.
+	/// Disabling an engaged stealth restores materials and targetability directly without going
+	/// through SetEngaged, so no fade message, flash or cooldown stamp happens here. One not engaged
+	/// leaves them to whatever else (a cloaking field, a kill switch) holds the ship.
 	/// </summary>
 	public virtual void OnDisable()
 	{
+		if (!engaged)
+			return;
 		engaged = false;
 		if (originalMaterials == null || originalMaterials.Length == 0)
 			return;

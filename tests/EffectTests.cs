@@ -125,7 +125,8 @@ public class EffectTests
 
 	// The kill switch plays dead (untargetable and disabled) for its time, or until the ship collides;
 	// a stealth field taken aboard goes into the cloak port, and using it (as its toolbar slot does)
-	// cloaks the hull and hides it, using it again shows it, and a bump ends it too.
+	// cloaks the hull and hides it, using it again shows it, and a bump ends it too; the cloak
+	// emitter's field holds the ship cloaked (and dark) for its time, or until a bump.
 	[Fact]
 	public void KillSwitchAndStealthFieldHideTheShipUntilTheyEndOrItCollides()
 	{
@@ -155,6 +156,35 @@ public class EffectTests
 		Zigfrak.player.SendMessage("OnCollisionEnter", (Collision)null);
 		s.Do("wait 0.2");
 		Assert.False(Cloaked());
+
+		s.Do("key I", "click Use Cloak Emitter", "key I", "wait 1");
+		Assert.True(Cloaked() && Zigfrak.playerTD.IsUnitDisabled());
+		s.Do("wait 4");
+		Assert.False(Cloaked() || Zigfrak.playerTD.IsUnitDisabled());
+		s.Do("key I", "click Use Cloak Emitter", "key I", "wait 1");
+		Assert.True(Cloaked());
+		Zigfrak.player.SendMessage("OnCollisionEnter", (Collision)null);
+		s.Do("wait 0.2");
+		Assert.False(Cloaked() || Zigfrak.playerTD.IsUnitDisabled());
+	}
+
+	// The swarm launcher's missile splits short of the raider (the one hated target) into four
+	// warheads, each a quarter of its damage, that go for it and hit it; the missile is spent.
+	[Fact]
+	public void SwarmMissileSplitsIntoWarheadsThatHitTheRaider()
+	{
+		var s = Arcade();
+		var raider = Raider();
+		float hull = raider.td.health + raider.td.shield;
+		s.Do("key I", "click Equip Swarm Launcher", "click Equip in Weapon Port 2", "key I", "key N", "wait 1", "hold Space", "wait 0.1");
+		var warheads = ((TakeDamage[])Object.FindObjectsOfType(typeof(TakeDamage))).Where(t => t.name == "Swarm Warhead").ToArray();
+		Assert.Equal(4, warheads.Length);
+		var missile = warheads[0].transform.parent.Cast<Transform>().Single(t => t.name == "Swarm Carrier").GetComponent<TakeDamage>();
+		Assert.False(missile.gameObject.active || missile.health > 0);
+		Assert.All(warheads, w => Assert.Equal((missile.damageValue / 4, raider.transform), (w.damageValue, w.GetComponent<TargetAcquire>().combatTarget)));
+		s.Do("release Space", "wait 0.5");
+		Assert.DoesNotContain(warheads, w => w.gameObject.active); // spent on the raider
+		Assert.True(raider.td.health + raider.td.shield < hull - 4 * warheads[0].damageValue * 0.75f);
 	}
 
 	// The detonator's signal arms the remote charge in range (the one carried here), which counts
