@@ -81,7 +81,7 @@ public static partial class Scenes
 		station.defaultFaction = station.overrideFaction = Faction.Freerunner;
 		station.isVendor = station.isBank = station.hasMissions = true;
 		station.thumbnail = Blank(StationName);
-		station.inventoryItemSets = new[] { ContentSet("Beta Station Stock", cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, drone, template, salvage) };
+		station.inventoryItemSets = new[] { Set("Beta Station Stock", cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, drone, template, salvage) };
 		Host.RegisterResource("UnitProfile/" + StationName, station.gameObject);
 
 		// The discombobulator, under the galaxy's root: its loot table turns a Superior item into
@@ -113,12 +113,5 @@ public static partial class Scenes
 		item.image = Blank(name);
 		Host.RegisterResource("items/" + name, item.gameObject);
 		return item;
-	}
-
-	static ItemSet ContentSet(string name, params Item[] items)
-	{
-		var set = Make(name, typeof(ItemSet)).GetComponent<ItemSet>();
-		set.items = items;
-		return set;
 	}
 }
