@@ -1,12 +1,13 @@
 // What the inventory screens need beyond the starting ship's gear: a weapon to buy, a material, a
-// template that builds the weapon from it, a mission that asks for the material, and the station
-// that sells them, banks, offers the mission and takes it back. Names are the content's own.
+// template that builds the weapon from it, a mission that asks for the material (and one only a
+// registered copy may take), the station that sells them, banks, offers the mission and takes it
+// back, and the trader that calls once the mission is done. Names are the content's own.
 using System.Linq;
 using UnityEngine;
 
 public static partial class Scenes
 {
-	public const string StationName = "Beta Station";
+	public const string StationName = "Beta Station", Trader = "Freerunner Trader";
 
 	// Registers the items ("items/<name>") and the station's profile ("UnitProfile/Beta Station");
 	// call after the ship's gear (ShipPrefabs) is registered. Returns the station's profile, for a
@@ -60,6 +61,12 @@ public static partial class Scenes
 		mission.rewardCurrencyAmount = 500;
 		mission.requiresTechType = TechType.None;
 
+		// A mission only a registered copy may take.
+		var deep = ContentItem("Deep Salvage", ItemType.Mission, typeof(Mission));
+		deep.techType = TechType.None;
+		deep.GetComponent<Mission>().requiresTechType = TechType.None;
+		deep.GetComponent<Mission>().requiresRegistration = true;
+
 		// What the station sells is priced in Trade Credits and floats away in a container when
 		// jettisoned.
 		foreach (var item in new[] { cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, drone, template })
@@ -81,7 +88,7 @@ public static partial class Scenes
 		station.defaultFaction = station.overrideFaction = Faction.Freerunner;
 		station.isVendor = station.isBank = station.hasMissions = true;
 		station.thumbnail = Blank(StationName);
-		station.inventoryItemSets = new[] { Set("Beta Station Stock", cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, drone, template, salvage) };
+		station.inventoryItemSets = new[] { Set("Beta Station Stock", cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, drone, template, salvage, deep) };
 		Host.RegisterResource("UnitProfile/" + StationName, station.gameObject);
 
 		// The discombobulator, under the galaxy's root: its loot table turns a Superior item into
@@ -98,6 +105,33 @@ public static partial class Scenes
 			discomb.consumables = new[] { false };
 			discomb.coreTypes = new[] { CoreType.None };
 			discomb.lootSets = new[] { loot.GetComponent<LootTableSet>() };
+		}
+
+		// Once the salvage run is done, a friendly trader calls at the station: it knocks on the
+		// player, and once let aboard loots a piece of cargo and casts off.
+		if (Resources.Load("_Galaxy Prefabs/" + GalaxyName.Nautilus, typeof(GameObject)) is GameObject hub)
+		{
+			var knock = ContentItem("Friendly Knock", ItemType.Toy, typeof(FriendlyKnock));
+			knock.GetComponent<FriendlyKnock>().aggressive = true;
+			var autoloot = ContentItem("Autoloot", ItemType.Toy, typeof(NPCAutoloot));
+			var trader = (UnitProfile)Object.Instantiate(ShipPrefabs());
+			trader.name = Trader;
+			trader.inventoryItemSets = new[] { Set("Trader Cargo", Gear("Ion Cell"), Gear("Ion Cell"), Gear("Ion Cell"), knock, autoloot) };
+			Host.RegisterResource("UnitProfile/" + Trader, trader.gameObject);
+			var visits = Make("Trader Visits", typeof(UnitSpawner)).GetComponent<UnitSpawner>();
+			visits.transform.parent = hub.transform;
+			// It comes in a little over a kilometre from where ships stand off the station, so its
+			// engines bring it alongside well within a dock's 30 seconds.
+			visits.transform.position = new Vector3(-31000, 0, 24000);
+			visits.spawnPoint = visits.transform;
+			visits.unitNames = new[] { Trader };
+			visits.faction = Faction.Freerunner;
+			visits.requireAreas = new[] { StationName };
+			visits.spawnAfterMission = mission;
+			visits.maxActive = 1;
+			visits.waveInterval = 2;
+			visits.spawnTime = 1;
+			visits.spawnJumpEffect = false;
 		}
 
 		Host.EndPrefab();

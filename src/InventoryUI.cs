@@ -180,6 +180,8 @@ public partial class InventoryUI: MonoBehaviour{
 			GUI.Window(2, WindowRect(1, 360, 480), DrawEquipped, "Equipped");
 		if (inventory.dock && inventory.dock.dockingState == DockingState.Docked && inventory.dock.targetDock)
 			GUI.Window(3, WindowRect(2, 360, 480), DrawDocked, inventory.dock.targetDock.name);
+		if (inventory.dock && inventory.dock.dockingState == DockingState.Confirming && inventory.dock.requestor)
+			GUI.Window(15, WindowRect(2, 360, 160), DrawDockingRequest, "Docking Request");
 		if (inventory.useItem)
 			GUI.Window(4, WindowRect(1, 360, 320), DrawUseItem, inventory.useItem.name);
 		if (inventory.modifyItem)
@@ -468,6 +470,27 @@ public partial class InventoryUI: MonoBehaviour{
 			foreach (Mission mission in available)
 				if (GUILayout.Button(mission.displayName))
 					SetPendingMission(mission);
+		}
+	}
+
+	/// <summary>
+	/// A ship's polite knock (Dock.KnockPolitely) waits on the player: approved, the ship docks
+	/// with the player; denied, the request lapses.
+	/// </summary>
+	void DrawDockingRequest(int id) {
+		Dock dock = Zigfrak.playerDock;
+		CombatUnit requestor = dock.requestor;
+		GUILayout.Label(requestor.name + " requests permission to dock.");
+		if (GUILayout.Button("Approve")) {
+			dock.requestor = null;
+			dock.dockingState = DockingState.None;
+			requestor.ta.dockingTarget = Zigfrak.player;
+			if (requestor.dock.Knock())
+				StatusConsole.Write("Docking Request Approved", Zigfrak.game.green);
+		}
+		if (GUILayout.Button("Deny")) {
+			dock.dockingState = DockingState.None;
+			StatusConsole.Write("Docking Request Denied", Zigfrak.game.red);
 		}
 	}
 

@@ -1,5 +1,6 @@
 // The inventory screens (issue 7): the inventory and its ports, trade docked at Beta Station, the
-// mission offer and details, the template planner and the pipeline, the commands menu.
+// mission offer and details, the template planner and the pipeline, the commands menu; undocking,
+// recycling, a trader's knock and loot, the unregistered copy's limits.
 using UnityEngine;
 using Xunit;
 
@@ -31,7 +32,10 @@ public class InventoryTests
 	public void InventoryEquipsUsesAndJettisons()
 	{
 		var s = Docked();
-		s.Do("click Vendor", "click Buy Repair Drone", "click Buy Laser Cannon", "key K", "wait 1", "key I", "click Use Repair Drone");
+		s.Do("click Vendor", "click Buy Repair Drone", "click Buy Laser Cannon", "key K", "wait 1");
+		Assert.Equal(DockingState.None, Zigfrak.playerDock.dockingState);
+		Assert.Contains("Docking clamps released.", s.Screen());
+		s.Do("key I", "click Use Repair Drone");
 		Assert.Contains("[button] Repair Drone\n[label] Standard Payload 2/3", s.Screen());
 		s.Do("click Equip Laser Cannon", "click Equip in Weapon Port 2");
 		var port = (WeaponPort)Player.weaponPorts[1];
@@ -141,5 +145,62 @@ public class InventoryTests
 		s.Do("click Buy Deflector Shield");
 		Assert.Contains("You can't have more than 4", s.Screen());
 		Assert.Equal((4, credits), (Player.GetItemCountEverywhere("Deflector Shield"), Credits));
+	}
+
+	// J23: an item used up goes back to the recycler, and the next one bought is that same object.
+	[Fact]
+	public void UsedUpItemIsRecycledAndReused()
+	{
+		var s = Docked();
+		s.Do("click Vendor", "click Buy Repair Drone");
+		var drone = Player.GetItem("Repair Drone");
+		s.Do("key K", "wait 1");
+		for (int i = 0; i < 3; i++) s.Do("key I", "click Use Repair Drone", "key I", "wait 2");
+		Assert.False(Player.GetItem("Repair Drone"));
+		Assert.Same(ItemRecycler.current.transform, drone.transform.parent);
+		s.Do("key K", "wait 8", "click Vendor", "click Buy Repair Drone");
+		Assert.Same(drone, Player.GetItem("Repair Drone"));
+		Assert.Equal(3, drone.stackIndex);
+	}
+
+	// J4: the unregistered copy: the station lists no registration-only mission and one taken
+	// aboard is refused with a reminder; the level stops at the free cap with a reminder, and XP
+	// past it turns into credits.
+	[Fact]
+	public void UnregisteredCopyKeepsItsLimits()
+	{
+		var s = Docked();
+		s.Do("click Missions");
+		Assert.Contains("[button] Salvage Run", s.Screen());
+		Assert.DoesNotContain("Deep Salvage", s.Screen());
+		Player.AddItem(Item.Spawn("Deep Salvage"));
+		Assert.Empty(Player.missions);
+		Zigfrak.playerKC.AddMetric(Metric.Experience, 100000);
+		var screen = s.Do("wait 0.2", "screen");
+		Assert.Contains("To enjoy additional missions, please register", screen);
+		Assert.Contains("Raise the level cap to 40", screen);
+		Assert.Contains("Trade Credits (XP Conversion)", screen);
+		Assert.Equal(10, Zigfrak.playerKC.GetMetric(Metric.Level));
+		Assert.True(Credits > 1000);
+	}
+
+	// J21: once the salvage run is done a friendly trader calls at the station: it knocks, is let
+	// aboard, loots a piece of cargo and casts off.
+	[Fact]
+	public void TraderKnocksBoardsAndLoots()
+	{
+		var s = Docked();
+		s.Do("click Vendor", "click Buy Scrap Metal");
+		Zigfrak.playerKC.missionHistory["Salvage Run"] = true;
+		s.Do("key K", "wait 8");
+		Assert.Contains("[label] Freerunner Trader requests permission to dock.", s.Screen());
+		s.Do("click Approve", "wait 14");
+		var trader = Zigfrak.playerDock.targetDock;
+		Assert.Equal(Scenes.Trader, trader.name);
+		Assert.Contains("Freerunner Trader stole", s.Screen());
+		Assert.False(Player.GetItem("Scrap Metal"));
+		Assert.True(trader.inventory.GetItem("Scrap Metal"));
+		s.Do("wait 10");
+		Assert.Equal(DockingState.None, Zigfrak.playerDock.dockingState);
 	}
 }
