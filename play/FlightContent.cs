@@ -91,20 +91,7 @@ public static partial class Scenes
 		mainCamera.transform.localRotation = Quaternion.Euler(0, 180, 0);
 		// One of the distances the zoom commands step through (8, 4, 2, 0).
 		mainCamera.transform.parent.GetComponent<CameraController>().sizeFactor = 2;
-		var point = new GameObject("Raider Spawn Point");
-		point.transform.parent = mainCamera.transform;
-		point.transform.localPosition = new Vector3(0, 800, 7000);
-		var spawner = Make("Raider Spawner", typeof(UnitSpawner)).GetComponent<UnitSpawner>();
-		spawner.unitNames = new[] { RaiderProfile().name };
-		spawner.requireAreas = new[] { "Deep Forward A" };
-		spawner.faction = Faction.Xenoid;
-		spawner.defaultLevel = 1;
-		spawner.maxActive = 1;
-		spawner.waveInterval = 2;
-		spawner.spawnTime = 1;
-		spawner.spawnJumpEffect = false;
-		spawner.spawnPoint = point.transform;
-		spawner.waveMessage = "Raider inbound!";
+		Spawner("Raider Spawner", RaiderProfile().name, "Deep Forward A", Faction.Xenoid, mainCamera, new Vector3(0, 800, 7000)).waveMessage = "Raider inbound!";
 
 		// At Deep Forward B, ahead of the camera as the raider: an unarmed freighter,
 		// and three Xenoid pickets beside it that pick their targets by themselves, the nearest
@@ -116,23 +103,9 @@ public static partial class Scenes
 			(Hull("Xenoid Picket", Faction.Xenoid).name, Faction.Xenoid, new Vector3(600, 0, 7000)),
 			(Hull("Xenoid Picket", Faction.Xenoid).name, Faction.Xenoid, new Vector3(0, 600, 7000)),
 		};
+		// Each its own spawner, so each its own container ("<spawner> Escorts").
 		foreach (var p in pickets)
-		{
-			var at = new GameObject(p.unit + " Spawn Point");
-			at.transform.parent = mainCamera.transform;
-			at.transform.localPosition = p.at;
-			// Each its own spawner, so each its own container ("<spawner> Escorts").
-			var picket = Make(at.name + " " + p.at.x, typeof(UnitSpawner)).GetComponent<UnitSpawner>();
-			picket.unitNames = new[] { p.unit };
-			picket.requireAreas = new[] { "Deep Forward B" };
-			picket.faction = p.faction;
-			picket.defaultLevel = 1;
-			picket.maxActive = 1;
-			picket.waveInterval = 2;
-			picket.spawnTime = 1;
-			picket.spawnWithItems = picket.spawnJumpEffect = false;
-			picket.spawnPoint = at.transform;
-		}
+			Spawner(p.unit + " Spawn Point " + p.at.x, p.unit, "Deep Forward B", p.faction, mainCamera, p.at).spawnWithItems = false;
 	}
 
 	// "UnitProfile/<name>": the starter hull under a faction, with the gear of a given profile, or
@@ -154,5 +127,24 @@ public static partial class Scenes
 		Host.RegisterResource("UnitProfile/" + name, hull.gameObject);
 		Host.EndPrefab();
 		return hull;
+	}
+
+	// A spawner of one unit at a time in an area, its spawn point at `at` in the camera's frame.
+	static UnitSpawner Spawner(string name, string unit, string area, Faction faction, GameObject mainCamera, Vector3 at)
+	{
+		var point = new GameObject(name.Replace("Spawner", "Spawn Point"));
+		point.transform.parent = mainCamera.transform;
+		point.transform.localPosition = at;
+		var spawner = Make(name, typeof(UnitSpawner)).GetComponent<UnitSpawner>();
+		spawner.unitNames = new[] { unit };
+		spawner.requireAreas = new[] { area };
+		spawner.faction = faction;
+		spawner.defaultLevel = 1;
+		spawner.maxActive = 1;
+		spawner.waveInterval = 2;
+		spawner.spawnTime = 1;
+		spawner.spawnJumpEffect = false;
+		spawner.spawnPoint = point.transform;
+		return spawner;
 	}
 }
