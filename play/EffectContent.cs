@@ -76,9 +76,9 @@ public static partial class Scenes
 	}
 
 	// Item effects: the field kit, toys used from the inventory that apply an effect or a powerup or
-	// bring an item with its own behaviour, and a swarm launcher with its missiles; and the plasma
-	// burn, a weapon's damage-over-time debuff.
-	public static readonly string[] FieldKit = { "Repair Nanites", "Overcharge Cell", "Nanite Canister", "Flashlight", "Oracle Orb", "Distress Buoy", "Holo Projector", "Signal Flare", "EMP Charge", "Kill Switch", "Mirror Projector", "Medic Drone Kit", "Remote Charge", "Detonator", "Mining Laser", "Tractor Beam", "Spore Canister", "Cloak Emitter", "Swarm Launcher", "Swarm Missile" };
+	// bring an item with its own behaviour, a swarm launcher with its missiles and a stealth field for
+	// the cloak port; and the plasma burn, a weapon's damage-over-time debuff.
+	public static readonly string[] FieldKit = { "Repair Nanites", "Overcharge Cell", "Nanite Canister", "Flashlight", "Oracle Orb", "Distress Buoy", "Holo Projector", "Signal Flare", "EMP Charge", "Kill Switch", "Mirror Projector", "Medic Drone Kit", "Remote Charge", "Detonator", "Mining Laser", "Tractor Beam", "Spore Canister", "Cloak Emitter", "Swarm Launcher", "Swarm Missile", "Stealth Field" };
 
 	static void EffectItems()
 	{
@@ -166,13 +166,24 @@ public static partial class Scenes
 		signal.filterName = "Remote";
 		Kit("Detonator", signal.GetComponent<Item>());
 
-		// The last signal flare used leaves its casing (a counter reaching zero).
-		var casing = NewItem("Flare Casing", ItemType.Component);
-		var flare = NewItem("Signal Flare", ItemType.Toy, typeof(Counter));
+		// The signal flare launches a flare (a hull, unarmed) that burns for a while; each carries a
+		// counted charge, and the last one to burn out leaves its casing (a counter reaching zero).
+		var counted = NewItem("Flare Charge", ItemType.Component, typeof(Counter)).GetComponent<Counter>();
+		counted.label = "Signal Flares";
+		counted.spawnItemAtZero = NewItem("Flare Casing", ItemType.Component);
+		var burning = (UnitProfile)UnityEngine.Object.Instantiate(holoship);
+		burning.name = "Flare";
+		burning.weaponItemSet = null;
+		burning.inventoryItemSets = new[] { Set("Flare Cargo", counted.GetComponent<Item>()) };
+		Host.RegisterResource("UnitProfile/" + burning.name, burning.gameObject);
+		var launch = NewItem("Flare Launch", ItemType.Component, typeof(HoloBeacon)).GetComponent<HoloBeacon>();
+		launch.beaconCount = 1;
+		launch.unitName = burning.name;
+		launch.ttl = 5;
+		var flare = NewItem("Signal Flare", ItemType.Toy);
 		flare.techType = TechType.None;
 		flare.itemLimit = 1;
-		flare.GetComponent<Counter>().label = "Signal Flares";
-		flare.GetComponent<Counter>().spawnItemAtZero = casing;
+		flare.subItem = launch.GetComponent<Item>();
 
 		// The EMP pulse disables every ship around it, its owner too.
 		Kit("EMP Charge", NewItem("EMP Pulse", ItemType.Component, typeof(EMP)));
@@ -252,6 +263,21 @@ public static partial class Scenes
 			debuff.isDebuff = true;
 			debuff.persistent = false;
 		}
+
+		// Plasma charges for the starter gun, sold at the station: thermal, and a critical hit may
+		// spread the plasma burn (the cascade). Their own bolts, so a pulse charge's carry no debuff.
+		var plasma = NewItem("Plasma Charge", ItemType.Ammo, typeof(ItemMutator));
+		plasma.ammoType = AmmoType.Pulse;
+		plasma.stackSize = 1000;
+		plasma.stackIndex = 200;
+		plasma.timeToLive = ItemPrefab("Pulse Charge").timeToLive;
+		plasma.prefab = (Transform)UnityEngine.Object.Instantiate(ItemPrefab("Pulse Charge").prefab);
+		plasma.prefab.name = "Plasma Bolt";
+		plasma.mutator = plasma.GetComponent<ItemMutator>();
+		plasma.mutator.damageType = DamageType.Thermal;
+		plasma.mutator.debuff = cascade;
+		plasma.mutator.incrementQuality = 0;
+		Sell(plasma);
 	}
 
 	// A toy of the field kit (kept when used, so it can be used again), bringing the given item.

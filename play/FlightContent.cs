@@ -3,6 +3,7 @@
 // player arrives; it fights back once fired on, and leaves loot and a wreck to search. At Deep Forward
 // B a freighter and Xenoid pickets that pick their own targets; a large
 // hull with a gun that regenerates its ammo.
+using System.Linq;
 using UnityEngine;
 
 public static partial class Scenes
@@ -33,12 +34,42 @@ public static partial class Scenes
 		repeater.ammoRegenAmount = 1;
 		Host.EndPrefab();
 		RaiderProfile();
-		// A large hull with the starter gear but a repeater, for siege mode.
+		// The hulls at Deep Forward B, registered before any scene loads: the first spawn (the
+		// shipyard's models) caches every profile there is.
+		Hull("Freighter", Faction.Freerunner);
+		Hull("Xenoid Picket", Faction.Xenoid);
+		// A large hull with the starter gear but a repeater and a large thruster, for siege mode,
+		// and plated (an armour port). The station sells its deed, the repeater, the thruster,
+		// plating and a shield that resists thermal damage.
 		var gunship = Hull(Gunship, Faction.Freerunner, ShipPrefabs());
 		gunship.type = UnitType.Large;
 		Host.BeginPrefab();
 		gunship.weaponItemSet = Set("Gunship Weapons", ItemPrefab(Repeater));
+		var thruster = NewItem("Heavy Ion Thruster", ItemType.Engine);
+		thruster.isLarge = true;
+		thruster.fuelType = FuelType.Ion;
+		thruster.subItem = ItemPrefab("Ion Cell");
+		thruster.prefab = ItemPrefab("Ion Thruster").prefab;
+		gunship.thrusterItemSet = Set("Gunship Engines", thruster);
+		gunship.armorPrefab = gunship.transform;
+		var plating = NewItem("Composite Plating", ItemType.Armor, typeof(MeshFilter), typeof(MeshRenderer), typeof(Armor));
+		plating.renderer.sharedMaterials = new[] { "Plating", "Plating Hull", "Plating Tint", "Plating Shield" }.Select(m => new Material { name = m }).ToArray();
+		plating.GetComponent<Armor>().resistanceType = DamageType.Kinetic;
+		var deflector = NewItem("Thermal Deflector", ItemType.Shield, typeof(Shield));
+		deflector.GetComponent<Shield>().mitigation = 0.5f;
+		deflector.GetComponent<Shield>().resistanceType = DamageType.Thermal;
+		Sell(Deed(gunship), ItemPrefab(Repeater), thruster, plating, deflector);
 		Host.EndPrefab();
+	}
+
+	// A ship's deed: taking it adds the ship to the shipyard and switches to it.
+	static Item Deed(UnitProfile ship)
+	{
+		ship.captureShip = ship;
+		var deed = NewItem(ship.name + " Deed", ItemType.Ship, typeof(AcquireShip));
+		deed.GetComponent<AcquireShip>().unitProfile = ship;
+		deed.GetComponent<AcquireShip>().spawnNew = true;
+		return deed;
 	}
 
 	// "UnitProfile/Raider": the starter hull under a hostile faction, with its gun and cargo (a share
@@ -98,10 +129,10 @@ public static partial class Scenes
 		// first: the freighter, until someone else gives them cause.
 		var pickets = new (string unit, Faction faction, Vector3 at)[]
 		{
-			(Hull("Freighter", Faction.Freerunner).name, Faction.Freerunner, new Vector3(0, 0, 6000)),
-			(Hull("Xenoid Picket", Faction.Xenoid).name, Faction.Xenoid, new Vector3(-600, 0, 7000)),
-			(Hull("Xenoid Picket", Faction.Xenoid).name, Faction.Xenoid, new Vector3(600, 0, 7000)),
-			(Hull("Xenoid Picket", Faction.Xenoid).name, Faction.Xenoid, new Vector3(0, 600, 7000)),
+			("Freighter", Faction.Freerunner, new Vector3(0, 0, 6000)),
+			("Xenoid Picket", Faction.Xenoid, new Vector3(-600, 0, 7000)),
+			("Xenoid Picket", Faction.Xenoid, new Vector3(600, 0, 7000)),
+			("Xenoid Picket", Faction.Xenoid, new Vector3(0, 600, 7000)),
 		};
 		// Each its own spawner, so each its own container ("<spawner> Escorts").
 		foreach (var p in pickets)

@@ -225,6 +225,8 @@ public static partial class Scenes
 	{
 		if (Resources.Load("UnitProfile/" + StarterShip, typeof(UnitProfile)) is UnitProfile built) return built;
 		Host.BeginPrefab();
+		crate = Make("Cargo Container", typeof(BoxCollider), typeof(Rigidbody), typeof(Pickup)).transform;
+		crate.GetComponent<BoxCollider>().size = new Vector3(100, 100, 100);
 
 		var ammo = NewItem("Pulse Charge", ItemType.Ammo);
 		ammo.ammoType = AmmoType.Pulse; ammo.stackSize = 1000; ammo.stackIndex = 500;
@@ -256,7 +258,9 @@ public static partial class Scenes
 		darkMatter.currencyType = CurrencyType.DarkMatter; darkMatter.stackSize = 100000; darkMatter.stackIndex = 1;
 
 		NewItem("Effect", ItemType.Effect).persistent = false;
-		NewItem("Last Chance", ItemType.Effect).persistent = false;
+		var lastChance = NewItem("Last Chance", ItemType.Effect, typeof(LastChanceUI));
+		lastChance.persistent = false;
+		lastChance.GetComponent<LastChanceUI>().mySkin = Skin();
 		NewItem("Health Pack", ItemType.Powerup);
 		NewItem("Shield Pack", ItemType.Powerup);
 
@@ -284,6 +288,9 @@ public static partial class Scenes
 		return profile;
 	}
 
+	// What an item floats in when jettisoned or dropped as loot (ShipPrefabs makes it).
+	static Transform crate;
+
 	static Item NewItem(string name, ItemType type, params Type[] behaviours)
 	{
 		var item = Make(name, new[] { typeof(Item) }.Concat(behaviours).ToArray()).GetComponent<Item>();
@@ -293,6 +300,7 @@ public static partial class Scenes
 		item.image = Blank(name);
 		item.stackSize = Math.Max(item.stackSize, 1);
 		item.stackIndex = Math.Max(item.stackIndex, 1);
+		item.pickupContainer = crate;
 		Host.RegisterResource("items/" + name, item.gameObject);
 		return item;
 	}

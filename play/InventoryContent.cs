@@ -19,11 +19,6 @@ public static partial class Scenes
 		Item Gear(string name) => (Item)Resources.Load("items/" + name, typeof(Item));
 		Host.BeginPrefab();
 
-		// What a jettisoned item floats away in.
-		var crate = Make("Cargo Container", typeof(BoxCollider), typeof(Rigidbody), typeof(Pickup));
-		crate.GetComponent<BoxCollider>().size = new Vector3(100, 100, 100);
-
-
 		var cannon = ContentItem("Laser Cannon", ItemType.Weapon);
 		cannon.quality = ItemQuality.Superior;
 		cannon.ammoType = AmmoType.Pulse;
@@ -67,13 +62,9 @@ public static partial class Scenes
 		deep.GetComponent<Mission>().requiresTechType = TechType.None;
 		deep.GetComponent<Mission>().requiresRegistration = true;
 
-		// What the station sells is priced in Trade Credits and floats away in a container when
-		// jettisoned.
+		// What the station sells is priced in Trade Credits.
 		foreach (var item in new[] { cannon, Gear("Pulse Charge"), Gear("Ion Cell"), Gear("Deflector Shield"), scrap, drone, template })
-		{
 			item.currencyType = CurrencyType.Trade;
-			item.pickupContainer = crate.transform;
-		}
 
 		var station = Make(StationName, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(TextureSet), typeof(MissionEndpoint), typeof(UnitProfile)).GetComponent<UnitProfile>();
 		station.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = StationName };
@@ -114,6 +105,8 @@ public static partial class Scenes
 			var knock = ContentItem("Friendly Knock", ItemType.Toy, typeof(FriendlyKnock));
 			knock.GetComponent<FriendlyKnock>().aggressive = true;
 			var autoloot = ContentItem("Autoloot", ItemType.Toy, typeof(NPCAutoloot));
+			// Its working items stay aboard: no loot, no "Loot All".
+			knock.isLootable = autoloot.isLootable = false;
 			var trader = (UnitProfile)Object.Instantiate(ShipPrefabs());
 			trader.name = Trader;
 			trader.inventoryItemSets = new[] { Set("Trader Cargo", Gear("Ion Cell"), Gear("Ion Cell"), Gear("Ion Cell"), knock, autoloot) };
@@ -138,6 +131,14 @@ public static partial class Scenes
 		return station;
 	}
 
+	// Adds to what the station sells, priced in Trade Credits.
+	static void Sell(params Item[] items)
+	{
+		var stock = InventoryContent().inventoryItemSets[0];
+		stock.items = stock.items.Concat(items).ToArray();
+		foreach (var item in items) item.currencyType = CurrencyType.Trade;
+	}
+
 	static Item ContentItem(string name, ItemType type, params System.Type[] behaviours)
 	{
 		var item = Make(name, new[] { typeof(Item) }.Concat(behaviours).ToArray()).GetComponent<Item>();
@@ -145,6 +146,7 @@ public static partial class Scenes
 		item.quality = ItemQuality.Standard;
 		item.techType = TechType.Human;
 		item.image = Blank(name);
+		item.pickupContainer = crate;
 		Host.RegisterResource("items/" + name, item.gameObject);
 		return item;
 	}

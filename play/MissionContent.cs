@@ -21,11 +21,7 @@ public static partial class Scenes
 		var scout = ShipPrefabs();
 		Host.BeginPrefab();
 
-		// The deed: taking it adds its ship to the shipyard and switches to it.
-		courier.captureShip = courier;
-		var deed = NewItem(ShipDeed, ItemType.Ship, typeof(AcquireShip));
-		deed.GetComponent<AcquireShip>().unitProfile = courier;
-		deed.GetComponent<AcquireShip>().spawnNew = true;
+		var deed = Deed(courier);
 
 		// A snap drive: used from the inventory, it jumps home to the station, drive or no drive.
 		var snap = NewItem(SnapDrive, ItemType.Toy, typeof(SnapDriveEffect));

@@ -80,7 +80,7 @@ public static partial class Scenes
 			("Zoom Out", typeof(Zoom), KeyCode.PageDown, KeyCode.KeypadMinus, false),
 			("Hide GUI", typeof(HideGUI), KeyCode.H, KeyCode.None, false),
 			("Cinema Mode", typeof(CinemaMode), KeyCode.O, KeyCode.None, false),
-			("Siege Mode", typeof(WeaponsToggler), KeyCode.X, KeyCode.None, false),
+			("Siege Mode", typeof(WeaponsToggler), KeyCode.G, KeyCode.None, false),
 			("Toggle Fullscreen", typeof(ToggleFullscreen), KeyCode.Home, KeyCode.None, false),
 			("Screenshot", typeof(Screenshot), KeyCode.Print, KeyCode.None, false),
 			("Invert Y", typeof(InvertY), KeyCode.None, KeyCode.None, false),

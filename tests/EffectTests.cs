@@ -80,7 +80,6 @@ public class EffectTests
 		var s = Arcade("Overcharge Cell", "Flashlight", "Oracle Orb", "Distress Buoy", "Holo Projector", "Signal Flare", "EMP Charge");
 		Assert.Equal(2f, Zigfrak.playerUnit.GetDamageMultiplier());
 		Assert.True(Zigfrak.playerTD.IsUnitDisabled() && Raider().td.IsUnitDisabled());
-		Assert.True(Zigfrak.playerInventory.GetItem("Flare Casing"));
 		var flashlight = Zigfrak.playerInventory.GetItem("Flashlight");
 		Assert.True(flashlight.light.enabled && flashlight.GetComponent<Flashlight>().child.GetComponent<LineRenderer>().enabled);
 		var orb = s.Do("wait 3.5", "screen");
@@ -92,6 +91,7 @@ public class EffectTests
 		Assert.Equal(2, Units().Count(u => u.name == "Holoship"));
 
 		s.Do("wait 10", "key I", "click Use Flashlight", "click Use Mirror Projector", "key I");
+		Assert.True(Zigfrak.playerInventory.GetItem("Flare Casing")); // the flare burnt out
 		Assert.False(flashlight.light.enabled || Zigfrak.playerTD.IsUnitDisabled());
 		Assert.Equal(1f, Zigfrak.playerUnit.GetDamageMultiplier());
 		s.Do("wait 5");

@@ -251,6 +251,23 @@ public class FlightTests
 		Assert.Contains(Zigfrak.playerInventory.slots, i => i && i.name == "Scrap Metal");
 	}
 
+	// Every item floats in a container: a field-kit item jettisoned, and the pack a kill drops while
+	// the player's hull is under half; the raider is gone.
+	[Fact]
+	public void JettisonedItemsAndPacksFloatInTheirContainers()
+	{
+		var s = InGalaxy();
+		Assert.Contains("Jettisoned item:", s.Do("key I", "click Jettison Remote Charge", "key I", "screen"));
+		Assert.False(Zigfrak.playerInventory.GetItem("Remote Charge"));
+		var raider = Raider();
+		Zigfrak.playerTD.health = Zigfrak.playerTD.maxHealth * 0.2f;
+		s.Do("key N", "hold Space");
+		for (int i = 0; i < 30 && raider.gameObject.active; i++)
+			s.Do("wait 1");
+		Assert.False(raider.gameObject.active);
+		Assert.Contains(TargetAcquire.pickups, p => p && p.gameObject.active && p.name == "Health Pack");
+	}
+
 	[Fact]
 	public void ShotsHitTheTargetsShieldThenItsHullWithCombatTextAndItFightsBack()
 	{
@@ -309,7 +326,7 @@ public class FlightTests
 	[Fact]
 	public void SiegeModeLetsALargeShipsGunsFireByThemselvesAndItsRepeaterMakesCharges()
 	{
-		Assert.Contains("Requires large ship or station", InGalaxy().Do("key X", "screen"));
+		Assert.Contains("Requires large ship or station", InGalaxy().Do("key G", "screen"));
 		var s = InGalaxy(() =>
 		{
 			PlayerPrefs.SetString("player.0.name", "Ace");
@@ -329,13 +346,13 @@ public class FlightTests
 		s.Do("wait 4");
 		var raider = Raider().td;
 		float shield = raider.shield;
-		Assert.Contains("Siege weapons mode engaged", s.Do("key X", "screen"));
+		Assert.Contains("Siege weapons mode engaged", s.Do("key G", "screen"));
 		var gun = Zigfrak.player.GetComponentInChildren<Gunner>();
 		Assert.Equal(GunnerState.Siege, gun.gunnerState);
 		for (int i = 0; i < 10 && raider.shield == shield; i++)
 			s.Do("wait 0.5");
 		Assert.True(raider.shield < shield);
-		Assert.Contains("Manual weapons mode restored", s.Do("key X", "screen"));
+		Assert.Contains("Manual weapons mode restored", s.Do("key G", "screen"));
 		Assert.Equal(GunnerState.Player, gun.gunnerState);
 
 		// Its repeater, fired dry, makes a charge within 5 s and fires on.

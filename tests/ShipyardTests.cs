@@ -53,6 +53,17 @@ public class ShipyardTests
 		Assert.Contains("[button] >> Play <<", s.Screen());
 	}
 
+	// Entered from the shipyard (whose models load the hulls first), the galaxy finds every hull.
+	[Fact]
+	public void EnteringFromTheShipyardFindsEveryHull()
+	{
+		var s = TwoShipPilot();
+		var errors = new System.Collections.Generic.List<string>();
+		Host.OnLog = (kind, text) => { if (kind == "Error") errors.Add(text); };
+		s.Do("click Enter Galaxy", "wait 4");
+		Assert.Empty(errors);
+	}
+
 	[Fact]
 	public void RenameKeepsSixteenCharactersAndIgnoresAnEmptyName()
 	{
