@@ -17,7 +17,7 @@ public static partial class Scenes
 
 	static partial void RegisterEffects()
 	{
-		// A debug build (Debug.isDebugBuild) when DEBUG_BUILD=1: the hub's benchmarker draws its table.
+		// A debug build (Debug.isDebugBuild) when DEBUG_BUILD=1: the hub's benchmarker draws its overlay.
 		if (Environment.GetEnvironmentVariable("DEBUG_BUILD") == "1") Host.DebugBuild = true;
 		var starter = ShipPrefabs();
 		starter.ambientSound = Silent(EngineHum);

@@ -191,7 +191,8 @@ public static partial class Scenes
 		return set.gameObject;
 	}
 
-	// The galaxy: each star a system (its Sector and nameplate), its areas nameplates under it.
+	// The galaxy: each star a system (its Sector and nameplate), its areas nameplates under it; every
+	// nameplate points at its system's Sector.
 	static GameObject GalaxyPrefab()
 	{
 		var root = new GameObject(GalaxyName.Nautilus.ToString()) { layer = GalaxyLayer };
@@ -204,6 +205,7 @@ public static partial class Scenes
 			var plate = star.GetComponent<Nameplate>();
 			plate.type = NameplateType.Star;
 			plate.zoomLevel = 0;
+			plate.sector = star.GetComponent<Sector>();
 			foreach (var a in s.areas)
 			{
 				var area = Make(a.name, typeof(Nameplate));
@@ -214,6 +216,7 @@ public static partial class Scenes
 				p.type = a.type;
 				p.zoomLevel = 4;
 				p.parentPlate = plate;
+				p.sector = plate.sector;
 			}
 		}
 		return root;

@@ -127,6 +127,7 @@ public static partial class Scenes
 		hold.transform.parent = galaxy.transform;
 		hold.transform.localPosition = new Vector3(300, 0, -100);
 		hold.GetComponent<Nameplate>().type = NameplateType.Star;
+		hold.GetComponent<Nameplate>().sector = hold.GetComponent<Sector>();
 		hold.GetComponent<Sector>().faction = Faction.Freerunner;
 		var siege = Child(galaxy, "Siege Spawner", typeof(SiegeSpawner)).GetComponent<SiegeSpawner>();
 		siege.interval = 60;

@@ -20,9 +20,12 @@ public static class Program
 		}
 	}
 
-	// Registers the builders and loads scene 0, as the player does at launch.
+	// Registers the builders and loads scene 0, as the player does at launch. A user's home has
+	// Documents and Pictures (Export, Import, the mission exporter and screenshots use them).
 	public static void Start()
 	{
+		foreach (var folder in new[] { "Documents", "Pictures" })
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), folder));
 		Host.Reset();
 		Scenes.Register();
 		Host.LoadScene(0);
@@ -47,7 +50,10 @@ public static class Program
 			if (GUIHost.LastClickMissed) output.WriteLine("(nothing to click: " + rest + ")");
 			break;
 		case "type": GUIHost.Type(rest); break;
-		case "key": Input.PressKey(Key(rest)); break;
+		case "key":
+			if (Key(rest) == KeyCode.Backspace) GUIHost.Backspace();
+			Input.PressKey(Key(rest));
+			break;
 		case "hold": Input.SetKey(Key(rest), true); break;
 		case "release": Input.SetKey(Key(rest), false); break;
 		case "axis":
@@ -62,6 +68,10 @@ public static class Program
 			var xy = rest.Split(' ');
 			Input.SetMousePosition(new Vector3(Number(xy[0]), Number(xy[1]), 0));
 			break;
+		case "generate":
+			foreach (var plate in Scenes.GenerateGalaxy().GetComponentsInChildren<Nameplate>())
+				output.WriteLine(plate.type + " " + plate.name + (plate.parentPlate ? " (" + plate.parentPlate.name + ")" : ""));
+			return true;
 		case "wait": Host.Run(Number(rest)); return !Host.QuitRequested;
 		case "quit": Application.Quit(); Host.Run(1f); return false;
 		default: output.WriteLine("unknown command: " + verb); return true;

@@ -523,7 +523,7 @@ public partial class InventoryUI: MonoBehaviour{
 			GUILayout.Label(PriceLabel(item.BuyCost(), item.currencyType));
 		}
 		foreach (Item item in inventory.Slots()) {
-			if (!item || item.hidden || item.type == ItemType.Mission)
+			if (!item || item.hidden || item.type == ItemType.Mission || item.currencyType == CurrencyType.None)
 				continue;
 			if (ItemButton("Sell " + item.name, item))
 				Inventory.SellItem(item, inventory, vendor);

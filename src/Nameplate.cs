@@ -35,9 +35,6 @@ public class Nameplate : MonoBehaviour
 	public virtual void Awake()
 	{
 		name = Regex.Replace(name, "\u0019", string.Empty, RegexOptions.Singleline);
-		// The system's Sector is on the star itself, or on the star above a planet, moon or station.
-		if (!sector) sector = GetComponent<Sector>();
-		if (!sector && transform.parent) sector = transform.parent.GetComponent<Sector>();
 		if (!PositionManager.current)
 		{
 			return;

@@ -389,7 +389,6 @@ public class SaveGame : MonoBehaviour
 				{
 					if (i >= weaponPorts.Length) continue;
 					weaponPort = (WeaponPort)weaponPorts[i];
-					inventory.EquipInPort(gunitem, weaponPort.transform);
 				}
 				else
 				{
@@ -399,14 +398,18 @@ public class SaveGame : MonoBehaviour
 			}
 
 			// When the weapon loaded but the port index is past the port array, the continue above
-			// skips the ammo, so ammo is restored only into a real port.
-			ik += ".ammo";
-			gunitem = LoadItemFromKey(ik);
+			// skips the ammo, so ammo is restored only into a real port. The ammo goes aboard before
+			// the weapon is equipped, or its gunner, finding none, swaps in a weapon whose ammo is.
+			Item ammo = LoadItemFromKey(ik + ".ammo");
+			if (ammo && !inventory.AddItem(ammo))
+			{
+				ammo.Recycle();
+				ammo = null;
+			}
 			if (gunitem)
-				if (inventory.AddItem(gunitem))
-					inventory.EquipInPort(gunitem, weaponPort.transform);
-				else
-					gunitem.Recycle();
+				inventory.EquipInPort(gunitem, weaponPort.transform);
+			if (ammo)
+				inventory.EquipInPort(ammo, weaponPort.transform);
 		}
 
 		Component[] enginePorts = inventory.enginePorts;

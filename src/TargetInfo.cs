@@ -21,8 +21,8 @@ public class TargetInfo
     public TargetInfo() { }
 
     /// <summary>
-    /// Chaining to this() zeroes every field first, so the position and all score fields start at
-    /// zero and the struct can be fully assigned in the constructor.
+    /// Chaining to this() runs the empty constructor; the position and all score fields start at
+    /// zero, as every field of a new object does.
     /// </summary>
     public TargetInfo(Transform thisTransform,
                       TakeDamage thisTD,

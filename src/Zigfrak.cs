@@ -171,7 +171,7 @@ public class Zigfrak : MonoBehaviour
 		game = this;
 		startTime = UnixTime();
 		// Set up the player's audio options.
-		AudioListener.volume = (float)Options.masterVolume;
+		AudioListener.volume = Options.masterVolume * 0.01f;
 		// Set up post-processing effect references.
 		hdr = mainCamera.GetComponent<oatHDR>();
 		mainShake = mainCamera.GetComponent<CameraShake>();

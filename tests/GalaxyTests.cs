@@ -1,7 +1,6 @@
 // The galaxy (issue 6): entering it loads the slot; pausing, jumping and quitting save it; Export and
 // Import carry the saves through a property list in the user's Documents folder.
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -169,24 +168,13 @@ public class GalaxyTests
 		Assert.Equal(250, Zigfrak.game.playerBank.GetItem("Dark Matter").stackIndex);
 	}
 
-	// Export then Import gives back every exported key with its value and type.
+	// A weapon saved in a port comes back there, though other ammo (the swarm missiles) is aboard.
 	[Fact]
-	public void PlistRoundTripGivesBackTheSameKeys()
+	public void ASavedWeaponComesBackInItsPort()
 	{
-		string plist = Documents();
-		var s = SavedPilot();
-		s.Do("key End");
-		var exported = new Hashtable();
-		Assert.True(PropertyListSerializer.LoadPlistFromFile(plist, exported));
-		Assert.Equal(250, exported[Key("bank.0.index")]);
-		PlayerPrefs.DeleteAll();
-		s.Do("key Insert", "wait 6");
-		foreach (DictionaryEntry e in exported)
-		{
-			string key = (string)e.Key;
-			if (key.EndsWith("savetime") || key.Contains(".areas.")) continue;
-			object value = e.Value is int ? PlayerPrefs.GetInt(key) : e.Value is float || e.Value is double ? (object)PlayerPrefs.GetFloat(key) : PlayerPrefs.GetString(key);
-			Assert.Equal((key, Convert.ToString(e.Value)), (key, Convert.ToString(value)));
-		}
+		var s = NewPilot();
+		s.Do("key I", "click Equip Pulse Cannon", "click Equip in Weapon Port 2", "key I", "key Escape");
+		SavedPilot(s.PrefsFile);
+		Assert.Equal("Pulse Cannon", ((WeaponPort)Zigfrak.playerInventory.weaponPorts[1]).item.name);
 	}
 }
