@@ -276,6 +276,9 @@ public static partial class Scenes
 		plasma.mutator = plasma.GetComponent<ItemMutator>();
 		plasma.mutator.damageType = DamageType.Thermal;
 		plasma.mutator.debuff = cascade;
+		// A mutation raises the level an item needs by one and more with its quality: these stay
+		// at the first level.
+		plasma.requireLevel = 0;
 		plasma.mutator.incrementQuality = 0;
 		Sell(plasma);
 	}
