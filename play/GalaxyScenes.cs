@@ -25,6 +25,14 @@ public static partial class Scenes
 		{
 			("Alpha Reach A", NameplateType.Planet, new Vector3(1, 0, -2)),
 		}),
+		("Omega Rift", new Vector3(-200, 0, 350), new[]
+		{
+			("Omega Rift A", NameplateType.Planet, new Vector3(-1, 0, 2)),
+		}),
+		("Sigma Haven", new Vector3(-150, 0, -150), new[]
+		{
+			("Sigma Haven A", NameplateType.Planet, new Vector3(2, 0, 1)),
+		}),
 	};
 
 	const int GalaxyLayer = 10, SystemLayer = 9;

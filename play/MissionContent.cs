@@ -63,17 +63,17 @@ public static partial class Scenes
 		drone.inventoryItemSets = new ItemSet[0];
 		Host.RegisterResource("UnitProfile/" + Hostile, drone.gameObject);
 
-		// The galaxy: the station's plate spawns it, the far system is held by the Xenoids, and
-		// the galaxy-wide spawners, selector and survey beacon sit under the root.
+		// The galaxy: the station's plate spawns it, two far systems are held by the Xenoids and one by
+		// the Freerunners, and the galaxy-wide spawners, selector and survey beacon sit under the root.
 		var galaxy = (GameObject)Resources.Load("_Galaxy Prefabs/" + GalaxyName.Nautilus, typeof(GameObject));
 		Transform Find(string name) => galaxy.GetComponentsInChildren<Transform>().First(t => t.name == name);
 		Find(StationName).GetComponent<Nameplate>().spawnStation = station.transform;
-		Find("Alpha Reach").GetComponent<Sector>().faction = Faction.Xenoid;
+		Find("Alpha Reach").GetComponent<Sector>().faction = Find("Omega Rift").GetComponent<Sector>().faction = Faction.Xenoid;
+		Find("Sigma Haven").GetComponent<Sector>().faction = Faction.Freerunner;
 		Child(galaxy, "Station Spawner", typeof(StationaryUnitSpawner));
 		var selector = Child(galaxy, "Mission Selector", typeof(MissionSelector)).GetComponent<MissionSelector>();
 		selector.interval = 5;
 		selector.minLevel = 1;
-		selector.greenSet = new[] { mission };
 		var beacon = Child(galaxy, "Survey Beacon", typeof(EventItemSpawner)).GetComponent<EventItemSpawner>();
 		beacon.eventName = ZigEvent.DiscoveredArea;
 		beacon.requireTargetName = SurveyArea;
@@ -121,7 +121,8 @@ public static partial class Scenes
 		skirmish.spawnerPrefabs[(int)Faction.Xenoid] = fleet.transform;
 
 		// Sieges: once the survey is done, the Freerunners now and then defend a held system or
-		// try to take back one the others hold (a third system, held by them, makes both possible).
+		// try to take back one the others hold (two held by each side leave one of either kind
+		// wherever the ship is); a siege's fleet comes to its system.
 		var hold = Make(HeldSystem, typeof(Sector), typeof(Nameplate));
 		hold.layer = GalaxyLayer;
 		hold.transform.parent = galaxy.transform;
@@ -131,8 +132,9 @@ public static partial class Scenes
 		var siege = Child(galaxy, "Siege Spawner", typeof(SiegeSpawner)).GetComponent<SiegeSpawner>();
 		siege.interval = 60;
 		siege.requireMissionInHistory = mission;
-		siege.enforcerScenario = Scenario("Enforcer Siege");
-		siege.xenoidScenario = Scenario("Xenoid Siege");
+		var held = galaxy.GetComponentsInChildren<Sector>().Where(x => x.faction != Faction.None).Select(x => x.name).ToArray();
+		siege.enforcerScenario = Scenario("Enforcer Siege", Faction.Enforcer, drone, held);
+		siege.xenoidScenario = Scenario("Xenoid Siege", Faction.Xenoid, drone, held);
 
 		// The watch: its clock completes it (no relief signal ever comes) and hands it in.
 		var generator = NewItem(Generator, ItemType.Toy, typeof(WormholeGenerator));
@@ -148,6 +150,7 @@ public static partial class Scenes
 		watch.displayName = WatchMission;
 		watch.requiresTechType = TechType.None;
 		watch.timeLimit = 20;
+		watch.isRepeatable = true;
 		watch.autocomplete = true;
 		watch.completionHint = "Relief is here. Watch over.";
 		watch.requireItems = new[] { NewItem("Relief Signal", ItemType.Document) };
@@ -156,6 +159,7 @@ public static partial class Scenes
 		watch.rewardCurrencyAmount = 100;
 		watch.rewardItems = new[] { generator, teleporter };
 		watchItem.GetComponent<MissionTimer>().expireWithState = MissionState.Completed;
+		selector.greenSet = new[] { mission, watch }; // the selector skips the last one it offered
 		var salvage = (Item)Resources.Load("items/Salvage Run", typeof(Item));
 
 		// The mission exporter, a tool the galaxy holds: on load it lists the missions in the home's
@@ -218,18 +222,37 @@ public static partial class Scenes
 		return go;
 	}
 
-	// A siege: a scenario against the clock, won with five of its tags.
-	static Mission Scenario(string name)
+	// A siege: a scenario against the clock, won with five of its tags, which the drones of its
+	// fleet carry; while the ship is at a held system, it may jump only to another or home.
+	static Mission Scenario(string name, Faction enemy, UnitProfile drone, string[] held)
 	{
-		var item = NewItem(name, ItemType.Mission, typeof(Mission));
+		var item = NewItem(name, ItemType.Mission, typeof(Mission), typeof(UnitSpawner));
 		item.techType = TechType.None;
 		var scenario = item.GetComponent<Mission>();
 		scenario.isScenario = true;
 		scenario.requiresTechType = TechType.None;
 		scenario.timeLimit = 300;
+		scenario.autocomplete = scenario.isRepeatable = true;
+		scenario.requireAreas = held;
+		scenario.permitJumpTargets = held.Append(StationName).ToArray();
 		scenario.requireItems = new[] { NewItem(name + " Tag", ItemType.Document) };
 		scenario.requireItems[0].involvesMission = scenario;
+		scenario.requireItems[0].itemLimit = 5; // four at most by default
 		scenario.requireItemCounts = new[] { 5 };
+		var fleet = item.GetComponent<UnitSpawner>();
+		fleet.unitNames = new[] { Hostile };
+		fleet.faction = enemy;
+		fleet.isSpawnerForMission = scenario;
+		fleet.spawnWithItems = fleet.spawnJumpEffect = false;
+		fleet.maxActive = 1;
+		fleet.waveInterval = 1;
+		fleet.spawnTime = 0.5f;
+		// One at a time, ahead of the ship: the mission rides with it, facing as it does.
+		fleet.spawnPoint = Child(item.gameObject, name + " Spawn Point").transform;
+		fleet.spawnPoint.localPosition = new Vector3(0, 0, 4000);
+		var tags = drone.gameObject.AddComponent<MissionLoot>();
+		tags.mission = scenario;
+		tags.items = scenario.requireItems;
 		return scenario;
 	}
 

@@ -49,6 +49,8 @@ public class MissionTimer : MonoBehaviour
 			if (expireWithState == MissionState.Failed)
 			{
 				Zigfrak.Throw(ZigEvent.FailedMission, mission.gameObject, null);
+				// The waypoint refresh checks the mission, which applies a failure (flip and removal).
+				PositionManager.updateWaypoints = true;
 			}
 			else if (expireWithState == MissionState.Completed)
 			{

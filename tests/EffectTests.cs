@@ -44,7 +44,7 @@ public class EffectTests
 		Assert.Equal(3, Prizes());
 
 		// Musical Memory: listen to the tones, then press their cells (the grid's buttons, in order).
-		s.Do("key I", "click StarFinder", "click Abort", "click Use Musical Memory Cartridge", "key I");
+		s.Do("click Decline", "key I", "click StarFinder", "click Abort", "click Use Musical Memory Cartridge", "key I");
 		for (int round = 0; round < 2; round++)
 		{
 			AudioSource.HostLog.Clear();

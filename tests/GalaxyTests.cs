@@ -97,7 +97,7 @@ public class GalaxyTests
 	public void JumpingPausingAndQuittingSaveTheSlotForARestart()
 	{
 		var s = NewPilot();
-		s.Do("key M", "wait 2", "click Alpha Reach", "key J", "wait 6");
+		s.Do("key M", "wait 2", "click Alpha Reach", "key J", "wait 6", "click Decline");
 		Assert.Contains("player.0.location\tAlpha Reach", Written(s));
 
 		s.Do("hold W", "wait 1", "release W", "key Escape");

@@ -213,24 +213,27 @@ public class MissionTests
 		Assert.False(PlayerPrefs.HasKey("player.0.shipyard.4"));
 	}
 
-	// Rules: after the survey a siege comes for a system one side holds; lost on the clock, the
-	// system goes to the enemy, won it would go to the Freerunners.
+	// Rules: after the survey a siege comes for a system one side holds and keeps the ship there
+	// (the station and the held systems excepted); lost on the game's clock, the system goes to the
+	// enemy, the siege is gone and the ship jumps where it will.
 	[Fact]
 	public void SiegeComesAfterTheSurveyAndIsLostOnTheClock()
 	{
 		var s = NewPilot();
 		Zigfrak.playerKC.missionHistory[Scenes.SurveyMission] = true;
-		var report = s.Do("wait 50", "screen");
+		var report = s.Do("wait 7", "click Decline", "wait 45", "screen", "click Close Mission");
 		var siege = Mission.scenario;
 		var sector = Object.FindObjectsOfType(typeof(Sector)).Cast<Sector>().Single(x => x.name == siege.flipSectorName);
 		Assert.Contains("[window] " + siege.displayName, report);
 		Assert.Contains(sector.name, siege.GetItem().description);
 		Assert.Equal(Faction.Freerunner, siege.flipSectorToFaction);
+		JumpTo(s, sector.name);
+		Assert.Contains("Jump target blocked by scenario", s.Do("key M", "click Deep Forward", "key J", "screen"));
 
 		siege.GetComponent<MissionTimer>().expires = Time.time;
-		s.Do("wait 1.5");
-		Assert.False(siege.IsComplete(Zigfrak.playerInventory));
+		s.Do("wait 3", "key J", "wait 4");
 		Assert.Equal(siege.flipSectorToFactionOnFail, sector.faction);
 		Assert.Null(Held(siege.name));
+		Assert.Equal("Deep Forward", PositionManager.current.lastTarget.name);
 	}
 }
