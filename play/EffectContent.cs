@@ -264,23 +264,41 @@ public static partial class Scenes
 			debuff.persistent = false;
 		}
 
-		// Plasma charges for the starter gun, sold at the station: thermal, and a critical hit may
-		// spread the plasma burn (the cascade). Their own bolts, so a pulse charge's carry no debuff.
-		var plasma = NewItem("Plasma Charge", ItemType.Ammo, typeof(ItemMutator));
-		plasma.ammoType = AmmoType.Pulse;
-		plasma.stackSize = 1000;
-		plasma.stackIndex = 200;
-		plasma.timeToLive = ItemPrefab("Pulse Charge").timeToLive;
-		plasma.prefab = (Transform)UnityEngine.Object.Instantiate(ItemPrefab("Pulse Charge").prefab);
-		plasma.prefab.name = "Plasma Bolt";
-		plasma.mutator = plasma.GetComponent<ItemMutator>();
-		plasma.mutator.damageType = DamageType.Thermal;
-		plasma.mutator.debuff = cascade;
+		// Ammo for the starter gun, sold at the station, each with a hit debuff that a critical hit
+		// may apply: plasma charges (thermal), whose burn may spread (the cascade), stasis shells
+		// (electro), which may disable, and splash shells, which spread the hit's damage around.
+		var plasma = Charge("Plasma Charge", AmmoType.Pulse, DamageType.Thermal, cascade);
+		Sell(plasma, Charge("Stasis Shell", AmmoType.Pulse, DamageType.Electro, stasis), Charge("Splash Shell", AmmoType.Pulse, DamageType.Thermal, splash));
+
+		// The raider fires plasma from its cannon and kinetic impact slugs, which may knock the
+		// target back, from a mass driver: the hits that the station's deflector and plating resist.
+		var driver = NewItem("Mass Driver", ItemType.Weapon);
+		driver.ammoType = AmmoType.Ballistic;
+		driver.prefab = ItemPrefab("Pulse Cannon").prefab;
+		var raider = RaiderProfile();
+		raider.weaponItemSet = Set("Raider Weapons", ItemPrefab("Pulse Cannon"), driver);
+		raider.inventoryItemSets = new[] { Set("Raider Cargo", raider.inventoryItemSets[0].items.Where(i => i.name != "Pulse Charge").Append(plasma).Append(Charge("Impact Slug", AmmoType.Ballistic, DamageType.Kinetic, impact)).ToArray()) };
+	}
+
+	// Ammo with its own bolt, a copy of the pulse charge's (so a pulse charge's carry no debuff),
+	// its damage type and hit debuff set by its mutator.
+	static Item Charge(string name, AmmoType type, DamageType damage, Item debuff)
+	{
+		var charge = NewItem(name, ItemType.Ammo, typeof(ItemMutator));
+		charge.ammoType = type;
+		charge.stackSize = 1000;
+		charge.stackIndex = 200;
+		charge.timeToLive = ItemPrefab("Pulse Charge").timeToLive;
+		charge.prefab = (Transform)UnityEngine.Object.Instantiate(ItemPrefab("Pulse Charge").prefab);
+		charge.prefab.name = name.Split(' ')[0] + " Bolt";
+		charge.mutator = charge.GetComponent<ItemMutator>();
+		charge.mutator.damageType = damage;
+		charge.mutator.debuff = debuff;
 		// A mutation raises the level an item needs by one and more with its quality: these stay
 		// at the first level.
-		plasma.requireLevel = 0;
-		plasma.mutator.incrementQuality = 0;
-		Sell(plasma);
+		charge.requireLevel = 0;
+		charge.mutator.incrementQuality = 0;
+		return charge;
 	}
 
 	// A toy of the field kit (kept when used, so it can be used again), bringing the given item.

@@ -247,7 +247,7 @@ public static partial class Scenes
 
 		var gun = NewItem("Pulse Cannon", ItemType.Weapon);
 		gun.ammoType = AmmoType.Pulse;
-		var turret = Make("Pulse Cannon Turret", typeof(Gunner));
+		var turret = Make("Pulse Cannon Turret", typeof(MeshRenderer), typeof(Gunner));
 		turret.GetComponent<Gunner>().defaultAmmoItem = ammo;
 		gun.prefab = turret.transform;
 

@@ -24,7 +24,7 @@ public static partial class Scenes
 		cannon.ammoType = AmmoType.Pulse;
 		cannon.baseCost = 200;
 		cannon.canDiscomb = true;
-		var turret = Make("Laser Cannon Turret", typeof(Gunner));
+		var turret = Make("Laser Cannon Turret", typeof(MeshRenderer), typeof(Gunner));
 		turret.GetComponent<Gunner>().defaultAmmoItem = Gear("Pulse Charge");
 		cannon.prefab = turret.transform;
 

@@ -51,6 +51,21 @@ public static partial class Scenes
 		mission.requireItems = new[] { data };
 		mission.requireItemCounts = new[] { 1 };
 
+		// The endgame's first part, offered at the station once the survey is done and handed in
+		// there: from then on the Enforcers are hostile (TargetAcquire's endgame faction table).
+		var paydirt = NewItem(TargetAcquire.endgameStartMissionName, ItemType.Mission, typeof(Mission));
+		paydirt.techType = TechType.None;
+		paydirt.itemLimit = 1;
+		paydirt.description = "Report back to " + StationName + " for the paydirt run.";
+		var endgame = paydirt.GetComponent<Mission>();
+		endgame.flavorText = "The survey found something worth fighting over. The Enforcers want it too.";
+		endgame.requiresTechType = TechType.None;
+		endgame.prereqs = new[] { mission };
+		var stock = station.inventoryItemSets[0];
+		stock.items = stock.items.Append(paydirt).ToArray();
+		var endpoint = station.GetComponent<MissionEndpoint>();
+		endpoint.missions = endpoint.missions.Append(endgame).ToArray();
+
 		// A hostile hull for the patrol: the starter profile under another name and faction.
 		var drone = (UnitProfile)Object.Instantiate(scout);
 		drone.name = Hostile;

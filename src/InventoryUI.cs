@@ -385,9 +385,12 @@ public partial class InventoryUI: MonoBehaviour{
 			inventory.modifyItem = null;
 	}
 
-	// One row per port: its item, and while an item waits for a port, a button to put it there.
+	// One row per port: its item (used from here where its port makes it usable, as a cloak),
+	// and while an item waits for a port, a button to put it there.
 	static void DrawPort(string portName, Item item, Item pending, Transform port, Inventory inventory) {
 		GUILayout.Label(portName + ": " + (item ? item.name + " (" + ItemLabel(item) + ")" : "Empty"));
+		if (item && IsUsable(item) && GUILayout.Button("Use " + item.name))
+			UseItem(item, inventory);
 		if (item && GUILayout.Button("Unequip " + item.name))
 			UnequipItem(item, inventory);
 		if (pending && port && GUILayout.Button("Equip in " + portName))

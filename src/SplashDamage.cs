@@ -66,8 +66,9 @@ public class SplashDamage : MonoBehaviour
 
 	public virtual void ApplyDamage(Transform them)
 	{
-		// Every collider on the camera's culling layers is assumed to carry TakeDamage.
+		// Colliders that take no damage (loot, wrecks) are passed over.
 		TakeDamage tdTarget = them.GetComponent<TakeDamage>();
+		if (!tdTarget) return;
 
 		// deal damage from us
 		tdTarget.TakeDamageLite(damageAmount, DamageScope.HealthAndShield, "Splash", Zigfrak.game.orange);

@@ -217,7 +217,8 @@ public class EffectTests
 
 	// The tractor beam and the mining laser, used with the raider as the combat target, pull it in
 	// and burn it; then a weapon's hit debuffs on it, dealt by the player: a sure disable, a push away
-	// from the dealer, a cascade that spreads the plasma burn to hated units around, a splash.
+	// from the dealer, a cascade that spreads the plasma burn to hated units around, a splash that
+	// passes over loot.
 	[Fact]
 	public void TractorMiningLaserAndHitDebuffsOnTheRaider()
 	{
@@ -239,9 +240,13 @@ public class EffectTests
 		var away = (raider.transform.position - Zigfrak.player.position).normalized;
 		Assert.True(Vector3.Angle(raider.rigidbody.velocity, away) < 25);
 		Assert.Equal(2000, raider.inventory.effects.Single(e => e && e.name == "Plasma Burn").GetComponent<DamageHitInfo>().amount); // the laser's and the cascade's, merged
+		var errors = new List<string>();
+		Host.OnLog = (kind, text) => { if (kind == "Error") errors.Add(text); };
+		s.Do("key I", "click Jettison Remote Charge", "key I"); // loot, which the splash passes over
 		Effect("Plasma Splash", raider.inventory);
 		s.Do("wait 2");
 		Assert.True(raider.td.shield + raider.td.health < shield - 500);
+		Assert.Empty(errors);
 	}
 
 	// J30: the holo recording's transmission is a cut scene whose music outranks the galaxy's.

@@ -309,7 +309,7 @@ public class FlightTests
 			s.Do("wait 1");
 		Assert.False(Zigfrak.player.gameObject.active);
 		s.Do("wait 1");
-		Assert.Contains("Destroyed by Raider's Pulse Bolt!", Subtitles());
+		Assert.Matches("Destroyed by Raider's (Plasma|Impact) Bolt!", Subtitles());
 		Assert.Contains("Your equipped items suffer a 10% durability loss.", Subtitles());
 		Assert.Contains("Death Penalty: 25 Trade Credits", Subtitles());
 		Assert.Equal(credits - 25, Zigfrak.playerKC.GetCurrency(CurrencyType.Trade));
@@ -402,5 +402,19 @@ public class FlightTests
 		s.Do("wait 1.6");
 		Assert.Null(gun.ammoItemInstance);
 		Assert.Contains("Pulse Cannon is out of ammo!", s.Do("screen"));
+	}
+
+	// The stealth field, equipped in the cloak port and used from there once it has found its ship,
+	// hides the ship and its guns; used again it shows them, and the guns fire on.
+	[Fact]
+	public void GunsFireOnAfterTheStealthField()
+	{
+		var s = InGalaxy();
+		s.Do("wait 8", "click Decline", "key I", "click Equip Pulse Cannon", "click Equip in Weapon Port 1", "click Equip Swarm Launcher", "click Equip in Weapon Port 2", "click Equip Stealth Field", "click Equip in Cloak Port", "key I", "wait 1");
+		s.Do("key I", "click Use Stealth Field", "key I", "wait 1");
+		Assert.False(Zigfrak.playerTA.targetable);
+		s.Do("key I", "click Use Stealth Field", "key I", "wait 1", "key N", "hold Space", "wait 3");
+		Assert.True(Zigfrak.playerTA.targetable);
+		Assert.True(Raider().td.shield < Raider().td.maxShield);
 	}
 }

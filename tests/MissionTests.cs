@@ -236,4 +236,25 @@ public class MissionTests
 		Assert.Null(Held(siege.name));
 		Assert.Equal("Deep Forward", PositionManager.current.lastTarget.name);
 	}
+
+	// The endgame's first part, offered at the station once the survey is done and handed in there,
+	// turns the Enforcers hostile: an Enforcer siege's drone is targeted and shot down.
+	[Fact]
+	public void AfterTheEndgameMissionAnEnforcerSiegesDroneIsShotDown()
+	{
+		var s = NewPilot();
+		Zigfrak.playerKC.missionHistory[Scenes.SurveyMission] = true;
+		var spawner = (SiegeSpawner)Object.FindObjectOfType(typeof(SiegeSpawner));
+		spawner.xenoidScenario = spawner.enforcerScenario; // every siege the Enforcers'
+		JumpTo(s, Scenes.StationName);
+		s.Do("key K", "wait 30", "click Missions", "click Significant Paydirt", "click Accept", "click Hand In", "key K");
+		Assert.True(Zigfrak.playerKC.missionHistory.ContainsKey(TargetAcquire.endgameStartMissionName));
+		for (int i = 0; i < 12 && !Mission.scenario; i++) s.Do("click Decline", "wait 5");
+
+		JumpTo(s, Mission.scenario.flipSectorName);
+		s.Do("wait 2", "key N", "hold Space");
+		Assert.Equal(Faction.Enforcer, Zigfrak.playerTA.target.GetComponent<TargetAcquire>().faction);
+		for (int i = 0; i < 10 && !Zigfrak.playerInventory.GetItem("Enforcer Siege Tag"); i++) s.Do("wait 1");
+		Assert.True(Zigfrak.playerInventory.GetItem("Enforcer Siege Tag")); // its drone shot down
+	}
 }
