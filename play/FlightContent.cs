@@ -73,7 +73,8 @@ public static partial class Scenes
 	}
 
 	// "UnitProfile/Raider": the starter hull under a hostile faction, with its gun and cargo (a share
-	// of the cargo drops as loot), an explosion and a wreck.
+	// of the cargo drops as loot), an explosion and a wreck. EffectItems re-arms it once the typed
+	// ammo exists: plasma charges for its gun, a mass driver with impact slugs.
 	public static UnitProfile RaiderProfile()
 	{
 		if (Resources.Load("UnitProfile/" + Raider, typeof(UnitProfile)) is UnitProfile built) return built;
