@@ -272,8 +272,13 @@ public static partial class Scenes
 		var lastChance = NewItem("Last Chance", ItemType.Effect, typeof(LastChanceUI));
 		lastChance.persistent = false;
 		lastChance.GetComponent<LastChanceUI>().mySkin = Skin();
-		NewItem("Health Pack", ItemType.Powerup);
-		NewItem("Shield Pack", ItemType.Powerup);
+		foreach (var (pack, restore, scope) in new[] { ("Health Pack", "Hull Repair", DamageScope.Health), ("Shield Pack", "Shield Recharge", DamageScope.Shield) })
+		{
+			var heal = NewItem(restore, ItemType.Effect, typeof(HealOverTime));
+			heal.GetComponent<HealOverTime>().damageScope = scope;
+			heal.timeToLive = 10; heal.cooldown = 1; heal.persistent = false;
+			NewItem(pack, ItemType.Powerup, typeof(EffectPowerup)).GetComponent<EffectPowerup>().effect = heal;
+		}
 
 		var profile = Make(StarterShip, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(TextureSet), typeof(UnitProfile)).GetComponent<UnitProfile>();
 		profile.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = StarterShip };

@@ -252,11 +252,13 @@ public class FlightTests
 	}
 
 	// Every item floats in a container: a field-kit item jettisoned, and the pack a kill drops while
-	// the player's hull is under half; the raider is gone.
+	// the player's hull is under half; the raider is gone. The pack, pulled in, restores the hull.
 	[Fact]
-	public void JettisonedItemsAndPacksFloatInTheirContainers()
+	public void JettisonedItemsAndPacksFloatInTheirContainersAndAHealthPackRestoresTheHull()
 	{
 		var s = InGalaxy();
+		var errors = new System.Collections.Generic.List<string>();
+		Host.OnLog = (kind, text) => { if (kind == "Error") errors.Add(text); };
 		Assert.Contains("Jettisoned item:", s.Do("key I", "click Jettison Remote Charge", "key I", "screen"));
 		Assert.False(Zigfrak.playerInventory.GetItem("Remote Charge"));
 		var raider = Raider();
@@ -266,6 +268,10 @@ public class FlightTests
 			s.Do("wait 1");
 		Assert.False(raider.gameObject.active);
 		Assert.Contains(TargetAcquire.pickups, p => p && p.gameObject.active && p.name == "Health Pack");
+		float hull = Zigfrak.playerTD.health;
+		s.Do("wait 6");
+		Assert.True(Zigfrak.playerTD.health > hull);
+		Assert.Empty(errors);
 	}
 
 	[Fact]
