@@ -240,8 +240,7 @@ public class EffectTests
 		var away = (raider.transform.position - Zigfrak.player.position).normalized;
 		Assert.True(Vector3.Angle(raider.rigidbody.velocity, away) < 25);
 		Assert.Equal(2000, raider.inventory.effects.Single(e => e && e.name == "Plasma Burn").GetComponent<DamageHitInfo>().amount); // the laser's and the cascade's, merged
-		var errors = new List<string>();
-		Host.OnLog = (kind, text) => { if (kind == "Error") errors.Add(text); };
+		var errors = Session.Errors();
 		s.Do("key I", "click Jettison Remote Charge", "key I"); // loot, which the splash passes over
 		Effect("Plasma Splash", raider.inventory);
 		s.Do("wait 2");

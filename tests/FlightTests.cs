@@ -257,8 +257,7 @@ public class FlightTests
 	public void JettisonedItemsAndPacksFloatInTheirContainersAndAHealthPackRestoresTheHull()
 	{
 		var s = InGalaxy();
-		var errors = new System.Collections.Generic.List<string>();
-		Host.OnLog = (kind, text) => { if (kind == "Error") errors.Add(text); };
+		var errors = Session.Errors();
 		Assert.Contains("Jettisoned item:", s.Do("key I", "click Jettison Remote Charge", "key I", "screen"));
 		Assert.False(Zigfrak.playerInventory.GetItem("Remote Charge"));
 		var raider = Raider();

@@ -21,6 +21,14 @@ public class Session
 		if (start) Program.Start();
 	}
 
+	// The errors the game logs from now on.
+	public static System.Collections.Generic.List<string> Errors()
+	{
+		var errors = new System.Collections.Generic.List<string>();
+		Host.OnLog = (kind, text) => { if (kind == "Error") errors.Add(text); };
+		return errors;
+	}
+
 	// Each game starts as a new process would: the game's static fields back to their first values.
 	static System.Collections.Generic.List<(System.Reflection.FieldInfo field, object value, object[] items)> firstStatics;
 

@@ -58,8 +58,7 @@ public class ShipyardTests
 	public void EnteringFromTheShipyardFindsEveryHull()
 	{
 		var s = TwoShipPilot();
-		var errors = new System.Collections.Generic.List<string>();
-		Host.OnLog = (kind, text) => { if (kind == "Error") errors.Add(text); };
+		var errors = Session.Errors();
 		s.Do("click Enter Galaxy", "wait 4");
 		Assert.Empty(errors);
 	}
