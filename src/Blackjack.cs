@@ -92,7 +92,8 @@ public class Blackjack : MonoBehaviour {
 		if (playerHand.Count == 0)
 		{
 			ShuffleDeck();
-			turn = BlackjackPlayer.Player;
+			if (turn != BlackjackPlayer.None)
+				turn = BlackjackPlayer.Player;
 		}
 		
 		// Wait
@@ -149,13 +150,19 @@ public class Blackjack : MonoBehaviour {
 		}
 		
 		// Deal starting cards
+		turn = BlackjackPlayer.Player;
 		for (var x=0; x < startingCards; x++)
 		{
 			Deal(BlackjackPlayer.Dealer);
+			if (turn == BlackjackPlayer.None)
+				break;
 			Deal(BlackjackPlayer.Player);
+			if (turn == BlackjackPlayer.None)
+				break;
 		}
 		
-		turn = BlackjackPlayer.Player;
+		if (turn != BlackjackPlayer.None)
+			turn = BlackjackPlayer.Player;
 	}
 	
 	public virtual void Deal(BlackjackPlayer player)
@@ -488,6 +495,9 @@ public class Blackjack : MonoBehaviour {
 				Zigfrak.playerInventory.AddItem(spawnInstance);
 			}
 			InventoryUI.drawingAlternateToolbar = false;
+			round = 0;
+			playerScore = 0;
+			dealerScore = 0;
 		}
 	}
 }

@@ -33,6 +33,10 @@ public class EffectTests
 		Assert.Contains("[label] Break Limit: 13", s.Screen());
 		for (int round = 0; round < 3; round++) s.Do("click Stand", "wait 8");
 		Assert.Equal(1, Prizes());
+		// The next game starts a new set of rounds, with no second prize.
+		s.Do("click Stand", "wait 8");
+		Assert.Contains("[label] Round: 2", s.Screen());
+		Assert.Equal(1, Prizes());
 
 		s.Do("key I", "click Blackjack", "click Abort", "click Use Roshambo Cartridge", "key I", "wait 2");
 		for (int round = 0; round < 3; round++) s.Do("click (image Rock)", "wait 4");
