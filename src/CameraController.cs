@@ -276,7 +276,7 @@ public class CameraController : MonoBehaviour {
 					ta			= target.GetComponent(typeof(TargetAcquire)) as TargetAcquire;
 				// Only a moving target (speed above 10) that has its own TargetAcquire is chained
 				// to. Otherwise a random unit is picked instead.
-				if (ta && ta.target && ta.target.rigidbody.velocity.sqrMagnitude > 100 && ta.target.GetComponent(typeof(TargetAcquire)))
+				if (ta && ta.target && ta.target.rigidbody && ta.target.rigidbody.velocity.sqrMagnitude > 100 && ta.target.GetComponent(typeof(TargetAcquire)))
 					{
 					target		= ta.target;
 					return;
