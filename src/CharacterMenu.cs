@@ -319,10 +319,11 @@ public class CharacterMenu : MonoBehaviour {
 		// reloading scenes.
 		if (Zigfrak.game) { // during gameplay...
 			Zigfrak.hideGUI = false;
-			CombatUnit captureUnit = units[selectedIndex];
-			SubtitleConsole.Write("Switching to " + captureUnit.name + "...");
+			CombatUnit captureUnit = units.Count > 0 ? units[selectedIndex] : null;
+			string captureName = captureUnit ? captureUnit.originalName : unitNames[selectedIndex];
+			SubtitleConsole.Write("Switching to " + (captureUnit ? captureUnit.name : captureName) + "...");
 			yield return null;
-			CombatUnit newUnit = CombatUnit.Spawn(captureUnit.originalName, Zigfrak.playerKC.GetMetric(Metric.Level), false);
+			CombatUnit newUnit = CombatUnit.Spawn(captureName, Zigfrak.playerKC.GetMetric(Metric.Level), false);
 			Zigfrak.playerUnit.TransferControlTo(newUnit);
 
 			BlurEffect blur = Zigfrak.game.mainCamera .GetComponent<BlurEffect>();
