@@ -21,7 +21,7 @@ public class CollisionItemSpawner : MonoBehaviour {
 
             //compare name because jumpdrive instantiates the exit portal with (Clone) appended
             foreach(Transform r in requireTargets) {
-                if(r.name == other.name) { found = true; break; }
+                if(r.name == other.name || r.name + "(Clone)" == other.name) { found = true; break; }
             }
             if(!found) return;
         }
