@@ -958,7 +958,14 @@ public class CombatUnit : MonoBehaviour
 		this.inventory.dialogSpawnItems = this.profile.dialogSpawnItems;
 		if(withItems)
 		{
-			UnitPrespawner.current.StartCoroutine(this.AddItems());
+			if((UnityEngine.Object)UnitPrespawner.current != (UnityEngine.Object)null)
+			{
+				UnitPrespawner.current.StartCoroutine(this.AddItems());
+			}
+			else
+			{
+				Zigfrak.game.StartCoroutine(this.AddItems());
+			};
 		};
 		JumpDrivePort jumpPort = (JumpDrivePort)this.gameObject.AddComponent(typeof(JumpDrivePort));
 		jumpPort.techType = this.profile.techType;
@@ -1023,6 +1030,7 @@ public class CombatUnit : MonoBehaviour
 				mll.items = (Item[])loot_items.ToBuiltin(typeof(Item));
 				mll.mission = profileMissionLoot.mission;
 				mll.magicallyLoot = profileMissionLoot.magicallyLoot;
+				mll.chance = profileMissionLoot.chance;
 				this.inventory.missionLoot.Add(mll);
 			}
 		};
@@ -1846,6 +1854,7 @@ public class CombatUnit : MonoBehaviour
 				};
 				this.inventory.EquipInPort(weapon, ((WeaponPort)this.inventory.weaponPorts[pi]).transform);
 				this.inventory.EquipInPort(ammo, ((WeaponPort)this.inventory.weaponPorts[pi]).transform);
+				break;
 			};
 		};
 		for(int i2 = 0; i2 < equippedItems.equippedEngines.Count; ++i2)
@@ -1864,6 +1873,7 @@ public class CombatUnit : MonoBehaviour
 				};
 				this.inventory.EquipInPort(engine, ((EnginePort)this.inventory.enginePorts[pi2]).transform);
 				this.inventory.EquipInPort(fuel, ((EnginePort)this.inventory.enginePorts[pi2]).transform);
+				break;
 			};
 		};
 		this.inventory.EquipInPort(equippedItems.equippedHyperdrive, this.inventory.jumpPort.transform);

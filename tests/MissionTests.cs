@@ -48,7 +48,7 @@ public class MissionTests
 	public void SurveyMissionIsOfferedDoneAndHandedInForAShip()
 	{
 		var s = NewPilot();
-		var offer = s.Do("wait 7", "screen");
+		var offer = s.Do("hold W", "wait 1", "release W", "wait 6", "screen");
 		Assert.Contains("[window] Mission Offer", offer);
 		Assert.Contains("Reward: Courier Deed", offer);
 		Assert.Contains("Survey Data: 0/1", s.Do("click Accept", "wait 0.5", "screen"));
@@ -70,6 +70,8 @@ public class MissionTests
 		Assert.Equal(Scenes.SecondShip, Zigfrak.playerUnit.originalName);
 		Assert.Equal(Scenes.SecondShip, PlayerPrefs.GetString("player.0.shipyard.1"));
 		Assert.NotNull(Zigfrak.playerInventory.jumpPort.item);
+		// The engine, fitted by the first thrust, goes back into the new ship's first engine port.
+		Assert.NotNull(((EnginePort)Zigfrak.playerInventory.enginePorts[0]).item);
 
 		// The snap drive in the reward takes the new ship home, the displacer far astern.
 		s.Do("key I", "click Use " + Scenes.SnapDrive, "key I", "wait 4");
