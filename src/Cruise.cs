@@ -13,7 +13,7 @@ public class Cruise : MonoBehaviour {
 	/// </summary>
 	public static bool cruising = true;
 	private Item item;		// the item to which this command is attached
-	private float lastPressTime;
+	private float lastPressTime = -1f;
 	private ControlTarget ctrl;
 	private Item effect;
 	private static string effectName = "Thruster Cruise Mode";
