@@ -73,7 +73,7 @@ public class DamageOverTime : MonoBehaviour {
 			return;
 		}
 
-		CombatUnit dealerCU = dealerTD.GetCombatUnit();
+		CombatUnit dealerCU = (dealerTD ? dealerTD.GetCombatUnit() : null);
 		if(dealerCU) amount *= dealerCU.GetDamageMultiplier();
 
 		// Inserts a space before each inner capital and lowercases, so AbcDef becomes "abc def".
