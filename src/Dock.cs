@@ -138,6 +138,7 @@ public class Dock : MonoBehaviour {
 			if (targetDock.isStation) ta.targetable = false;
 			// The target is already docked with someone else, so give up without undocking.
 			if (targetDock.dockingState == DockingState.Docked && targetDock.ta.dockingTarget != transform) {
+				ta.targetable = wasTargetable;
 				dockingState = DockingState.None;
 				return;
 			}
@@ -327,7 +328,7 @@ public class Dock : MonoBehaviour {
 			ta.SetTarget(targetDock.transform);
 		}
 
-		if (targetDock && targetDock.isStation && transform == Zigfrak.player) CameraModeToggler.current.SetToPlayer(); 
+		if (targetDock && targetDock.isStation && transform == Zigfrak.player && CameraModeToggler.current) CameraModeToggler.current.SetToPlayer(); 
 		
 		// Rotation stays frozen after undocking, whatever it was before.
 		rigidbody.freezeRotation = true;
@@ -454,7 +455,7 @@ public class Dock : MonoBehaviour {
 						if (Mission.scenario && Mission.scenario.forceDocking && Mission.scenario.forceDockingTargetName == ta.dockingTarget.name) {
 							SetDocked();
 						} else if ((calculator.distance < requiredGap && calculator.relativeVelocity.sqrMagnitude < 10000) ||
-							(dockingTimer > 0 && Time.realtimeSinceStartup - dockingTimer >= maxTravelTime)) {
+							(transform == Zigfrak.player && dockingTimer > 0 && Time.realtimeSinceStartup - dockingTimer >= maxTravelTime)) {
 							SetDocked();
 						}
 					}
