@@ -178,7 +178,7 @@ public class Flocker : MonoBehaviour
 			
 			//static objects (bullets, missiles, whatever) are moving in the
 			//right direction right now
-			if (flockee.rigidbody.velocity.sqrMagnitude < 10000)
+			if (!flockee.rigidbody || flockee.rigidbody.velocity.sqrMagnitude < 10000)
 			{
 				direct = flockee.forward;
 			}
