@@ -133,7 +133,7 @@ public class Gunner : MonoBehaviour
 			calculator.sourceTransform = transform;
 			calculator.sourceRigidbody = rigidbody;
 			
-			if(emitter)
+			if(emitter && ammoItemInstance)
 			{
 				useEmitter = true;
 				var calcVel = force / ammoItemInstance.prefab.rigidbody.mass;
@@ -537,6 +537,9 @@ public class Gunner : MonoBehaviour
 						}
 						
 						
+						if(requireTargetName != string.Empty && requireTargetName != target.name)
+							isOn = false;
+						
 						if(myLight && myLight.enabled != meshRenderer.enabled)
 							myLight.enabled = meshRenderer.enabled;
 						
@@ -557,7 +560,7 @@ public class Gunner : MonoBehaviour
 								Shoot();								
 							}
 						}
-						else if(port && port.item.Warmup() > 0)
+						else if(port && port.item && port.item.Warmup() > 0)
 						{
 							var newAmt = warmupTimer - Time.deltaTime;
 							if(newAmt < 0)
@@ -782,10 +785,7 @@ public class Gunner : MonoBehaviour
 					tTime = 2.5f;
 			}
 		}
-		if(port)
-			Recycler.Deactivate(projectile.gameObject, port.item.Range());
-		else
-			Recycler.Deactivate(projectile.gameObject, ttl);
+		Recycler.Deactivate(projectile.gameObject, ttl);
 
 		lastShot = Time.time;
 		
