@@ -79,6 +79,7 @@ using UnityScript.Lang;
 	public bool isTransferrable = true;
 	public Mission involvesMission;
 	public float maxDurability = 10000f;
+	float originalMaxDurability;
 	public float durability = 10000f;
 	public Color borderColor = Color.white;
 	Color originalBorderColor;
@@ -251,6 +252,7 @@ using UnityScript.Lang;
 		this.originalMutator = this.mutator;
 		this.originalPrefab = this.prefab;
 		this.originalImage = this.image;
+		this.originalMaxDurability = this.maxDurability;
 		this.originallyLimitedVendorSupply = this.limitedVendorSupply;
 		this.ctime = Zigfrak.startTime;
 		// An item limited to one copy takes its name as id, so duplicates collide on purpose.
@@ -429,6 +431,7 @@ using UnityScript.Lang;
 		// Unlike Awake, this always recomputes the multiplier, even at level 1, where it becomes 1
 		// / cap instead of 1.
 		this.levelCostMultiplier = this.requireLevel / (KillCount.registeredLevelCap * 1.0F);
+		this.maxDurability = this.originalMaxDurability;
 		this.durability = this.maxDurability;
 		this.owner = null;
 		this.ownerInventory = null;
