@@ -304,7 +304,7 @@ public class Mission : MonoBehaviour
 				// Completed, not on every later item event.
 				MissionState prevState = missionState;
 				bool allSatisfied = IsComplete( inv );
-				int j1 = haveItemCounts[itemIdx];
+				int j1 = haveItemCounts != null ? haveItemCounts[itemIdx] : 0;
 				int j2 = requireItemCounts[itemIdx];
 				string label = null;
 				if ( requireItemLabels != null && requireItemLabels.Length > itemIdx && requireItemLabels[itemIdx] != string.Empty )
