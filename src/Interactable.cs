@@ -377,7 +377,7 @@ public partial class Interactable : MonoBehaviour
 						{
 							foreach(Mission prereq in mission.prereqs)
 							{
-								if(! history.ContainsKey(prereq.name))
+								if(prereq && ! history.ContainsKey(prereq.name))
 								{
 									prereqsDone = false;
 									break;

@@ -268,6 +268,10 @@ public class MissionSelector : MonoBehaviour
 				Mission[] prereqs = mission.prereqs;
 				foreach (Mission mission2 in prereqs)
 				{
+					if (!mission2)
+					{
+						continue;
+					}
 					if (!playerKC.missionHistory.ContainsKey(mission2.name))
 					{
 						return default(bool);
