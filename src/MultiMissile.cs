@@ -41,6 +41,7 @@ public class MultiMissile : MonoBehaviour
 		yield return new WaitForSeconds( delay );
 		
 		targets = new List<Transform>();
+		targetIndex = 0;
 		
 		int i = 0;
 		if( ta && splitTargets ) 
