@@ -180,8 +180,9 @@ public class Pickup : MonoBehaviour
 		// Units that have already exploded cannot collect anything.
 		if (damageTaker.Exploded()) return false;
 
-		// Only the mission field on the pickup is checked here, not item.involvesMission, so loot
-		// marked only on the item passes this gate.
+		// A mission set on the pickup wins over the one set on the item.
+		Mission isLootForMission = this.isLootForMission;
+		if (isLootForMission == null) isLootForMission = item.involvesMission;
 		if (isLootForMission) {
 			if (t != Zigfrak.player) return false;
 
@@ -313,11 +314,13 @@ public class Pickup : MonoBehaviour
 		switch (@event.eventName) {
 			case ZigEvent.CompletedMissionObjectives:
 				if (item) item.Recycle();
+				item = null;
 				Recycler.Deactivate(this.gameObject);
 				break;
 
 			case ZigEvent.AbortedMission:
 				if (item) item.Recycle();
+				item = null;
 				Recycler.Deactivate(this.gameObject);
 				break;
 		}
