@@ -383,6 +383,7 @@ public class SaveGame : MonoBehaviour
 			ik = "player."+slot+".weaponport."+i;
 			if (!HasKey(ik+".id")) continue;
 			gunitem = LoadItemFromKey(ik);
+			if (!gunitem) continue;
 			if (gunitem)
 			{
 				if (inventory.AddItem(gunitem))
@@ -419,6 +420,7 @@ public class SaveGame : MonoBehaviour
 			ik = "player."+slot+".engineport."+i;
 			if (!HasKey(ik+".id")) continue;
 			gunitem = LoadItemFromKey(ik);
+			if (!gunitem) continue;
 			if (gunitem)
 			{
 				if (inventory.AddItem(gunitem))
