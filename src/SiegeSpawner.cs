@@ -60,8 +60,8 @@ public class SiegeSpawner:MonoBehaviour {
 			}
 			goodSectors.Add(sector);
 		}
-		// This assumes at least one matching sector other than the current one exists; an empty
-		// list would make the index out of range.
+		// Without a matching sector other than the current one, try again at the next slow update.
+		if(goodSectors.Count == 0) return;
 		sector = goodSectors[Random.Range(0, goodSectors.Count)];
 		goodSectors.Clear();
 		goodSectors = null;
