@@ -33,8 +33,8 @@ public class Strangelet : MonoBehaviour
 
         if (Time.time > rescanTime)
         {
-            // The overlap scan runs at most every 2.5 seconds and is reused by the 1.25 second
-            // ticks between scans.
+            // The overlap scan runs every 2.5 seconds, or on the tick after a conversion, and is
+            // reused by the 1.25 second ticks between scans.
             colliders = Physics.OverlapSphere(transform.position, radius, Zigfrak.game.mainCamera.cullingMask);
             rescanTime = Time.time + 2.5f;
         }
@@ -64,6 +64,7 @@ public class Strangelet : MonoBehaviour
             }
 
             Recycler.Deactivate(objectCollider.gameObject);
+            rescanTime = 0f;
             // The projectile is swapped for a copy of this object that keeps its velocity and is
             // recycled after 5 seconds.
             Transform newStrangelet = Recycler.Activate(this.transform, objectCollider.transform.position, objectCollider.transform.rotation);
