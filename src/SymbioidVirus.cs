@@ -135,7 +135,7 @@ public class SymbioidVirus : MonoBehaviour {
             // controller, in which case both come free.
             if (useSymbiosis && unit.ta.dockingTarget && unit.dock.isSlave) 
             {
-                if (useController && unit.dock.targetDock && controller.transform == unit.ta.dockingTarget) 
+                if (useController && controller != null && unit.dock.targetDock && controller.transform == unit.ta.dockingTarget) 
                 {
                     unit.disabler.EnableUnit();
                     unit.dock.targetDock.SetUndocked();    
