@@ -599,10 +599,10 @@ public class TargetAcquire : MonoBehaviour
             }
         }
         if (foundTarget) {
-            // A TargetAcquire found here must have its TakeDamage resolved, since mineable is read
-            // unguarded.
+            // A TargetAcquire found here may have no TakeDamage resolved, so it is checked before
+            // mineable is read.
             TakeDamage td = foundTarget.GetTakeDamage();
-            if (td.mineable) {
+            if (td && td.mineable) {
                 Zigfrak.Throw(ZigEvent.ClickedPrefab, foundTarget.gameObject, null);
             }
         }
