@@ -123,7 +123,7 @@ public class TargetTracking : MonoBehaviour {
 	
 	public virtual float DistanceAtTime (float time)
 	{
-		return 2 * initialVelocity + acceleration + acceleration * time / 2 * time;
+		return initialVelocity * time + acceleration * time / 2 * time;
 	}
 	
 	public virtual float VelocityAtTime (float time)
