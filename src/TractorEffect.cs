@@ -143,7 +143,7 @@ public class TractorEffect : MonoBehaviour {
 				if(!Inventory.IsPlayerOnMission(mis))
 					continue;
 				if(target != null) target = null;
-				if(beam.target != null) beam.target = null;
+				if(beam && beam.target != null) beam.target = null;
 				engaged = false;
 				item.SetLastUsedTime();
 				return;
@@ -358,13 +358,13 @@ public class TractorEffect : MonoBehaviour {
 				if(!Inventory.IsPlayerOnMission(mis))
 					continue;
 				if(target != null) target = null;
-				if(beam.target != null) beam.target = null;
+				if(beam && beam.target != null) beam.target = null;
 				engaged = false;
 				item.SetLastUsedTime();
 				return;
 			}
 
-		if(beam.target != target)
+		if(beam && beam.target != target)
 			beam.target = target;
 		// With disengageOnCooldown the target is dropped once the cooldown ends, which disengages
 		// below.
