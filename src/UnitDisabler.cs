@@ -103,7 +103,7 @@ public class UnitDisabler : MonoBehaviour {
 		foreach (Transform child in transform)
 		{
 			// Stations keep their weapon ports active while disabled.
-			if (dock.isStation && child.GetComponent(typeof(WeaponPort)))
+			if (dock && dock.isStation && child.GetComponent(typeof(WeaponPort)))
 				continue;
 			// Item children are never deactivated.
 			if (!child.GetComponent(typeof(Item)))
@@ -113,7 +113,7 @@ public class UnitDisabler : MonoBehaviour {
 		if (guidance) guidance.enabled = false;
 		if (autopilot) autopilot.engaged = false;
 		if (vectorThrust) vectorThrust.enabled = false;
-		if (!dock.isStation && gunners != null) {
+		if ((!dock || !dock.isStation) && gunners != null) {
 			foreach (Gunner gunner in gunners) {
 				if (!gunner)
 					continue;
@@ -127,7 +127,7 @@ public class UnitDisabler : MonoBehaviour {
 		
 		if (Zigfrak.player == transform) {
 			if (withMessage) {
-				if (dock.dockingState == DockingState.Docked) {
+				if (dock && dock.dockingState == DockingState.Docked) {
 					Zigfrak.game.positionManager.fader.color = Color.black;
 					SubtitleConsole.Write("Docked with "+dock.targetDock.name, Zigfrak.game.cyan);
 				} else {
