@@ -447,7 +447,7 @@ public class XMLSpawn : UnityEngine.MonoBehaviour {
                 string x = reader.GetAttribute("x");
                 string y = reader.GetAttribute("y");
                 string z = reader.GetAttribute("z");
-                UnityEngine.Vector3 position = new UnityEngine.Vector3((float)System.Convert.ToDouble(x), (float)System.Convert.ToDouble(y), (float)System.Convert.ToDouble(z));
+                UnityEngine.Vector3 position = new UnityEngine.Vector3((float)System.Convert.ToDouble(x, System.Globalization.CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(y, System.Globalization.CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(z, System.Globalization.CultureInfo.InvariantCulture));
                 UnityEngine.Transform spawned = (UnityEngine.Transform)UnityEngine.Object.Instantiate(prefab, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity);
                 spawned.parent = transform;
                 // Set after parenting, so the XML coordinates are relative to this transform.
