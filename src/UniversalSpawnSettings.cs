@@ -69,8 +69,8 @@ public class UniversalSpawnSettings : UnityEngine.MonoBehaviour {
         UnityEngine.Vector3 origin;
         origin = default(UnityEngine.Vector3);
         if (center != null) origin = center.position;
-        // insideUnitSphere can be near zero, so points may fall well inside minDistance.
-        UnityEngine.Vector3 offset = UnityEngine.Random.insideUnitSphere * UnityEngine.Random.Range(minDistance, maxDistance);
+        // onUnitSphere gives a unit direction, so points fall between minDistance and maxDistance.
+        UnityEngine.Vector3 offset = UnityEngine.Random.onUnitSphere * UnityEngine.Random.Range(minDistance, maxDistance);
         return offset + origin;
     }
     public static bool CanSpawnHere(UnityEngine.Vector3 position, float radius) {

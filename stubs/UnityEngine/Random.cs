@@ -32,5 +32,7 @@ namespace UnityEngine
                 }
             }
         }
+
+        public static Vector3 onUnitSphere => insideUnitSphere.normalized;
     }
 }
