@@ -102,13 +102,16 @@ public class VectorThrust : MonoBehaviour {
 		else if (thrustersFiring)
 			inputVector = Vector3.forward;
 		
+		bool searchEngines = Time.time >= engineReloadTimer;
+		bool searchFuel = Time.time > reloadTimer;
+		
 		for (int i = 0; i < ports.Length; i++) {
 			EnginePort port = (EnginePort)ports[i];
 			
 			// A port with no engine fitted is searched at most once a second, and skipped this
 			// step either way.
 			if (thrustersFiring && (!port.item || !port.instance)) {
-				if (Time.time >= engineReloadTimer) {
+				if (searchEngines) {
 					engineReloadTimer = Time.time + 1;
 					FindEngineForPort(port);
 				}
@@ -122,7 +125,7 @@ public class VectorThrust : MonoBehaviour {
 				// The search equips a cell into the port, so fuelItem stays null for this step and
 				// the engine gives no thrust until the next one.
 				if (!port.fuelInstance) {
-					if (thrustersFiring && Time.time > reloadTimer) {
+					if (thrustersFiring && searchFuel) {
 						reloadTimer = Time.time + 1;
 						FindFuelForPort (port);
 					}
