@@ -87,8 +87,8 @@ public class WormholeGenerator : MonoBehaviour {
 					tar = jumpTarget;
 			}
 		}
-		// Also matches when tar is null and lastTarget is null.
-		if(tar == PositionManager.current.lastTarget) {
+		// Only a resolved target can match the last target.
+		if(tar && tar == PositionManager.current.lastTarget) {
 			SubtitleConsole.Write("Wormhole failed: You are already there.", Zigfrak.game.yellow);
 			item.ClearLastUsedTime();
 			return;
