@@ -1,5 +1,5 @@
-// Mini-games (J28), galaxy generation (J29), the benchmarker (J31), cut scenes and music (J30) and
-// the item effects (J26), each from the start as a player reaches it.
+// Mini-games, galaxy generation, the benchmarker, cut scenes and music and
+// the item effects, each from the start as a player reaches it.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -76,7 +76,7 @@ public class EffectTests
 		return Click(hidden.FirstOrDefault(i => !stars.Contains(i), hidden[0]));
 	}
 
-	// J26: the field kit's toys, used from the inventory, apply their effects and powerups or bring
+	// The field kit's toys, used from the inventory, apply their effects and powerups or bring
 	// their items.
 	[Fact]
 	public void FieldKitEffectsWorkWhenUsedFromTheInventory()
@@ -252,7 +252,7 @@ public class EffectTests
 		Assert.Empty(errors);
 	}
 
-	// J30: the holo recording's transmission is a cut scene whose music outranks the galaxy's.
+	// The holo recording's transmission is a cut scene whose music outranks the galaxy's.
 	[Fact]
 	public void ACutScenePlaysWithItsMusicAndIsSkippedAndTheShipHums()
 	{
@@ -281,7 +281,7 @@ public class EffectTests
 		Assert.True(hum.isPlaying);
 	}
 
-	// J29: no caller in the game (the editor's tool), so through the start's builder.
+	// No caller in the game (the editor's tool), so through the start's builder.
 	[Fact]
 	public void GalaxyMakerPlacesStarsPlanetsAndStationsAndTheNamerNamesThemByTheMap()
 	{
@@ -296,7 +296,7 @@ public class EffectTests
 		Assert.Single(galaxy.GetComponentsInChildren<Nameplate>(), p => p.type == NameplateType.Station);
 	}
 
-	// J31: the marks are timed with Begin/End as a script would (nothing in the game calls them).
+	// The marks are timed with Begin/End as a script would (nothing in the game calls them).
 	[Fact]
 	public void BenchmarkerTableInADebugBuildSortsByTheClickedHeader()
 	{

@@ -1,4 +1,4 @@
-// Flight and combat (issue 8): the pause menu, command keys and the toolbar, flying, the view,
+// Flight and combat: the pause menu, command keys and the toolbar, flying, the view,
 // targeting, combat, kills, loot and death. A raider arrives ahead of the player at the start area
 // and fights back once fired on; pickets wait at Deep Forward B; the autopilot flies to Beta Station.
 using System;

@@ -1,4 +1,4 @@
-// The galaxy (issue 6): entering it loads the slot; pausing, jumping and quitting save it; Export and
+// The galaxy: entering it loads the slot; pausing, jumping and quitting save it; Export and
 // Import carry the saves through a property list in the user's Documents folder.
 using System;
 using System.IO;
@@ -62,7 +62,7 @@ public class GalaxyTests
 
 	static string Written(Session s) => File.ReadAllText(s.PrefsFile);
 
-	// J10: the slot's ship takes control with its ports, cargo, bank, metrics, credits, missions,
+	// The slot's ship takes control with its ports, cargo, bank, metrics, credits, missions,
 	// toolbar and areas as saved, and the consoles and HUD draw.
 	[Fact]
 	public void EnteringTheGalaxyLoadsTheSlotIntoTheShip()
@@ -90,7 +90,7 @@ public class GalaxyTests
 		Assert.Contains("L3", screen);
 	}
 
-	// J11: a jump, a pause and quitting each save the slot and write the prefs file; starting again
+	// A jump, a pause and quitting each save the slot and write the prefs file; starting again
 	// on that file brings back the pilot where the ship was, with what it carried.
 	[Fact]
 	public void JumpingPausingAndQuittingSaveTheSlotForARestart()
@@ -116,7 +116,7 @@ public class GalaxyTests
 		Assert.Equal("Jump Drive", Zigfrak.playerInventory.jumpPort.item.name);
 	}
 
-	// J13: Import without a file says so and leaves the game running; Export writes the pilot to
+	// Import without a file says so and leaves the game running; Export writes the pilot to
 	// Documents/Zigfrak.plist; Import puts those saves back and goes through the shipyard again.
 	[Fact]
 	public void ExportWritesThePlistAndImportBringsItBack()
@@ -149,7 +149,7 @@ public class GalaxyTests
 		return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/Zigfrak.plist";
 	}
 
-	// SLIPS 8 and the keys: what a load reads, a save writes back unchanged, over two loads; a dark
+	// The keys: what a load reads, a save writes back unchanged, over two loads; a dark
 	// matter stack keeps its size.
 	[Fact]
 	public void SaveKeysSurviveALoadAndASave()

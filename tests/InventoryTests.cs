@@ -1,4 +1,4 @@
-// The inventory screens (issue 7): the inventory and its ports, trade docked at Beta Station, the
+// The inventory screens: the inventory and its ports, trade docked at Beta Station, the
 // mission offer and details, the template planner and the pipeline, the commands menu; undocking,
 // recycling, a trader's knock and loot, the unregistered copy's limits.
 using UnityEngine;
@@ -26,7 +26,7 @@ public class InventoryTests
 		return s;
 	}
 
-	// J20: the inventory lists the cargo; a weapon goes into the chosen port and comes out, a
+	// The inventory lists the cargo; a weapon goes into the chosen port and comes out, a
 	// payload is used, an item jettisoned.
 	[Fact]
 	public void InventoryEquipsUsesAndJettisons()
@@ -48,7 +48,7 @@ public class InventoryTests
 		Assert.Contains("Jettisoned item:", s.Screen());
 	}
 
-	// J21: docked at the vendor: buy, sell, buy back, repair; the bank takes and gives back.
+	// Docked at the vendor: buy, sell, buy back, repair; the bank takes and gives back.
 	[Fact]
 	public void VendorTradesRepairsAndBanks()
 	{
@@ -72,7 +72,7 @@ public class InventoryTests
 		Assert.Same(cannon, Player.GetItem("Laser Cannon"));
 	}
 
-	// J22: the station's offer is accepted, then aborted from the log's details, and accepted
+	// The station's offer is accepted, then aborted from the log's details, and accepted
 	// again; it is handed in once its scrap is aboard, for its reward.
 	[Fact]
 	public void MissionIsOfferedAcceptedAbortedAndHandedIn()
@@ -93,7 +93,7 @@ public class InventoryTests
 		Assert.False(Player.GetItem("Scrap Metal"));
 	}
 
-	// J23: a bought template is learned; the planner shows the missing scrap, then builds the
+	// A bought template is learned; the planner shows the missing scrap, then builds the
 	// cannon through the pipeline; the cannon is discombobulated back into scrap.
 	[Fact]
 	public void TemplateIsPlannedBuiltAndDiscombobulated()
@@ -147,7 +147,7 @@ public class InventoryTests
 		Assert.Equal((4, credits), (Player.GetItemCountEverywhere("Deflector Shield"), Credits));
 	}
 
-	// J23: an item used up goes back to the recycler, and the next one bought is that same object.
+	// An item used up goes back to the recycler, and the next one bought is that same object.
 	[Fact]
 	public void UsedUpItemIsRecycledAndReused()
 	{
@@ -163,7 +163,7 @@ public class InventoryTests
 		Assert.Equal(3, drone.stackIndex);
 	}
 
-	// J4: the unregistered copy: the station lists no registration-only mission and one taken
+	// The unregistered copy: the station lists no registration-only mission and one taken
 	// aboard is refused with a reminder; the level stops at the free cap with a reminder, and XP
 	// past it turns into credits.
 	[Fact]
@@ -184,7 +184,7 @@ public class InventoryTests
 		Assert.True(Credits > 1000);
 	}
 
-	// J21: once the salvage run is done a friendly trader calls at the station: it knocks, is let
+	// Once the salvage run is done a friendly trader calls at the station: it knocks, is let
 	// aboard, loots a piece of cargo and casts off.
 	[Fact]
 	public void TraderKnocksBoardsAndLoots()

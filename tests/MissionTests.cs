@@ -1,4 +1,4 @@
-// Missions, the map and jumps, spawning and ship deeds (issue 9): the survey mission the galaxy's
+// Missions, the map and jumps, spawning and ship deeds: the survey mission the galaxy's
 // selector offers, the jump to the far system, its patrol and the station, and the deed it pays; the
 // buoy's watch, the distress signal, the mission exporter; the teleporter, relay gate and wormhole.
 using System.IO;

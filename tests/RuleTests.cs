@@ -23,7 +23,7 @@ public class RuleTests
 		return go;
 	}
 
-	// Issue 3 and SLIPS 1: an instant event reaches its subscriber in the same call; queued ones wait
+	// An instant event reaches its subscriber in the same call; queued ones wait
 	// for the hub's LateUpdate, and every queued event goes out in that one frame.
 	[Fact]
 	public void EventHubDeliversInstantAtOnceAndTheWholeQueueInOneFrame()
@@ -54,7 +54,7 @@ public class RuleTests
 		Assert.All(receivers, r => Assert.False(r.active));
 	}
 
-	// Issue 3: the pool hands back the same copy, placed, named and reset, so its timer runs again.
+	// The pool hands back the same copy, placed, named and reset, so its timer runs again.
 	[Fact]
 	public void PoolHandsBackTheSameCopyReset()
 	{
@@ -77,7 +77,7 @@ public class RuleTests
 		Assert.False(again.gameObject.active);
 	}
 
-	// Issue 3: a target 1000 ahead crossing at 100/s, a 500/s shot: 100²t² + 1000² = 500²t².
+	// A target 1000 ahead crossing at 100/s, a 500/s shot: 100²t² + 1000² = 500²t².
 	[Fact]
 	public void InterceptOfACrossingTarget()
 	{
@@ -100,7 +100,7 @@ public class RuleTests
 		Assert.Equal(new Vector3(-100, 0, 0), vc.relativeVelocity);
 	}
 
-	// SLIPS 2: 600 XP at level 1 (threshold 225) gives level 2 (threshold 500) with 375 left over.
+	// 600 XP at level 1 (threshold 225) gives level 2 (threshold 500) with 375 left over.
 	[Fact]
 	public void LevelUpCarriesTheLeftoverAgainstTheNewThreshold()
 	{
@@ -112,7 +112,7 @@ public class RuleTests
 		Assert.Equal(500, kc.xpForLevel);
 	}
 
-	// SLIPS 3: a status line written while the GUI is hidden keeps its age until the GUI shows again.
+	// A status line written while the GUI is hidden keeps its age until the GUI shows again.
 	[Fact]
 	public void StatusLineWaitsWhileTheGuiIsHidden()
 	{
