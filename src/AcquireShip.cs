@@ -72,11 +72,11 @@ public class AcquireShip : MonoBehaviour
         CaptureUnitState captureState = CombatUnit.AddToShipyard(this.unitProfile.captureShip.name);
         if (captureState == CaptureUnitState.ShipyardFull)
         {
-            StatusConsole.Write(Boo.Lang.Runtime.RuntimeServices.op_Addition(Boo.Lang.Runtime.RuntimeServices.op_Addition("Capturing ", this.unitProfile.name), " failed: Shipyard is full."));
+            StatusConsole.Write("Capturing " + this.unitProfile.name + " failed: Shipyard is full.");
         }
         else if (this.spawnNew)
         {
-            SubtitleConsole.Write(Boo.Lang.Runtime.RuntimeServices.op_Addition(Boo.Lang.Runtime.RuntimeServices.op_Addition("Switching to ", this.unitProfile.captureShip.name), "..."));
+            SubtitleConsole.Write("Switching to " + this.unitProfile.captureShip.name + "...");
             yield return null;
             // The player object is moved to the old unit's pose so the camera and controls stay
             // where the swap happened.

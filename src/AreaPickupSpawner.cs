@@ -214,7 +214,7 @@ public class AreaPickupSpawner : MonoBehaviour
                             {
                                 // The default container name comes from this object's name, so
                                 // spawners sharing a name share that container name.
-                                this.containerName = Boo.Lang.Runtime.RuntimeServices.op_Addition(transform.name, " pickup container");
+                                this.containerName = transform.name + " pickup container";
                             }
                             childContainer = UniversalSpawnSettings.MakeChildContainer(containerName, requireAreas, false);
                         }
@@ -336,7 +336,7 @@ public class AreaPickupSpawner : MonoBehaviour
         }
         else
         {
-            Debug.LogError(Boo.Lang.Runtime.RuntimeServices.op_Addition(Boo.Lang.Runtime.RuntimeServices.op_Addition(name, " could not spawn pickup for "), item.name));
+            Debug.LogError(name + " could not spawn pickup for " + item.name);
         }
     }
 

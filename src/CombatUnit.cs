@@ -264,7 +264,7 @@ public class CombatUnit : MonoBehaviour
 		UnitProfile profile = CombatUnit.LookupProfile(unitName);
 		if((UnityEngine.Object)profile == (UnityEngine.Object)null)
 		{
-			Debug.LogError(RuntimeServices.op_Addition(RuntimeServices.op_Addition("BUG: Could not load profile named \"", unitName), "\""));
+			Debug.LogError("BUG: Could not load profile named \"" + unitName + "\"");
 			return null;
 		};
 		GameObject go = new GameObject();
@@ -441,11 +441,11 @@ public class CombatUnit : MonoBehaviour
 		{
 			if(!string.IsNullOrEmpty(mutator.prefix) && mutator.prefix != string.Empty)
 			{
-				this.name = RuntimeServices.op_Addition(RuntimeServices.op_Addition(mutator.prefix, " "), this.name);
+				this.name = mutator.prefix + " " + this.name;
 			};
 			if(!string.IsNullOrEmpty(mutator.suffix) && mutator.suffix != string.Empty)
 			{
-				this.name = RuntimeServices.op_Addition(RuntimeServices.op_Addition(this.name, " "), mutator.suffix);
+				this.name = this.name + " " + mutator.suffix;
 			};
 		};
 		// Vendor stations skip the immediate load. Their mutator stock is added later by
@@ -1060,7 +1060,7 @@ public class CombatUnit : MonoBehaviour
 			GameObject effect_go = new GameObject();
 			effect_go.transform.position = new_pos;
 			effect_go.transform.rotation = Quaternion.identity;
-			effect_go.transform.name = RuntimeServices.op_Addition("Engine Port ", checked(index + 1));
+			effect_go.transform.name = "Engine Port " + checked(index + 1);
 			effect_go.transform.parent = this.transform;
 			EnginePort port = (EnginePort)effect_go.AddComponent(typeof(EnginePort));
 			port.techType = this.profile.techType;
@@ -1089,7 +1089,7 @@ public class CombatUnit : MonoBehaviour
 			addItem.owner = this.transform;
 			if(!this.inventory.AddItem(addItem))
 			{
-				Debug.LogWarning(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Could not add ", addItem.name), " to "), this.name), this.transform);
+				Debug.LogWarning("Could not add " + addItem.name + " to " + this.name, this.transform);
 				addItem.Recycle();
 			};
 		};
@@ -1143,7 +1143,7 @@ public class CombatUnit : MonoBehaviour
 			GameObject effect_go = new GameObject();
 			effect_go.transform.position = new_pos;
 			effect_go.transform.rotation = Quaternion.identity;
-			effect_go.transform.name = RuntimeServices.op_Addition("Weapon Port ", checked(index + 1));
+			effect_go.transform.name = "Weapon Port " + checked(index + 1);
 			effect_go.transform.parent = this.transform;
 			// Euler angles are optional and can be shorter than the positions array. Ports past
 			// its end keep the identity rotation.
@@ -1273,7 +1273,7 @@ public class CombatUnit : MonoBehaviour
 	virtual public void TakeControl()
 	{
 		CombatUnit _self = this;
-		Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Info: Taking control of \"", this.originalName), "\" at "), Time.realtimeSinceStartup));
+		Debug.Log("Info: Taking control of \"" + this.originalName + "\" at " + Time.realtimeSinceStartup);
 		Inventory.reprovisioning = true;
 		Zigfrak.player = this.transform;
 		Zigfrak.playerUnit = this;
@@ -1422,7 +1422,7 @@ public class CombatUnit : MonoBehaviour
 		{
 			for(int i = 0; i < 25; ++i)
 			{
-				string key = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("player.", Zigfrak.currentSlot), ".shipyard."), i);
+				string key = "player." + Zigfrak.currentSlot + ".shipyard." + i;
 				if(PlayerPrefs.HasKey(key) && PlayerPrefs.GetString(key) == shipName)
 				{
 					found = true;
@@ -1438,7 +1438,7 @@ public class CombatUnit : MonoBehaviour
 			{
 				for(int i2 = 0; i2 < limit; ++i2)
 				{
-					string key2 = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("player.", Zigfrak.currentSlot), ".shipyard."), i2);
+					string key2 = "player." + Zigfrak.currentSlot + ".shipyard." + i2;
 					if(!PlayerPrefs.HasKey(key2))
 					{
 						PlayerPrefs.SetString(key2, shipName);
@@ -1450,7 +1450,7 @@ public class CombatUnit : MonoBehaviour
 			if(added)
 			{
 				state = CaptureUnitState.Success;
-				SubtitleConsole.Write(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Added ", shipName), " to shipyard"), Color.green);
+				SubtitleConsole.Write("Added " + shipName + " to shipyard", Color.green);
 			}
 			else
 			{
@@ -1711,13 +1711,13 @@ public class CombatUnit : MonoBehaviour
 			Time.timeScale = 1;
 		};
 		this.inventory.isLoading = true;
-		StatusConsole.Write(RuntimeServices.op_Addition(this.name, ": Adding vendor items, please hang on..."), Zigfrak.game.yellow);
+		StatusConsole.Write(this.name + ": Adding vendor items, please hang on...", Zigfrak.game.yellow);
 		PlaceboLoadingBar.Show();
 		yield return this.StartCoroutine_Auto(this._AddMutatorItems(this.lastMutator, true));
 		yield return null;
 		if(this.gameObject.active)
 		{
-			StatusConsole.Write(RuntimeServices.op_Addition(this.name, ": Vendor online!"), Zigfrak.game.green);
+			StatusConsole.Write(this.name + ": Vendor online!", Zigfrak.game.green);
 		}
 		else
 		{

@@ -48,7 +48,7 @@ public class MagicOrb : MonoBehaviour // Message then reveals another message
 		}
 		// strings must hold at least one entry; the chosen line is shown in quotes.
 		string outputString = this.strings[UnityEngine.Random.Range(0, this.strings.Length)];
-		SubtitleConsole.Write(RuntimeServices.op_Addition(RuntimeServices.op_Addition("\"", outputString), "\""), this.stringColor);
+		SubtitleConsole.Write("\"" + outputString + "\"", this.stringColor);
 		if ((bool)this.spawnItem)
 		{
 			Item itemInst = Item.Spawn(this.spawnItem.name);

@@ -56,7 +56,7 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 	{
 		// The cooldown icon is found by this name later, so it must stay the same between creating
 		// and checking the icon.
-		this.cooldownEffectName = RuntimeServices.op_Addition("Cooldown: ", this.name);
+		this.cooldownEffectName = "Cooldown: " + this.name;
 	}
 
 	public virtual void OnEvent( RegistrarEvent @event )
@@ -217,7 +217,7 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 				{
 					if (player.transform == Zigfrak.player)
 					{
-						StatusConsole.Write(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(this.target.name, " is too far away (>"), TargetAcquireUI.ShortNumber(maxDistance)), ")"), Zigfrak.game.red);
+						StatusConsole.Write(this.target.name + " is too far away (>" + TargetAcquireUI.ShortNumber(maxDistance) + ")", Zigfrak.game.red);
 					}
 					this.target = null;
 				}
@@ -225,7 +225,7 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 				{
 					if (player.transform == Zigfrak.player)
 					{
-						StatusConsole.Write(RuntimeServices.op_Addition("Missing line of sight to ", this.target.name), Zigfrak.game.red);
+						StatusConsole.Write("Missing line of sight to " + this.target.name, Zigfrak.game.red);
 					}
 					this.target = null;
 				}
@@ -389,7 +389,7 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 							this.cooldownEffect = Zigfrak.game.genericEffect.ApplyEffect(Zigfrak.playerInventory, this.item.CooldownRemaining(), this.cooldownEffectName);
 							if (this.resetOnDestroy)
 							{
-								this.cooldownEffect.description = RuntimeServices.op_Addition(RuntimeServices.op_Addition("Destroying «", this.target.name), "» will clear this cooldown.");
+								this.cooldownEffect.description = "Destroying «" + this.target.name + "» will clear this cooldown.";
 							}
 							else
 							{

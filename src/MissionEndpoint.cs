@@ -22,7 +22,7 @@ public class MissionEndpoint : MonoBehaviour
 		}
 		if (!mission.IsComplete(inventory))
 		{
-			StatusConsole.Write((string) RuntimeServices.op_Addition( RuntimeServices.op_Addition("Mission \"", mission.name), "\" is not yet complete."));
+			StatusConsole.Write("Mission \"" + mission.name + "\" is not yet complete.");
 		}
 		else
 		{
@@ -257,7 +257,7 @@ public class MissionEndpoint : MonoBehaviour
 					if (item2.type == ItemType.Currency)
 					{
 						inventory.DeductCredits(num5, item2.currencyType);
-						StatusConsole.Write((string) RuntimeServices.op_Addition("You pay ", string.Format(InventoryUI.numberFormat,  num5)), item2);
+						StatusConsole.Write("You pay " + string.Format(InventoryUI.numberFormat,  num5), item2);
 					}
 					else
 					{
@@ -301,13 +301,13 @@ public class MissionEndpoint : MonoBehaviour
 					}
 					else
 					{
-						Debug.LogError((string) RuntimeServices.op_Addition( RuntimeServices.op_Addition("Failed to add followup mission \"", mission2.name), "\""));
+						Debug.LogError("Failed to add followup mission \"" + mission2.name + "\"");
 						UnityEngine.Object.Destroy(mission2.gameObject);
 					}
 				}
 			}
 			Zigfrak.Throw(ZigEvent.HandedInMission, mission.gameObject, null);
-			Debug.Log((string) RuntimeServices.op_Addition( RuntimeServices.op_Addition( RuntimeServices.op_Addition("Handed in mission \"", mission.name), "\" at "), UnityEngine.Time.realtimeSinceStartup));
+			Debug.Log("Handed in mission \"" + mission.name + "\" at " + UnityEngine.Time.realtimeSinceStartup);
 			if (mission.completionBanner != string.Empty)
 			{
 				GameObject go = new GameObject();

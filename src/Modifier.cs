@@ -31,15 +31,15 @@ public class Modifier : MonoBehaviour
 		}
 		else if (requirePrefab && requirePrefab.name != originalItem.prefab.name)
 		{
-			StatusConsole.Write((string) RuntimeServices.op_Addition( RuntimeServices.op_Addition(name, " requires ammo using Projectile: "), requirePrefab.name), Zigfrak.game.yellow);
+			StatusConsole.Write(name + " requires ammo using Projectile: " + requirePrefab.name, Zigfrak.game.yellow);
 		}
 		else if (requireAmmo && requireAmmo.name != originalItem.name)
 		{
-			StatusConsole.Write((string) RuntimeServices.op_Addition(name, " requires"), Zigfrak.game.yellow, requireAmmo);
+			StatusConsole.Write(name + " requires", Zigfrak.game.yellow, requireAmmo);
 		}
 		else if (originalItem.ammoType != requireAmmoType)
 		{
-			StatusConsole.Write((string) RuntimeServices.op_Addition( RuntimeServices.op_Addition( RuntimeServices.op_Addition(name, " requires "),  requireAmmoType), " ammo."), Zigfrak.game.yellow);
+			StatusConsole.Write(name + " requires " + requireAmmoType + " ammo.", Zigfrak.game.yellow);
 		}
 		else
 		{

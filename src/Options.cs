@@ -673,8 +673,8 @@ public class Options : MonoBehaviour
 		GUILayout.Space(8);
 		GUILayout.BeginHorizontal();
 		GUILayout.FlexibleSpace();
-		if (InputManager.pendingAxisLabel == AltAxisLabel.None) GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Press a new key to use for ", InputManager.pendingKeysLabel), ":"));
-		else GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Press a new key to use for ", InputManager.pendingKeysLabel), " ("), InputManager.pendingAxisLabel), "):"));
+		if (InputManager.pendingAxisLabel == AltAxisLabel.None) GUILayout.Label("Press a new key to use for " + InputManager.pendingKeysLabel + ":");
+		else GUILayout.Label("Press a new key to use for " + InputManager.pendingKeysLabel + " (" + InputManager.pendingAxisLabel + "):");
 		GUILayout.FlexibleSpace();
 		GUILayout.EndHorizontal();
 		GUILayout.Space(8);
@@ -682,7 +682,7 @@ public class Options : MonoBehaviour
 		GUILayout.FlexibleSpace();
 		// The regex puts a space before each capital that is not at the start of a word, so
 		// "LeftShift" shows as "Left Shift".
-		string keyName = Regex.Replace(RuntimeServices.op_Addition(currentKey, string.Empty), "(\\B[A-Z])", " $1");
+		string keyName = Regex.Replace(currentKey + string.Empty, "(\\B[A-Z])", " $1");
 		GUILayout.Label(keyName, "Scrolling");
 		GUILayout.FlexibleSpace();
 		GUILayout.EndHorizontal();
@@ -703,8 +703,8 @@ public class Options : MonoBehaviour
 		else
 		{
 			GUI.color = Color.yellow;
-			if (InputManager.undefineAxisLabel == AltAxisLabel.None) GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Warning: This will unbind ", InputManager.undefineKeysLabel), "!"));
-			else GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Warning: This will unbind ", InputManager.undefineKeysLabel), " ("), InputManager.undefineAxisLabel), ")!"));
+			if (InputManager.undefineAxisLabel == AltAxisLabel.None) GUILayout.Label("Warning: This will unbind " + InputManager.undefineKeysLabel + "!");
+			else GUILayout.Label("Warning: This will unbind " + InputManager.undefineKeysLabel + " (" + InputManager.undefineAxisLabel + ")!");
 			GUI.color = Color.white;
 		}
 		GUILayout.FlexibleSpace();
@@ -841,8 +841,8 @@ public class Options : MonoBehaviour
 			InputManager.undefineKeys = DefinedKeys.ToolbarKeys;
 			// Toolbar slots 0 to 11 are the upper bar and 12 to 23 the lower one; index 13 shows
 			// as "Lower Toolbar Slot 2".
-			if (i < 12) InputManager.undefineKeysLabel = RuntimeServices.op_Addition("Upper Toolbar Slot ", i + 1);
-			else InputManager.undefineKeysLabel = RuntimeServices.op_Addition("Lower Toolbar Slot ", i - 11);
+			if (i < 12) InputManager.undefineKeysLabel = "Upper Toolbar Slot " + (i + 1);
+			else InputManager.undefineKeysLabel = "Lower Toolbar Slot " + (i - 11);
 			InputManager.undefineToolbarIndex = i;
 			InputManager.undefineAxisLabel = AltAxisLabel.None;
 			return;
@@ -922,7 +922,7 @@ public class Options : MonoBehaviour
 			selected = matches;
 			// Turning on any toggle makes that resolution the current choice; turning off the
 			// selected one does not clear it.
-			selected = GUILayout.Toggle(selected, RuntimeServices.op_Addition(RuntimeServices.op_Addition(resolution.width, " x "), resolution.height), GUILayout.Height(Options.lineHeight), GUILayout.Width(150));
+			selected = GUILayout.Toggle(selected, resolution.width + " x " + resolution.height, GUILayout.Height(Options.lineHeight), GUILayout.Width(150));
 			if (selected) thisRes = resolution;
 			shown++;
 		}
@@ -938,7 +938,7 @@ public class Options : MonoBehaviour
 			GUILayout.Label("Difficulty", labelStyle, GUILayout.Width(Options.labelWidth), GUILayout.Height(Options.lineHeight));
 			Options.difficulty = (int)GUILayout.HorizontalSlider(Options.difficulty, Options.minDifficulty, Options.maxDifficulty, GUILayout.ExpandWidth(true), GUILayout.Height(Options.lineHeight));
 			Difficulty difficulty = (Difficulty)Options.difficulty;
-			GUILayout.Label(RuntimeServices.op_Addition(difficulty, string.Empty), valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(difficulty + string.Empty, valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Space(Options.labelWidth);
@@ -983,7 +983,7 @@ public class Options : MonoBehaviour
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Mouse Sensitivity", labelStyle, GUILayout.Width(Options.labelWidth), GUILayout.Height(Options.lineHeight));
 			Options.sensitivity = (int)GUILayout.HorizontalSlider(Options.sensitivity, Options.minSensitivity, Options.maxSensitivity, GUILayout.ExpandWidth(true), GUILayout.Height(Options.lineHeight));
-			GUILayout.Label(RuntimeServices.op_Addition(Options.sensitivity, "%"), valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(Options.sensitivity + "%", valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Space(Options.labelWidth);
@@ -992,7 +992,7 @@ public class Options : MonoBehaviour
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Keyboard Sensitivity", labelStyle, GUILayout.Width(Options.labelWidth), GUILayout.Height(Options.lineHeight));
 			Options.keyboardSensitivity = (int)GUILayout.HorizontalSlider(Options.keyboardSensitivity, Options.minKeyboardSensitivity, Options.maxKeyboardSensitivity, GUILayout.ExpandWidth(true), GUILayout.Height(Options.lineHeight));
-			GUILayout.Label(RuntimeServices.op_Addition(Options.keyboardSensitivity, "%"), valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(Options.keyboardSensitivity + "%", valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Space(Options.labelWidth);
@@ -1010,17 +1010,17 @@ public class Options : MonoBehaviour
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Ambience Volume", labelStyle, GUILayout.Width(Options.labelWidth), GUILayout.Height(Options.lineHeight));
 			Options.ambientVolume = (int)GUILayout.HorizontalSlider(Options.ambientVolume, Options.minAmbientVolume, Options.maxAmbientVolume, GUILayout.ExpandWidth(true), GUILayout.Height(Options.lineHeight));
-			GUILayout.Label(RuntimeServices.op_Addition(Options.ambientVolume, "%"), valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(Options.ambientVolume + "%", valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Music Volume", labelStyle, GUILayout.Width(Options.labelWidth), GUILayout.Height(Options.lineHeight));
 			Options.musicVolume = (int)GUILayout.HorizontalSlider(Options.musicVolume, Options.minMusicVolume, Options.maxMusicVolume, GUILayout.ExpandWidth(true), GUILayout.Height(Options.lineHeight));
-			GUILayout.Label(RuntimeServices.op_Addition(Options.musicVolume, "%"), valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(Options.musicVolume + "%", valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Master Volume", labelStyle, GUILayout.Width(Options.labelWidth), GUILayout.Height(Options.lineHeight));
 			Options.masterVolume = (int)GUILayout.HorizontalSlider(Options.masterVolume, Options.minMasterVolume, Options.maxMasterVolume, GUILayout.ExpandWidth(true), GUILayout.Height(Options.lineHeight));
-			GUILayout.Label(RuntimeServices.op_Addition(Options.masterVolume, "%"), valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(Options.masterVolume + "%", valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Space(Options.labelWidth);
@@ -1034,17 +1034,17 @@ public class Options : MonoBehaviour
 			GUILayout.Label("Graphics Quality", labelStyle, GUILayout.Width(Options.labelWidth), GUILayout.Height(Options.lineHeight));
 			Options.qualityLevel = (int)GUILayout.HorizontalSlider(Options.qualityLevel, Options.minQualityLevel, Options.maxQualityLevel, GUILayout.ExpandWidth(true), GUILayout.Height(Options.lineHeight));
 			QualityLevel qualityLevel = (QualityLevel)Options.qualityLevel;
-			GUILayout.Label(RuntimeServices.op_Addition(qualityLevel, string.Empty), valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(qualityLevel + string.Empty, valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Field of View", labelStyle, GUILayout.Width(Options.labelWidth), GUILayout.Height(Options.lineHeight));
 			Options.fov = (int)GUILayout.HorizontalSlider(Options.fov, Options.minFOV, Options.maxFOV, GUILayout.ExpandWidth(true), GUILayout.Height(Options.lineHeight));
-			GUILayout.Label(RuntimeServices.op_Addition(Options.fov, "°"), Options.valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(Options.fov + "°", Options.valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Exposure (Brightness)", labelStyle, GUILayout.Width(Options.labelWidth), GUILayout.Height(Options.lineHeight));
 			Options.exposure = (int)GUILayout.HorizontalSlider(Options.exposure, Options.minExposure, Options.maxExposure, GUILayout.ExpandWidth(true), GUILayout.Height(Options.lineHeight));
-			GUILayout.Label(RuntimeServices.op_Addition(Options.exposure, "%"), Options.valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(Options.exposure + "%", Options.valueStyle, GUILayout.Width(Options.valueWidth), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Space(Options.labelWidth);
@@ -1078,7 +1078,7 @@ public class Options : MonoBehaviour
 			// The frame rate is turned back into a time step in 1e-5 second units; 60 FPS gives
 			// 1666 (0.01666 s), which the label shows as "16.66 ms".
 			int newTimeStep = (int)(1f / Options.targetFrameRate * 100000);
-			GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Options.targetFrameRate, " FPS ("), string.Format("{0:0.00}", newTimeStep * 0.01f)), " ms)"), valueStyle, GUILayout.Width(Options.valueWidth + 25), GUILayout.Height(Options.lineHeight));
+			GUILayout.Label(Options.targetFrameRate + " FPS (" + string.Format("{0:0.00}", newTimeStep * 0.01f) + " ms)", valueStyle, GUILayout.Width(Options.valueWidth + 25), GUILayout.Height(Options.lineHeight));
 			GUILayout.EndHorizontal();
 			// Physics and rendering rates are tied together here, so moving the frame-rate slider
 			// also rewrites timeStep, which Commit later assigns to Time.fixedDeltaTime.
@@ -1197,8 +1197,8 @@ public class Options : MonoBehaviour
 			headerColor.a = 0.6f;
 			GUI.color = headerColor;
 			GUILayout.Label("Axis Name", labelStyle, GUILayout.Width(Options.labelWidth));
-			GUILayout.Label(RuntimeServices.op_Addition(AltAxisLabel.Primary, string.Empty), valueStyle, GUILayout.Width(width));
-			GUILayout.Label(RuntimeServices.op_Addition(AltAxisLabel.Secondary, string.Empty), valueStyle, GUILayout.Width(width));
+			GUILayout.Label(AltAxisLabel.Primary + string.Empty, valueStyle, GUILayout.Width(width));
+			GUILayout.Label(AltAxisLabel.Secondary + string.Empty, valueStyle, GUILayout.Width(width));
 			headerColor = GUI.color;
 			headerColor.a = 1f;
 			GUI.color = headerColor;
@@ -1283,8 +1283,8 @@ public class Options : MonoBehaviour
 			headerColor.a = 0.6f;
 			GUI.color = headerColor;
 			GUILayout.Label("Command Name", labelStyle, GUILayout.Width(Options.labelWidth));
-			GUILayout.Label(RuntimeServices.op_Addition(AltAxisLabel.Primary, string.Empty), valueStyle, GUILayout.Width(width));
-			GUILayout.Label(RuntimeServices.op_Addition(AltAxisLabel.Secondary, string.Empty), valueStyle, GUILayout.Width(width));
+			GUILayout.Label(AltAxisLabel.Primary + string.Empty, valueStyle, GUILayout.Width(width));
+			GUILayout.Label(AltAxisLabel.Secondary + string.Empty, valueStyle, GUILayout.Width(width));
 			headerColor = GUI.color;
 			headerColor.a = 1f;
 			GUI.color = headerColor;
@@ -1332,7 +1332,7 @@ public class Options : MonoBehaviour
 			for (i = 1; i <= 12; i++)
 			{
 				GUILayout.BeginHorizontal();
-				slotLabel = RuntimeServices.op_Addition("Upper Toolbar Slot ", i);
+				slotLabel = "Upper Toolbar Slot " + i;
 				GUILayout.Label(slotLabel, labelStyle, GUILayout.Width(Options.labelWidth));
 				keyCode = InputManager.toolbarKeys[i - 1];
 				string keyName = Regex.Replace(keyCode.ToString(), "(\\B[A-Z])", " $1");
@@ -1347,7 +1347,7 @@ public class Options : MonoBehaviour
 			for (i = 13; i <= 24; i++)
 			{
 				GUILayout.BeginHorizontal();
-				slotLabel = RuntimeServices.op_Addition("Lower Toolbar Slot ", i - 12);
+				slotLabel = "Lower Toolbar Slot " + (i - 12);
 				GUILayout.Label(slotLabel, labelStyle, GUILayout.Width(Options.labelWidth));
 				keyCode = InputManager.toolbarKeys[i - 1];
 				string keyName = Regex.Replace(keyCode.ToString(), "(\\B[A-Z])", " $1");

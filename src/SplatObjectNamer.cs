@@ -83,7 +83,7 @@ public class SplatObjectNamer : MonoBehaviour
                 // if suffixes exist.
                 if ((((PotentialNames) componentsInChildren[num3]).forceSuffix || Boo.Lang.Runtime.RuntimeServices.ToBool(nameHistory[item])) && (((PotentialNames) componentsInChildren[num3]).suffixes != null) && (((PotentialNames) componentsInChildren[num3]).suffixes.Length > 0))
                 {
-                    item = Boo.Lang.Runtime.RuntimeServices.op_Addition(item, Boo.Lang.Runtime.RuntimeServices.op_Addition(((PotentialNames) componentsInChildren[num3]).joinString, ((PotentialNames) componentsInChildren[num3]).suffixes[UnityEngine.Random.Range(0, ((PotentialNames) componentsInChildren[num3]).suffixes.Length)]));
+                    item = item + (((PotentialNames) componentsInChildren[num3]).joinString + ((PotentialNames) componentsInChildren[num3]).suffixes[UnityEngine.Random.Range(0, ((PotentialNames) componentsInChildren[num3]).suffixes.Length)]);
                 }
                 // Scene names are seeded as true rather than a count, so unboxing such an entry as
                 // an int may fail; only names this pass assigned hold counts.
@@ -102,13 +102,13 @@ public class SplatObjectNamer : MonoBehaviour
                             GameObject obj3 = GameObject.Find(item);
                             if (obj3)
                             {
-                                obj3.transform.name = Boo.Lang.Runtime.RuntimeServices.op_Addition(obj3.transform.name, Boo.Lang.Runtime.RuntimeServices.op_Addition(" ", ((PotentialNames) componentsInChildren[num3]).ordinalDescriptors[0]));
+                                obj3.transform.name = obj3.transform.name + (" " + ((PotentialNames) componentsInChildren[num3]).ordinalDescriptors[0]);
                             }
                         }
                         nameHistory[item] = num7 + 1;
                         // Count n takes ordinalDescriptors[n], so the list must be at least as
                         // long as the largest repeat count for any name.
-                        item = Boo.Lang.Runtime.RuntimeServices.op_Addition(item, Boo.Lang.Runtime.RuntimeServices.op_Addition(" ", ((PotentialNames) componentsInChildren[num3]).ordinalDescriptors[num7]));
+                        item = item + (" " + ((PotentialNames) componentsInChildren[num3]).ordinalDescriptors[num7]);
                     }
                 }
                 else

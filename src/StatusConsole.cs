@@ -329,7 +329,7 @@ public class StatusConsole : MonoBehaviour
         {
             // Text and item name are joined so the same text naming different items is not merged
             // as a repeat.
-            string itemEquivalentString = RuntimeServices.op_Addition(text, item.name);
+            string itemEquivalentString = text + item.name;
             if (itemEquivalentString == lastMessage) consolidateMessages = true;
 
             lastMessage = itemEquivalentString;
@@ -398,7 +398,7 @@ public class StatusConsole : MonoBehaviour
         bool consolidateMessages = false;
         string itemEquivalentString = null;
         // Without an item the key stays null, so item-less entries only match by text.
-        if (item) itemEquivalentString = RuntimeServices.op_Addition(text, item.name);
+        if (item) itemEquivalentString = text + item.name;
 
         for (int i = 0; i < buffer.Count; i++)
         {
@@ -406,7 +406,7 @@ public class StatusConsole : MonoBehaviour
 
             if (item && !string.IsNullOrEmpty(msg.itemName))
             {
-                string compareString = RuntimeServices.op_Addition(msg.text, msg.itemName);
+                string compareString = msg.text + msg.itemName;
                 consolidateMessages = compareString == itemEquivalentString;
             }
             else

@@ -116,7 +116,7 @@ public class SubtitleConsole : MonoBehaviour
                 GUILayout.Label("]", "Attention", GUILayout.Height(lineHeight), GUILayout.ExpandWidth(false));
             }
             else if ((!(String.IsNullOrEmpty(mess.itemName))))
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(" [", mess.itemName), "]"), "Attention", GUILayout.Height(lineHeight), GUILayout.ExpandWidth(false));
+                GUILayout.Label(" [" + mess.itemName + "]", "Attention", GUILayout.Height(lineHeight), GUILayout.ExpandWidth(false));
             GUILayout.FlexibleSpace();
             GUILayout.EndHorizontal();
         }
@@ -180,7 +180,7 @@ public class SubtitleConsole : MonoBehaviour
         String s;
         if (item)
         {
-            s = RuntimeServices.op_Addition(RuntimeServices.op_Addition(text, " "), item.name);
+            s = text + " " + item.name;
             if (s == lastMessage) return;
             lastMessage = s;
         }

@@ -144,13 +144,13 @@ public class TextConsole : MonoBehaviour
                 GUILayout.Label("]", styleName, GUILayout.ExpandWidth(false));
             }
             else if ((!(String.IsNullOrEmpty(mess.itemName))))
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(" [", mess.itemName), "]"), styleName, GUILayout.ExpandWidth(false));
+                GUILayout.Label(" [" + mess.itemName + "]", styleName, GUILayout.ExpandWidth(false));
             // repeated counts extra occurrences, so 2 shows as " (x3)".
             if (mess.repeated != 0)
             {
                 float alpha4 = AlphaForMessageTime(mess.time) * 0.875f;
                 GUI.color = new Color(GUI.color.r, GUI.color.g, GUI.color.b, alpha4);
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(" (x", (mess.repeated + 1)), ")"), styleName, GUILayout.ExpandWidth(false));
+                GUILayout.Label(" (x" + (mess.repeated + 1) + ")", styleName, GUILayout.ExpandWidth(false));
             }
             GUILayout.FlexibleSpace();
             GUILayout.EndHorizontal();
@@ -185,13 +185,13 @@ public class TextConsole : MonoBehaviour
                 GUILayout.Label("]", styleName, GUILayout.ExpandWidth(false));
             }
             else if ((!(String.IsNullOrEmpty(me.itemName))))
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(" [", me.itemName), "]"), styleName, GUILayout.ExpandWidth(false));
+                GUILayout.Label(" [" + me.itemName + "]", styleName, GUILayout.ExpandWidth(false));
             if (me.repeated != 0)
             {
                 GUI.color = Color.white;
                 float alpha3 = alpha;
                 GUI.color = new Color(GUI.color.r, GUI.color.g, GUI.color.b, alpha3);
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(" (x", (me.repeated + 1)), ")"), styleName, GUILayout.ExpandWidth(false));
+                GUILayout.Label(" (x" + (me.repeated + 1) + ")", styleName, GUILayout.ExpandWidth(false));
             }
             GUILayout.FlexibleSpace();
             GUILayout.EndHorizontal();

@@ -43,8 +43,5 @@ namespace Boo.Lang.Runtime
             return Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }
 
-        public static string op_Addition(string lhs, string rhs) { return lhs + rhs; }
-        public static string op_Addition(string lhs, object rhs) { return lhs + rhs; }
-        public static string op_Addition(object lhs, string rhs) { return lhs + rhs; }
     }
 }
