@@ -249,14 +249,14 @@ public class AreaPickupSpawner : MonoBehaviour
         while (enumerator.MoveNext())
         {
             object current = enumerator.Current;
-            hash.Add((Transform) Boo.Lang.Runtime.RuntimeServices.Coerce(current, typeof(Transform)));
+            hash.Add((Transform)current);
             UnityRuntimeServices.Update(enumerator, current);
         }
         IEnumerator enumerator2 = UnityRuntimeServices.GetEnumerator(hash);
         while (enumerator2.MoveNext())
         {
             object current2 = enumerator2.Current;
-            Transform ti = (Transform) Boo.Lang.Runtime.RuntimeServices.Coerce(current2, typeof(Transform));
+            Transform ti = (Transform)current2;
             if (dontAskQuestions)
             {
                 Recycler.Deactivate(ti.gameObject);

@@ -124,7 +124,7 @@ public class CombatUnit : MonoBehaviour
 			IEnumerator lootEnumerator = UnityRuntimeServices.GetEnumerator(this.inventory.missionLoot);
 			while (lootEnumerator.MoveNext())
 			{
-				MissionLoot loot = (MissionLoot)RuntimeServices.Coerce(lootEnumerator.Current, typeof(MissionLoot));
+				MissionLoot loot = (MissionLoot)lootEnumerator.Current;
 				if((UnityEngine.Object)loot != (UnityEngine.Object)null && loot.wasMutation)
 				{
 					mutationLoot.Add(loot);
@@ -250,7 +250,7 @@ public class CombatUnit : MonoBehaviour
 					profileEnumerator = UnityRuntimeServices.GetEnumerator(Resources.LoadAll("UnitProfile", typeof(UnitProfile)));
 					while (profileEnumerator.MoveNext())
 					{
-						UnitProfile loadedProfile = (UnitProfile)RuntimeServices.Coerce(profileEnumerator.Current, typeof(UnitProfile));
+						UnitProfile loadedProfile = (UnitProfile)profileEnumerator.Current;
 						CombatUnit.cachedResources[loadedProfile.name] = loadedProfile;
 					}
 				}
@@ -509,7 +509,7 @@ public class CombatUnit : MonoBehaviour
 					IEnumerator existingTables = this.lazyLootTables.GetEnumerator();
 					while (existingTables.MoveNext())
 					{
-						LazyLootTable lazyLootTable2 = (LazyLootTable)RuntimeServices.Coerce(existingTables.Current, typeof(LazyLootTable));
+						LazyLootTable lazyLootTable2 = (LazyLootTable)existingTables.Current;
 						{
 							lazyLootTable = lazyLootTable2;
 							llts.Add(lazyLootTable2);
@@ -521,7 +521,7 @@ public class CombatUnit : MonoBehaviour
 				IEnumerator mutatorTables = mutator.lazyLootTables.GetEnumerator();
 				while (mutatorTables.MoveNext())
 				{
-					LazyLootTable lazyLootTable3 = (LazyLootTable)RuntimeServices.Coerce(mutatorTables.Current, typeof(LazyLootTable));
+					LazyLootTable lazyLootTable3 = (LazyLootTable)mutatorTables.Current;
 					{
 						lazyLootTable = lazyLootTable3;
 						llts.Add(lazyLootTable3);
@@ -730,7 +730,7 @@ public class CombatUnit : MonoBehaviour
 				IEnumerator immediateSets = this.profile.immediateItemSets.GetEnumerator();
 				while (immediateSets.MoveNext())
 				{
-					ItemSet itemSet2 = (ItemSet)RuntimeServices.Coerce(immediateSets.Current, typeof(ItemSet));
+					ItemSet itemSet2 = (ItemSet)immediateSets.Current;
 					{
 						itemSet = itemSet2;
 						if((UnityEngine.Object)itemSet == (UnityEngine.Object)null)
@@ -741,7 +741,7 @@ public class CombatUnit : MonoBehaviour
 							IEnumerator immediateItems = itemSet.Items().GetEnumerator();
 							while (immediateItems.MoveNext())
 							{
-								Item item2 = (Item)RuntimeServices.Coerce(immediateItems.Current, typeof(Item));
+								Item item2 = (Item)immediateItems.Current;
 								{
 									item = item2;
 									if((UnityEngine.Object)item == (UnityEngine.Object)null)
@@ -790,7 +790,7 @@ public class CombatUnit : MonoBehaviour
 				IEnumerator inventorySets = this.profile.inventoryItemSets.GetEnumerator();
 				while (inventorySets.MoveNext())
 				{
-					ItemSet itemSet3 = (ItemSet)RuntimeServices.Coerce(inventorySets.Current, typeof(ItemSet));
+					ItemSet itemSet3 = (ItemSet)inventorySets.Current;
 					{
 						itemSet = itemSet3;
 						if((UnityEngine.Object)itemSet == (UnityEngine.Object)null)
@@ -801,7 +801,7 @@ public class CombatUnit : MonoBehaviour
 							IEnumerator setItems = itemSet.Items().GetEnumerator();
 							while (setItems.MoveNext())
 							{
-								Item item3 = (Item)RuntimeServices.Coerce(setItems.Current, typeof(Item));
+								Item item3 = (Item)setItems.Current;
 								{
 									item = item3;
 									if((UnityEngine.Object)item == (UnityEngine.Object)null)
@@ -1248,7 +1248,7 @@ public class CombatUnit : MonoBehaviour
 			IEnumerator slotEnumerator = UnityRuntimeServices.GetEnumerator(this.inventory.Slots());
 			while (slotEnumerator.MoveNext())
 			{
-				Item item = (Item)RuntimeServices.Coerce(slotEnumerator.Current, typeof(Item));
+				Item item = (Item)slotEnumerator.Current;
 				{
 					if(!item || item.type != ItemType.Currency)
 					{
@@ -1317,7 +1317,7 @@ public class CombatUnit : MonoBehaviour
 				IEnumerator equippedSlots = UnityRuntimeServices.GetEnumerator(this.inventory.equippedInventory.slots);
 				while (equippedSlots.MoveNext())
 				{
-					Item item2 = (Item)RuntimeServices.Coerce(equippedSlots.Current, typeof(Item));
+					Item item2 = (Item)equippedSlots.Current;
 					{
 						slotItem = item2;
 						if(!slotItem)
@@ -1342,7 +1342,7 @@ public class CombatUnit : MonoBehaviour
 			IEnumerator inventorySlots = UnityRuntimeServices.GetEnumerator(this.inventory.Slots());
 			while (inventorySlots.MoveNext())
 			{
-				Item item3 = (Item)RuntimeServices.Coerce(inventorySlots.Current, typeof(Item));
+				Item item3 = (Item)inventorySlots.Current;
 				{
 					slotItem = item3;
 					if(!slotItem)
@@ -1508,7 +1508,7 @@ public class CombatUnit : MonoBehaviour
 			IEnumerator ownSlots = UnityRuntimeServices.GetEnumerator(this.inventory.Slots());
 			while (ownSlots.MoveNext())
 			{
-				Item item2 = (Item)RuntimeServices.Coerce(ownSlots.Current, typeof(Item));
+				Item item2 = (Item)ownSlots.Current;
 				{
 					item = item2;
 					if(!item)
@@ -1532,7 +1532,7 @@ public class CombatUnit : MonoBehaviour
 			IEnumerator targetSlots = UnityRuntimeServices.GetEnumerator(targetUnit.inventory.Slots());
 			while (targetSlots.MoveNext())
 			{
-				Item item3 = (Item)RuntimeServices.Coerce(targetSlots.Current, typeof(Item));
+				Item item3 = (Item)targetSlots.Current;
 				{
 					targetItem = item3;
 					if(!targetItem)
@@ -1600,7 +1600,7 @@ public class CombatUnit : MonoBehaviour
 			IEnumerator ownSlots = UnityRuntimeServices.GetEnumerator(this.inventory.Slots());
 			while (ownSlots.MoveNext())
 			{
-				Item item2 = (Item)RuntimeServices.Coerce(ownSlots.Current, typeof(Item));
+				Item item2 = (Item)ownSlots.Current;
 				{
 					item = item2;
 					if(!item)
@@ -1641,7 +1641,7 @@ public class CombatUnit : MonoBehaviour
 			IEnumerator effectEnumerator = UnityRuntimeServices.GetEnumerator(items);
 			while (effectEnumerator.MoveNext())
 			{
-				Item item2 = (Item)RuntimeServices.Coerce(effectEnumerator.Current, typeof(Item));
+				Item item2 = (Item)effectEnumerator.Current;
 				{
 					item = item2;
 					if((UnityEngine.Object)item == (UnityEngine.Object)null)
@@ -1664,7 +1664,7 @@ public class CombatUnit : MonoBehaviour
 			IEnumerator slotEnumerator = UnityRuntimeServices.GetEnumerator(items2);
 			while (slotEnumerator.MoveNext())
 			{
-				Item item3 = (Item)RuntimeServices.Coerce(slotEnumerator.Current, typeof(Item));
+				Item item3 = (Item)slotEnumerator.Current;
 				{
 					slotItem = item3;
 					if((UnityEngine.Object)slotItem == (UnityEngine.Object)null)
@@ -1900,7 +1900,7 @@ public class CombatUnit : MonoBehaviour
 			IEnumerator effectEnumerator = UnityRuntimeServices.GetEnumerator(items);
 			while (effectEnumerator.MoveNext())
 			{
-				Item item2 = (Item)RuntimeServices.Coerce(effectEnumerator.Current, typeof(Item));
+				Item item2 = (Item)effectEnumerator.Current;
 				{
 					item = item2;
 					if((UnityEngine.Object)item == (UnityEngine.Object)null)

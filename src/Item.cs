@@ -511,7 +511,7 @@ using UnityScript.Lang;
 			var typeCounts = new Dictionary<ItemType, int>();
 			var itemsObjs = Resources.LoadAll("items", typeof(Item));
 			foreach (var obj in itemsObjs) {
-				item = (Item) RuntimeServices.Coerce(obj, typeof(Item));
+				item = (Item)obj;
 				// Definitions with the same name overwrite each other; the last one loaded wins.
 				Item.items[item.name] = item;
 				if (typeCounts.ContainsKey(item.type)) {
@@ -574,7 +574,7 @@ using UnityScript.Lang;
 					}
 
 					foreach (var o in r.inventoryItemSets[i].items) {
-						item = (Item) RuntimeServices.Coerce(o, typeof(Item));
+						item = (Item)o;
 						if (!item) {
 							continue;
 						}

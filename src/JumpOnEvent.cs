@@ -60,9 +60,9 @@ public class JumpOnEvent : MonoBehaviour {
 		if (rememberOrigin) if (PositionManager.current.lastTarget != null) {
 			returnGalaxyName = Zigfrak.currentGalaxy;
 			returnTargetName = PositionManager.current.lastTarget.name;
-		} else if (PlayerPrefs.HasKey(Convert.ToString(Convert.ToString(RuntimeServices.Coerce("player.", typeof(string))) + Zigfrak.currentSlot) + ".location") && PlayerPrefs.HasKey(Convert.ToString(Convert.ToString(RuntimeServices.Coerce("player.", typeof(string))) + Zigfrak.currentSlot) + ".galaxy")) {
-			returnGalaxyName = (GalaxyName)PlayerPrefs.GetInt(Convert.ToString(Convert.ToString(RuntimeServices.Coerce("player.", typeof(string))) + Zigfrak.currentSlot) + ".galaxy");
-			returnTargetName = PlayerPrefs.GetString(Convert.ToString(Convert.ToString(RuntimeServices.Coerce("player.", typeof(string))) + Zigfrak.currentSlot) + ".location");
+		} else if (PlayerPrefs.HasKey("player." + Zigfrak.currentSlot + ".location") && PlayerPrefs.HasKey("player." + Zigfrak.currentSlot + ".galaxy")) {
+			returnGalaxyName = (GalaxyName)PlayerPrefs.GetInt("player." + Zigfrak.currentSlot + ".galaxy");
+			returnTargetName = PlayerPrefs.GetString("player." + Zigfrak.currentSlot + ".location");
 		} else {
 			returnGalaxyName = GalaxyName.Nautilus;
 			returnTargetName = "Beta Station";

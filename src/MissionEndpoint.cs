@@ -46,7 +46,7 @@ public class MissionEndpoint : MonoBehaviour
 			{
 				for (IEnumerator enumerator = missionRewardSet.GetEnumerator(); enumerator.MoveNext(); )
 				{
-					Item element = (Item) RuntimeServices.Coerce(enumerator.Current, typeof(Item));
+					Item element = (Item)enumerator.Current;
 					item = element;
 					materializedSet.Add(item);
 				}
@@ -66,7 +66,7 @@ public class MissionEndpoint : MonoBehaviour
 			}
 			for (IEnumerator enumerator2 = materializedSet.GetEnumerator(); enumerator2.MoveNext(); )
 			{
-				Item element2 = (Item) RuntimeServices.Coerce(enumerator2.Current, typeof(Item));
+				Item element2 = (Item)enumerator2.Current;
 				item = element2;
 				if (item == null)
 				{
@@ -143,7 +143,7 @@ public class MissionEndpoint : MonoBehaviour
 			{
 				for (IEnumerator enumerator3 = items.GetEnumerator(); enumerator3.MoveNext(); )
 				{
-					Item element4 = (Item) RuntimeServices.Coerce(enumerator3.Current, typeof(Item));
+					Item element4 = (Item)enumerator3.Current;
 					if (!element4.locked)
 					{
 						continue;
@@ -238,7 +238,7 @@ public class MissionEndpoint : MonoBehaviour
 					{
 						for (IEnumerator enumerator4 = list2.GetEnumerator(); enumerator4.MoveNext(); )
 						{
-							Item element5 = (Item) RuntimeServices.Coerce(enumerator4.Current, typeof(Item));
+							Item element5 = (Item)enumerator4.Current;
 							// Required items are unequipped first so the charges consumed below
 							// can be taken from them.
 							inventory.Unequip(element5);

@@ -241,7 +241,7 @@ public class MissionSelector : MonoBehaviour
 		{
 			while (enumerator.MoveNext())
 			{
-				Mission element = (Mission)RuntimeServices.Coerce(enumerator.Current, typeof(Mission));
+				Mission element = (Mission)enumerator.Current;
 				if (!element)
 				{
 					continue;
