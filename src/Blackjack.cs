@@ -92,8 +92,6 @@ public class Blackjack : MonoBehaviour {
 		if (playerHand.Count == 0)
 		{
 			ShuffleDeck();
-			if (turn != BlackjackPlayer.None)
-				turn = BlackjackPlayer.Player;
 		}
 		
 		// Wait
@@ -160,9 +158,6 @@ public class Blackjack : MonoBehaviour {
 			if (turn == BlackjackPlayer.None)
 				break;
 		}
-		
-		if (turn != BlackjackPlayer.None)
-			turn = BlackjackPlayer.Player;
 	}
 	
 	public virtual void Deal(BlackjackPlayer player)
