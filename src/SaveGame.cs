@@ -384,31 +384,28 @@ public class SaveGame : MonoBehaviour
 			if (!HasKey(ik+".id")) continue;
 			gunitem = LoadItemFromKey(ik);
 			if (!gunitem) continue;
-			if (gunitem)
+			if (inventory.AddItem(gunitem))
 			{
-				if (inventory.AddItem(gunitem))
-				{
-					if (i >= weaponPorts.Length) continue;
-					weaponPort = (WeaponPort)weaponPorts[i];
-				}
-				else
-				{
-					gunitem.Recycle();
-					continue;
-				}
+				if (i >= weaponPorts.Length) continue;
+				weaponPort = (WeaponPort)weaponPorts[i];
+			}
+			else
+			{
+				gunitem.Recycle();
+				continue;
 			}
 
-			// When the weapon loaded but the port index is past the port array, the continue above
-			// skips the ammo, so ammo is restored only into a real port. The ammo goes aboard before
-			// the weapon is equipped, or its gunner, finding none, swaps in a weapon whose ammo is.
+			// A weapon that did not load, or a port index past the port array, skips the ammo
+			// through the continues above, so ammo is restored only into a real port. The ammo goes
+			// aboard before the weapon is equipped, or its gunner, finding none, swaps in a weapon
+			// whose ammo is.
 			Item ammo = LoadItemFromKey(ik + ".ammo");
 			if (ammo && !inventory.AddItem(ammo))
 			{
 				ammo.Recycle();
 				ammo = null;
 			}
-			if (gunitem)
-				inventory.EquipInPort(gunitem, weaponPort.transform);
+			inventory.EquipInPort(gunitem, weaponPort.transform);
 			if (ammo)
 				inventory.EquipInPort(ammo, weaponPort.transform);
 		}
@@ -421,19 +418,16 @@ public class SaveGame : MonoBehaviour
 			if (!HasKey(ik+".id")) continue;
 			gunitem = LoadItemFromKey(ik);
 			if (!gunitem) continue;
-			if (gunitem)
+			if (inventory.AddItem(gunitem))
 			{
-				if (inventory.AddItem(gunitem))
-				{
-					if (i >= enginePorts.Length) continue;
-					enginePort = (EnginePort)enginePorts[i];
-					inventory.EquipInPort(gunitem, enginePort.transform);
-				}
-				else
-				{
-					gunitem.Recycle();
-					continue;
-				}
+				if (i >= enginePorts.Length) continue;
+				enginePort = (EnginePort)enginePorts[i];
+				inventory.EquipInPort(gunitem, enginePort.transform);
+			}
+			else
+			{
+				gunitem.Recycle();
+				continue;
 			}
 
 			ik += ".fuel";
