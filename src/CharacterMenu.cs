@@ -319,9 +319,10 @@ public class CharacterMenu : MonoBehaviour {
 		// reloading scenes.
 		if (Zigfrak.game) { // during gameplay...
 			Zigfrak.hideGUI = false;
-			CombatUnit captureUnit = units.Count > 0 ? units[selectedIndex] : null;
-			string captureName = captureUnit ? captureUnit.originalName : unitNames[selectedIndex];
-			SubtitleConsole.Write("Switching to " + (captureUnit ? captureUnit.name : captureName) + "...");
+			// Each carousel unit was spawned from the name at its index, so unitNames holds its
+			// originalName even when a single ship left the carousel empty.
+			string captureName = unitNames[selectedIndex];
+			SubtitleConsole.Write("Switching to " + (units.Count > 0 ? units[selectedIndex].name : captureName) + "...");
 			yield return null;
 			CombatUnit newUnit = CombatUnit.Spawn(captureName, Zigfrak.playerKC.GetMetric(Metric.Level), false);
 			Zigfrak.playerUnit.TransferControlTo(newUnit);
