@@ -151,7 +151,7 @@ public class Pickup : MonoBehaviour
 		// check to see if this pickup is for a runtime-obtained mission, so we can destroy/recycle it when the mission is completed
 		Mission isLootForMission = pickup.isLootForMission; // mission set on the pickup
 		// A mission set on the pickup wins over the one set on the item; the same lookup is
-		// repeated in FixedUpdate and OnEvent.
+		// repeated in HandleCollision, FixedUpdate and OnEvent.
 		if (isLootForMission == null) isLootForMission = item.involvesMission; // mission set on the item
 
 		if (isLootForMission != null) {
