@@ -409,9 +409,9 @@ public partial class Interactable : MonoBehaviour
 				wasUsed = true;
 
 				// slow down
+				dispenserTimer = Time.time + dispenserCooldown;
 				if(dispenserLimit > 0)
 				{
-					dispenserTimer = Time.time + dispenserCooldown;
 					--dispenserRemaining;
 
 					// With dispenserLimit 5, the fifth use deactivates the dispenser after half

@@ -239,6 +239,7 @@ public class FlightTests
 		Assert.Contains(StatusConsole.messages, m => m.text == "Added Fuel:" && m.item.name == "Ion Cell");
 
 		var wreck = TargetAcquire.interacts.First(w => w && w.gameObject.active && w.name == "Wrecked Raider").transform;
+		wreck.GetComponent<Interactable>().dispenserLimit = 0; // unlimited: searched again after its cooldown
 		var at = Camera.main.WorldToScreenPoint(wreck.position);
 		Assert.Contains("Wrecked Raider is too far away! (>3.5K)", s.Do($"mouse {at.x} {at.y}", "key Mouse0", "screen"));
 		// Closing in on the wreck (it lies ahead) until well inside its reach.
@@ -249,6 +250,8 @@ public class FlightTests
 		at = Camera.main.WorldToScreenPoint(wreck.position);
 		Assert.Contains("Wrecked Raider: Searching...", s.Do($"mouse {at.x} {at.y}", "key Mouse0", "wait 1.5", "screen"));
 		Assert.Contains(Zigfrak.playerInventory.slots, i => i && i.name == "Scrap Metal");
+		s.Do("wait 6", $"mouse {at.x} {at.y}", "key Mouse0", "wait 1.5");
+		Assert.Equal(20, Zigfrak.playerInventory.GetChargesCount("Scrap Metal"));
 	}
 
 	// Every item floats in a container: a field-kit item jettisoned, and the pack a kill drops while
