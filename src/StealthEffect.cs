@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class StealthEffect : MonoBehaviour
 {
-	public Material[] originalMaterials;
+	public System.Collections.Generic.Dictionary<MeshRenderer, Material[]> originalMaterials;
 	public Material[] cloakingMaterial;
 	public bool engaged;
 	private Item item;
@@ -127,10 +127,11 @@ public class StealthEffect : MonoBehaviour
 	/// </summary>
 	public virtual void OnDisable()
 	{
+		StopAllCoroutines();
 		if (!engaged)
 			return;
 		engaged = false;
-		if (originalMaterials == null || originalMaterials.Length == 0)
+		if (originalMaterials == null || originalMaterials.Count == 0)
 			return;
 		if (!item.owner)
 			return;
@@ -140,7 +141,8 @@ public class StealthEffect : MonoBehaviour
 			{
 				continue;
 			}
-			i.materials = originalMaterials;
+			if (originalMaterials.ContainsKey(i))
+				i.materials = originalMaterials[i];
 		}
 		if (ta)
 			ta.targetable = true;
@@ -212,7 +214,7 @@ public class StealthEffect : MonoBehaviour
 	/// </summary>
 	bool _Disengage()
 	{
-		if (originalMaterials != null && originalMaterials.Length > 0)
+		if (originalMaterials != null && originalMaterials.Count > 0)
 		{
 			if (item.owner)
 			{
@@ -222,7 +224,8 @@ public class StealthEffect : MonoBehaviour
 					{
 						continue;
 					}
-					i.materials = originalMaterials;
+					if (originalMaterials.ContainsKey(i))
+						i.materials = originalMaterials[i];
 				}
 				if (ta)
 					ta.targetable = true;
@@ -248,15 +251,15 @@ public class StealthEffect : MonoBehaviour
 		{
 			// Tells every component on the ship to disengage before cloaking.
 			item.owner.gameObject.BroadcastMessage("Disengage", SendMessageOptions.DontRequireReceiver);//Unfortunately, the 1 argument version of BroadcastMessage is just the 2 argument version with SendMessageOptions.RequireReceiver specified. Bad design on the part of Unity, since the first argument is called options.
-			// Captures the root renderer's materials; these are what every child mesh gets back on
-			// disengage.
-			originalMaterials = item.owner.renderer.materials;
+			// Captures each mesh's own materials; each gets them back on disengage.
+			originalMaterials = new System.Collections.Generic.Dictionary<MeshRenderer, Material[]>();
 			foreach (var i in item.owner.GetComponentsInChildren<MeshRenderer>())
 			{
 				if (i.name == armorMeshName)
 				{
 					continue;
 				}
+				originalMaterials[i] = i.materials;
 				i.materials = cloakingMaterial;
 			}
 			if (ta)

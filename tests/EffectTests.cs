@@ -150,6 +150,9 @@ public class EffectTests
 		s.Do("wait 0.5");
 		Assert.Same(field, Zigfrak.playerUnit.cloakPort.item);
 		bool Cloaked() => Zigfrak.player.renderer.materials[0].name.StartsWith("Cloak") && !Zigfrak.playerTA.targetable;
+		s.Do("hold Space", "wait 0.2", "release Space", "wait 3"); // the first shot fits the turrets
+		var turret = Zigfrak.player.GetComponentsInChildren<MeshRenderer>().First(r => r.transform != Zigfrak.player);
+		var turretMaterials = turret.materials;
 		foreach (bool cloaked in new[] { true, false, true })
 		{
 			field.ConsumeFromInventory(Zigfrak.playerInventory);
@@ -160,6 +163,7 @@ public class EffectTests
 		Zigfrak.player.SendMessage("OnCollisionEnter", (Collision)null);
 		s.Do("wait 0.2");
 		Assert.False(Cloaked());
+		Assert.Equal(turretMaterials, turret.materials); // each mesh gets its own materials back
 
 		s.Do("key I", "click Use Cloak Emitter", "key I", "wait 1");
 		Assert.True(Cloaked() && Zigfrak.playerTD.IsUnitDisabled());

@@ -32,5 +32,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Start(this, routine);
         public Coroutine StartCoroutine_Auto(IEnumerator routine) => Coroutine.Start(this, routine);
+        public void StopAllCoroutines() => coGen++;
     }
 }
