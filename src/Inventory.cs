@@ -1200,8 +1200,8 @@ public class Inventory : MonoBehaviour
 					else
 					{
 						StatusConsole.Write("You have already completed", Zigfrak.game.orange, item);
-						// The item has already been added to the slot lists at this point even
-						// though false is returned.
+						// The item was already added to the slot lists, so it is taken out again.
+						RemoveItem(item);
 						return false;
 					}
 				}
@@ -1210,6 +1210,7 @@ public class Inventory : MonoBehaviour
 				if (!havePrereqs)
 				{
 					StatusConsole.Write("You haven't completed prereqs for", Zigfrak.game.orange, item);
+					RemoveItem(item);
 					return false;
 				}
 				TakeOwnershipOfItem(item);
@@ -2663,6 +2664,12 @@ public class Inventory : MonoBehaviour
 				}
 				enginePort = (EnginePort)enginePorts[k];
 				break;
+			}
+			// An engine not in any port only has its port flag cleared, as for weapons.
+			if (enginePort == null)
+			{
+				item.inUseByPort = null;
+				return;
 			}
 			// Fuel is unequipped before its engine so it does not stay on an emptied port.
 			if (enginePort.fuelInstance)

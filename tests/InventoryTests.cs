@@ -46,6 +46,7 @@ public class InventoryTests
 		Assert.True(Player.GetItem("Laser Cannon"));
 		Assert.False(Player.GetItem("Repair Drone"));
 		Assert.Contains("Jettisoned item:", s.Screen());
+		Player.Unequip(Item.Spawn("Ion Thruster")); // an engine in no port has no port to clear
 	}
 
 	// Docked at the vendor: buy, sell, buy back, repair; the bank takes and gives back.

@@ -64,6 +64,9 @@ public class MissionTests
 		Assert.Equal(credits + 300, Zigfrak.playerKC.GetCurrency(CurrencyType.Trade));
 		Assert.True(Zigfrak.playerKC.missionHistory.ContainsKey(Scenes.SurveyMission));
 		Assert.Null(Held(Scenes.SurveyMission));
+		var again = Item.Spawn(Scenes.SurveyMission);
+		Assert.False(Zigfrak.playerInventory.AddItem(again));
+		Assert.DoesNotContain(again, Zigfrak.playerInventory.slots);
 		// The deed in the reward takes the player to the new ship, gear and all.
 		Assert.Contains("Added Courier to shipyard", handedIn);
 		Assert.Contains("Switching to Courier...", handedIn);
