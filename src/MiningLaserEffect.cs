@@ -88,7 +88,7 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 				{
 					this.target = null;
 				}
-				if ((bool)this.beam.target)
+				if ((bool)this.beam && (bool)this.beam.target)
 				{
 					this.beam.target = null;
 				}
@@ -269,7 +269,7 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 				{
 					this.target = null;
 				}
-				if ((bool)this.beam.target)
+				if ((bool)this.beam && (bool)this.beam.target)
 				{
 					this.beam.target = null;
 				}
@@ -285,13 +285,13 @@ public class MiningLaserEffect : MonoBehaviour // Applies some effect
 				{
 					this.target = null;
 				}
-				if ((bool)this.beam.target)
+				if ((bool)this.beam && (bool)this.beam.target)
 				{
 					this.beam.target = null;
 				}
 				break;
 			case LaserState.Engaging:
-				if (this.beam.target != this.target)
+				if ((bool)this.beam && this.beam.target != this.target)
 				{
 					this.beam.target = this.target;
 				}
