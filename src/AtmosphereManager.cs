@@ -14,7 +14,7 @@ public class AtmosphereManager : MonoBehaviour
         if (!positionManager) return;
         if (!positionManager.lastTarget) return;
         print("have last target " + positionManager.lastTarget.name);
-        if (!plate) {
+        if (!plate || plate.transform != positionManager.lastTarget) {
             plate = (Nameplate)positionManager.lastTarget.GetComponent(typeof(Nameplate));
             if (!plate) return;
         }
